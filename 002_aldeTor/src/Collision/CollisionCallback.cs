@@ -1,0 +1,19 @@
+using aldeTor.GameObjects;
+
+namespace aldeTor.Collision
+{
+   /// <summary>
+   /// Links a callback to a pair of collision group names.
+   /// </summary>
+   public class CollisionCallback
+   {
+      public uint id;
+      public string group_a;
+      public string group_b;
+      public CollisionCallbackDelegate callback;
+
+      public CollisionCallback()
+      {
+      }
+   }
+}
