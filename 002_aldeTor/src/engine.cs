@@ -14,6 +14,8 @@ using aldeTor.Triggers;
 
 namespace aldeTor
 {
+   public delegate void MainFunc(string[] args);
+
    /// <summary>
    /// Static hub holding every engine subsystem; the static constructor builds them all before any
    /// Setup_ or Loop call can reach them.

@@ -1,6 +1,5 @@
 using aldeTor;
 using aldeTor.GameObjects;
-using aldeTor.OpenGL;
 using aldeTor.Assets;
 using aldeTor.Mathematics;
 using aldeTor.Render;

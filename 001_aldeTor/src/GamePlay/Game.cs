@@ -4,15 +4,12 @@ using System.IO;
 using System.Diagnostics;
 using aldeTor;
 using aldeTor.Assets;
-using aldeTor.Assets.GUI;
 using aldeTor.Collision;
 using aldeTor.GameObjects;
-using aldeTor.Images;
 using aldeTor.Input;
 using aldeTor.Mathematics;
 using aldeTor.Scenes;
 using aldeTor.TileMaps;
-using aldeTor.SceneScripts;
 using aldeTor.Helpers;
 using aldeTor.Triggers;
 using Highscores;
@@ -260,7 +257,7 @@ namespace GamePlay
             }
 
             code = pr.quest.UpdateProgress(QuestType.CollectMonsterHides, hide.name);
-            if (code != QuestUpdateReturnCode.None)
+            if (code != QuestUpdateReturnCode.NoChange)
             {
                 CreateFloatingScore(1, hide.mat.x, hide.mat.y + 2f);
                 pr.quest_points++;
@@ -388,7 +385,7 @@ namespace GamePlay
             else
             {
                 code = pr.quest.UpdateProgress(QuestType.CollectTreasures, treasure.name);
-                if (code != QuestUpdateReturnCode.None)
+                if (code != QuestUpdateReturnCode.NoChange)
                 {
                     CreateFloatingScore(1, treasure.mat.x, treasure.mat.y + 2f);
                     pr.quest_points++;
@@ -500,7 +497,7 @@ namespace GamePlay
                 if (pr.play_mode == PlayMode.AdventureMix)
                 {
                     code = pr.quest.UpdateProgress(QuestType.KillMonsters, monster.name);
-                    if (code != QuestUpdateReturnCode.None)
+                    if (code != QuestUpdateReturnCode.NoChange)
                     {
                         CreateFloatingScore(1, monster.mat.x, monster.mat.y + 2f);
                         pr.quest_points++;
@@ -1237,7 +1234,7 @@ namespace GamePlay
             PlayerRecord pr;
             DungeonMapObject map = null;
             int i = 0;
-            MoveDir dir = MoveDir.None;
+            MoveDir dir = MoveDir.Dir_Count;
             iVec2 player_pos = new iVec2();
 
             pr = GetPlayerRecord(0);

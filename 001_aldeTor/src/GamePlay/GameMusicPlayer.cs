@@ -1,6 +1,5 @@
 using aldeTor;
 using aldeTor.Assets;
-using aldeTor.Audio;
 
 
 namespace GamePlay

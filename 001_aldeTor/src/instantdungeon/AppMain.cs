@@ -8,7 +8,6 @@ using aldeTor.Helpers;
 using aldeTor.Scripting;
 using aldeTor.GameObjects;
 using GamePlay;
-using Physics;
 
 namespace instantdungeon {
     public class AppMain

@@ -2,6 +2,8 @@ using aldeTor.GameObjects;
 
 namespace aldeTor.Collision
 {
+   public delegate void CollisionCallbackDelegate(CollisionData data);
+
    /// <summary>
    /// Links a callback to a pair of collision group names.
    /// </summary>

@@ -168,7 +168,7 @@ namespace aldeTor.GameObjects
         /// link_index is clamped and normalized, but it is then overwritten, so a kid is always
         /// appended.
         /// </summary>
-        public void AddKid(GameObject game_object, int link_index)
+        public void AddKid(GameObject game_object, int link_index = -1)
         {
             link_index = Math.Max(-(kids.Count + 1), link_index);
             link_index = Math.Min(kids.Count, link_index);
@@ -195,7 +195,7 @@ namespace aldeTor.GameObjects
             have_dead_kids = true;
         }
 
-        public bool CreateKid<T>(ref T game_object, int link_index) where T : GameObject, new()
+        public bool CreateKid<T>(ref T game_object, int link_index = -1) where T : GameObject, new()
         {
             game_object = new T();
             AddKid(game_object, link_index);
@@ -208,7 +208,7 @@ namespace aldeTor.GameObjects
         /// case-insensitively. max_depth 0 searches direct kids only. Recursion still enters dead
         /// kids.
         /// </summary>
-        public bool FindKid<T>(string name, ref T game_object, int max_depth) where T : GameObject
+        public bool FindKid<T>(string name, ref T game_object, int max_depth = 0) where T : GameObject
         {
             game_object = null;
 
@@ -982,6 +982,9 @@ namespace aldeTor.GameObjects
             return true;
         }    
     }
+
+    public enum eTextHorzJustify { Left, Center, Right }
+    public enum eTextVertJustify { Top, Center, Bottom }
 
     public class TextJustification
     {

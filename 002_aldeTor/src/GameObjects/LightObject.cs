@@ -1,6 +1,5 @@
 using System;
 using aldeTor.Mathematics;
-using OpenTK.Graphics.OpenGL;
 using aldeTor.Helpers;
 
 namespace aldeTor.GameObjects

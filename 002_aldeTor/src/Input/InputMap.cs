@@ -64,7 +64,7 @@ namespace aldeTor.Input
          this.mode = mode;
       }
 
-      public InputMap(Analog Src, Digital Dst, InputMapModeEnum mode, float min, float max, bool invert)
+      public InputMap(Analog Src, Digital Dst, InputMapModeEnum mode, float min, float max, bool invert = false)
       {
          this.AnalogSrc = Src;
          this.DigitalDst = Dst;

@@ -15,7 +15,7 @@ namespace aldeTor.Input
 
 		int prev_HatValue;
 
-		Joystick sdl_joystick;
+		SdlDotNet.Input.Joystick sdl_joystick;
 
 		public HardwareInputRecord hw_input;
 		public InputMapper input_mapper;

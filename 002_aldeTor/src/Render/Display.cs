@@ -10,12 +10,15 @@ namespace aldeTor.Render
 	{
 		private static List<DisplayMode> modes;
 
-		[System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "EnumDisplaySettings")]
-		public static extern bool EnumDisplaySettings(
+		// user32 is not on this platform: the modes come from SDL (display 0).
+		public static bool EnumDisplaySettings(
 		  string lpszDeviceName, // display device
 		  int iModeNum, // graphics mode
 		  ref DEVMODE lpDevMode // graphics mode settings
-		);
+		)
+		{
+			return SdlDotNet.Graphics.Video.GetDisplayMode(iModeNum, out lpDevMode.dmPelsWidth, out lpDevMode.dmPelsHeight, out lpDevMode.dmBitsPerPel);
+		}
 
 		private static void hw_enum_modes()
 		{
@@ -169,5 +172,13 @@ namespace aldeTor.Render
 
 
 
+	}
+
+	/// <summary>
+	/// The fields of Win32's DEVMODE that hw_enum_modes reads.
+	/// </summary>
+	public struct DEVMODE
+	{
+		public int dmBitsPerPel, dmPelsWidth, dmPelsHeight;
 	}
 }

@@ -8,8 +8,8 @@ namespace aldeTor.Render
     public enum RenderFrameState
     {
         Idle,
-        Filling,
-        Queued,
+        InProgress,
+        Complete,
         Rendering,
     }
 

@@ -13,12 +13,9 @@ using SdlDotNet;
 using Video = SdlDotNet.Graphics.Video;
 
 using aldeTor.Collision;
-using aldeTor.Geometry;
 using aldeTor.Helpers;
 using aldeTor.Mathematics;
-using aldeTor.Physics;
 using aldeTor.Shader;
-using aldeTor.Collections;
 using aldeTor.Assets;
 using aldeTor.GameObjects;
 using aldeTor.Input;
@@ -81,6 +78,7 @@ namespace aldeTor.Render
 		public QuadBatch rt_batch;
 
 		string BaseLoadingProgressCBTexture;
+		DepthTestMode depth_mode;
 
 		bool record_frames;
 		string record_frames_path;
@@ -114,7 +112,13 @@ namespace aldeTor.Render
 					GL.Enable(EnableCap.DepthTest);
 					GL.DepthFunc(DepthFunction.Less);
 					break;
+
+				case DepthTestMode.LEqual:
+					GL.Enable(EnableCap.DepthTest);
+					GL.DepthFunc(DepthFunction.Lequal);
+					break;
 			}
+			depth_mode = mode;
 
 			GL.DepthMask(depthwrite);
 		}
@@ -156,6 +160,19 @@ namespace aldeTor.Render
 					GL.BlendFuncSeparate(BlendingFactorSrc.One, BlendingFactorDest.One, 
 											BlendingFactorSrc.One, BlendingFactorDest.Zero);
 					break;
+
+				case BlendMode.Add:
+					GL.Enable(EnableCap.Blend);
+					GL.BlendFunc(BlendingFactorSrc.One, BlendingFactorDest.One);
+					GL.BlendEquation(BlendEquationMode.FuncAdd);
+					break;
+
+				case BlendMode.AddRGB_ReplaceA:
+					GL.Enable(EnableCap.Blend);
+					GL.BlendFuncSeparate(BlendingFactorSrc.One, BlendingFactorDest.One,
+											BlendingFactorSrc.One, BlendingFactorDest.Zero);
+					GL.BlendEquation(BlendEquationMode.FuncAdd);
+					break;
 			}
 		}
 
@@ -185,7 +202,7 @@ namespace aldeTor.Render
 
 			// When the first mode set fails in fullscreen, it is retried at the monitor's native
 			// resolution.
-			if (primary_win == null || primary_win.Handle.ToInt32() == 0)
+			if (primary_win == null || primary_win.Handle == IntPtr.Zero)
 			{
 				if (Engine.fullscreen)
 				{
@@ -204,7 +221,7 @@ namespace aldeTor.Render
 
 			// Last resort: an 800x450 window, and the engine settings are updated to match what
 			// was actually created.
-			if (primary_win == null || primary_win.Handle.ToInt32() == 0)
+			if (primary_win == null || primary_win.Handle == IntPtr.Zero)
 			{
 				if (primary_win != null) primary_win.Dispose();
 
@@ -220,24 +237,8 @@ namespace aldeTor.Render
 				Engine.Setup_SetScreenSize(800, 450);
 			}
 
-			Control dummy_control = new Control();
-			IntPtr dummy_handle = dummy_control.Handle;
-			IWindowInfo dummy_wi = Utilities.CreateWindowsWindowInfo(dummy_handle);
-	
-			
-			//This block is needed to keep Glew.glewInit() from failing due to an access violation on windows.
-			GraphicsContext gscratch = new GraphicsContext(GraphicsMode.Default, dummy_wi);
-			//triggers opentk to enumerate extensions and context capabilities
-			gscratch.MakeCurrent(dummy_wi);
-			gscratch.LoadAll();
-
- 			gscratch.Dispose();
-			dummy_wi.Dispose();
-			dummy_control.Dispose();
-
-
 			Video.WindowCaption = Engine.game_name;
-			wi = Utilities.CreateWindowsWindowInfo(Video.WindowHandle);
+			wi = Utilities.CreateSdl2WindowInfo(Video.WindowHandle);
 
 			handle = new ContextHandle(Video.WindowHandle);
 
@@ -245,6 +246,7 @@ namespace aldeTor.Render
 			// Requests a GL 4.2 context with 24-bit colour and a 16-bit depth buffer.
 			graphics = new GraphicsContext(gm, wi, 4, 2, GraphicsContextFlags.Default);
 			graphics.MakeCurrent(wi);
+			graphics.LoadAll(); //loads the GL entry points (the removed scratch context did this before)
 
 			GL.Enable(EnableCap.CullFace);
 			GL.CullFace(CullFaceMode.Back);
@@ -258,8 +260,6 @@ namespace aldeTor.Render
 			GL.ColorMask(true, true, true, true);
 			
 
-			GL.ShadeModel(ShadingModel.Smooth);
-
 			graphics.VSync = true; 
 
 
@@ -270,7 +270,7 @@ namespace aldeTor.Render
 			// 64x1 single-channel texture that pairs with shadmap_bytes, which is 64 bytes long.
 			shadmap_tex.width = 64;
 			shadmap_tex.height = 1;
-			shadmap_tex.format = PixelInternalFormat.Luminance;
+			shadmap_tex.format = PixelInternalFormat.R8;
 			shadmap_tex.Initialize();
 
 			if (Engine.fullscreen)
@@ -332,9 +332,9 @@ namespace aldeTor.Render
 			GL.ClearColor(r, g, b, a);
 			GL.Clear(ClearBufferMask.ColorBufferBit);
 
-			// Depth is cleared to 0, which matches DepthTestMode.GreaterThan, where larger values
-			// are nearer.
-			GL.ClearDepth(0.0);
+			// Depth is cleared to 0 under DepthTestMode.GreaterThan, where larger values are
+			// nearer, and to 1 otherwise.
+			GL.ClearDepth(depth_mode == DepthTestMode.GreaterThan ? 0.0 : 1.0);
 			GL.Clear(ClearBufferMask.DepthBufferBit);
 		}
 
@@ -502,6 +502,7 @@ namespace aldeTor.Render
 				rt.offscreen == false)
 			{
 				alloc_record_bytes(Engine.ScreenWidth, Engine.ScreenHeight);
+				GL.PixelStore(PixelStoreParameter.PackAlignment, 1);
 				GL.ReadPixels(0, 0, Engine.ScreenWidth, Engine.ScreenHeight, OpenTK.Graphics.OpenGL.PixelFormat.Bgr, PixelType.UnsignedByte, record_bytes);
 
 				width = Engine.ScreenWidth;
@@ -515,6 +516,7 @@ namespace aldeTor.Render
 				alloc_record_bytes(t.width, t.height);
 
 				GL.BindTexture(TextureTarget.Texture2D, t.texgen);
+				GL.PixelStore(PixelStoreParameter.PackAlignment, 1);
 				GL.GetTexImage(TextureTarget.Texture2D, 0, OpenTK.Graphics.OpenGL.PixelFormat.Bgr, PixelType.UnsignedByte, record_bytes);
 
 				width = t.width;
@@ -1038,6 +1040,11 @@ namespace aldeTor.Render
 			}
 
 			active_render_target = target;
+		}
+
+		public void SetRenderTarget(string name)
+		{
+			SetRenderTarget(name, null);
 		}
 
 		/// <summary>

@@ -11,6 +11,7 @@ using aldeTor.GameObjects;
 using aldeTor.Sound;
 using aldeTor.Scenes;
 using aldeTor.Helpers;
+using SoundChannels = GamePlay.GameSoundChannels;
 
 namespace aldeTor.Scripting
 {

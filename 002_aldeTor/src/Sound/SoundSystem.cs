@@ -82,9 +82,8 @@ namespace aldeTor.Sound
       bank = new SoundBank();
       bank.Load(this.root_path + "/" + name);
 
-      // The bank is stored under the name it reports, which may differ from the name looked up on
-      // line 401.
-      this.sound_banks[bank.name] = bank;
+      // Stored under the name it is looked up and unloaded by.
+      this.sound_banks[name] = bank;
     }
     public void SoundBankUnLoad(string name)
     {
@@ -184,7 +183,7 @@ namespace aldeTor.Sound
       // No sound channel was available
       return false;
     }
-    public UInt32 SoundPlay(UInt32 channel_mask, string name, int priority, float volume, float panning, bool loop)
+    public UInt32 SoundPlay(UInt32 channel_mask, string name, int priority, float volume, float panning = 0f, bool loop = false)
     {
       SoundData sound;
       if (this.FindSoundData(name, out sound) == false)

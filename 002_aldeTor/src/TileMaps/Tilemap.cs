@@ -9,7 +9,9 @@ namespace aldeTor.TileMaps
 	{
 		TileZero,
 		Repeat,
-		Clamp
+		Clamp,
+		input_tile,
+		MirrorFromTopLeft
 	}
 
 	//

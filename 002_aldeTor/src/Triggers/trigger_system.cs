@@ -19,6 +19,8 @@ namespace aldeTor.Triggers
 	{
 	}
 
+	public delegate void TriggerEventDelegate(Trigger trigger, TriggerEvent trigger_event, TriggerEventArgs args);
+
     /// <summary>
     /// A repeat_count of zero or below means the event has no firing limit.
     /// </summary>

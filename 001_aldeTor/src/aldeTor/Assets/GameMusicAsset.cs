@@ -1,10 +1,7 @@
 using System.Collections.Generic;
-using aldeTor.Xml;
 using aldeTor.Scenes;
 using aldeTor.Helpers;
-using aldeTor.Rendering;
 using aldeTor.GameObjects;
-using aldeTor.Timing;
 using GamePlay;
 
 namespace aldeTor.Assets

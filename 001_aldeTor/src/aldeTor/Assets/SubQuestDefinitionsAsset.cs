@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using aldeTor.Xml;
 using aldeTor.Scenes;
 using aldeTor.Helpers;
-using aldeTor.Rendering;
 using aldeTor.GameObjects;
-using aldeTor.Timing;
 using GamePlay;
 
 namespace aldeTor.Assets

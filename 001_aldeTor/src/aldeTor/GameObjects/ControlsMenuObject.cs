@@ -2,11 +2,9 @@ using System;
 using aldeTor;
 using aldeTor.GameObjects;
 using GamePlay;
-using aldeTor.GameObjects.TileMap;
 using aldeTor.Assets;
 using aldeTor.Mathematics;
 using aldeTor.Scenes;
-using aldeTor.FileSystem;
 using aldeTor.Input;
 
 namespace aldeTor.GameObjects

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using aldeTor;
 using aldeTor.Mathematics;
-using aldeTor.Graphics;
 using aldeTor.TileMaps;
 using aldeTor.Assets;
 using GamePlay;

@@ -1,12 +1,8 @@
 using System;
 using GamePlay;
 using aldeTor.Scenes;
-using aldeTor.Renderables;
 using aldeTor.Helpers;
-using aldeTor.Rendering;
 using aldeTor.Mathematics;
-using aldeTor.Xml;
-using aldeTor.Timing;
 using aldeTor.Assets;
 
 namespace aldeTor.GameObjects
@@ -300,7 +296,7 @@ namespace aldeTor.GameObjects
 		}
 
 
-		public void SetAnim(string tgt_anim, bool loop, bool reset_clock)
+		public void SetAnim(string tgt_anim, bool loop = true, bool reset_clock = false)
 		{
 			if (string.IsNullOrEmpty(tgt_anim)) return;
 

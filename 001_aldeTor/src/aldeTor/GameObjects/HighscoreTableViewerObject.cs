@@ -5,7 +5,6 @@ using aldeTor.Mathematics;
 using aldeTor.Assets;
 using aldeTor.Scenes;
 using aldeTor.GameObjects;
-using aldeTor.GameObjects.TileMap;
 using aldeTor.Collision;
 using aldeTor.Scripting;
 using aldeTor.Input;
@@ -277,14 +276,14 @@ namespace aldeTor.GameObjects
 			SpriteObject cursor_right_sp = null;
 
             // NO cursors if this is a post-play list
-			if (Game.state == GameState.Menu)
+			if (Game.state == GameState.TitleScreen)
 			{
 				PlayerRecord pr = Game.GetPlayerRecord(0);
 
 				if (base.FindKid<SpriteObject>("scores_left", ref cursor_left_sp) == true)
 				{
 					// singleplayer only
-					if (pr.hscore_view_mode == PlayMode.Adventure)
+					if (pr.hscore_view_mode == PlayMode.WeakSauce)
 					{
 						cursor_left_sp.hide = true;
 					}
@@ -296,9 +295,9 @@ namespace aldeTor.GameObjects
 
 				if (base.FindKid<SpriteObject>("scores_right", ref cursor_right_sp) == true)
 				{
-					if (pr.hscore_view_mode == PlayMode.BossBlend)
+					if (pr.hscore_view_mode == PlayMode.SoulSuccor)
 					{
-						// boss_blend is last mode
+						// soul_succor is the last mode with a table
 						cursor_right_sp.hide = true;
 					}
 					else
@@ -514,7 +513,7 @@ namespace aldeTor.GameObjects
 
             int hmpt;
 
-            if (Game.state == GameState.Menu)
+            if (Game.state == GameState.TitleScreen)
             {
                 if (ir.left.pressed > 0)
                 {
@@ -523,9 +522,9 @@ namespace aldeTor.GameObjects
                     hmpt--;
                     // Clamped at the first and last mode so a press at an end causes no table
                     // change or sound.
-                    if (hmpt < (int)PlayMode.Adventure)
+                    if (hmpt < (int)PlayMode.WeakSauce)
                     {
-                        hmpt = (int)PlayMode.Adventure; // a NO-OP
+                        hmpt = (int)PlayMode.WeakSauce; // a NO-OP
                     }
 
                     if (pr.hscore_view_mode != (PlayMode)hmpt)
@@ -541,9 +540,9 @@ namespace aldeTor.GameObjects
                     pr = Game.GetPlayerRecord(0);
                     hmpt = (int)pr.hscore_view_mode;
                     hmpt++;
-                    if (hmpt >= (int)PlayMode.PlayModeLAST)
+                    if (hmpt >= (int)PlayMode.Practice)
                     {
-                        hmpt = (int)PlayMode.PlayModeLAST - 1; // a NO-OP
+                        hmpt = (int)PlayMode.Practice - 1; // a NO-OP
                     }
 
                     if (pr.hscore_view_mode != (PlayMode)hmpt)

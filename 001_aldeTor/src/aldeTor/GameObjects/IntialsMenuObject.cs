@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using aldeTor;
 using aldeTor.GameObjects;
 using GamePlay;
-using aldeTor.GameObjects.TileMap;
 using aldeTor.Scripting;
 using aldeTor.Scenes;
 using aldeTor.Helpers;

@@ -5,7 +5,6 @@ using aldeTor.Mathematics;
 using aldeTor.Assets;
 using aldeTor.Helpers;
 using aldeTor.Scenes;
-using aldeTor.SceneGraph;
 using GamePlay;
 
 namespace aldeTor.GameObjects

@@ -5,7 +5,6 @@ using aldeTor.Mathematics;
 using aldeTor.Assets;
 using aldeTor.Scenes;
 using aldeTor.GameObjects;
-using aldeTor.GameObjects.TileMap;
 using aldeTor.Collision;
 using aldeTor.Scripting;
 using aldeTor;
@@ -53,7 +52,7 @@ namespace aldeTor.GameObjects
 			}
 
 			base.FindKid<TextObject>("quest_target_collect", ref to);
-			if (sq.type != QuestType.RescueNpc && sq.type != QuestType.CollectMonsterHides)
+			if (sq.type != QuestType.CollectTreasures && sq.type != QuestType.CollectMonsterHides)
 			{
 				to.Kill();
 			}

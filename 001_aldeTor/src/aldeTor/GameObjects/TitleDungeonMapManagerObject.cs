@@ -1,6 +1,5 @@
 using aldeTor;
 using aldeTor.Mathematics;
-using aldeTor.Graphics;
 using aldeTor.TileMaps;
 using aldeTor.Scenes;
 using aldeTor.Assets;

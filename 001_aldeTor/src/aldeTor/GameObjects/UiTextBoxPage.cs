@@ -1,8 +1,6 @@
 using aldeTor;
 using aldeTor.Mathematics;
 using aldeTor.Assets;
-using aldeTor.Graphics;
-using aldeTor.GameUtility;
 
 namespace aldeTor.GameObjects
 {

@@ -4,7 +4,6 @@ using aldeTor.Assets;
 using aldeTor.Helpers;
 using aldeTor.Input;
 using aldeTor.Mathematics;
-using aldeTor.Objects;
 using aldeTor.Render;
 
 // ############################################################################

@@ -1,6 +1,5 @@
 using System;
 
-using aldeTor.Commands;
 using aldeTor.Scripting;
 using aldeTor;
 
@@ -24,13 +23,13 @@ namespace aldeTor.Scripting
 
 			float volume = 0f;
 
-			if (((uint)channel & (uint)GamePlay.GameSoundChannels.SFX_MASK) > 0)
+			if (((uint)channel & (uint)GamePlay.GameSoundChannels.SFXChannels) > 0)
 			{
 				volume = Game.save_data.sfx_volume;
 			}
 			// A channel in both masks gets the music volume, as this check runs last; a channel in
 			// neither plays at zero.
-			if (((uint)channel & (uint)GamePlay.GameSoundChannels.MUSIC_MASK) > 0)
+			if (((uint)channel & (uint)GamePlay.GameSoundChannels.MusicChannels) > 0)
 			{
 				volume = Game.save_data.music_volume;
 			}

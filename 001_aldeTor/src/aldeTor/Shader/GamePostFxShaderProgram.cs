@@ -1,4 +1,3 @@
-using aldeTor.OpenGL;
 using aldeTor.Render;
 using aldeTor.Mathematics;
 using aldeTor.GameObjects;
