@@ -425,6 +425,12 @@ namespace aldeTor.GameObjects {
 			if (this.updates == 1
 			    && !Game.save_data.continue_data.valid
 			) {
+				// The dropped item's text goes too, and the highlight moves to the new first item.
+				TextObject text_obj = null;
+				if (FindKid(menu_items[0].item, ref text_obj)) {
+					text_obj.Kill();
+				}
+				prev_selected_item = -1;
 				item_count--;
 				menu_items[0].Set(menu_items[1]);
 				menu_items[1].Set(menu_items[2]);

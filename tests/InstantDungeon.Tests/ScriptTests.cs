@@ -1,0 +1,75 @@
+using System.IO;
+using aldeTor;
+using aldeTor.GameObjects;
+using aldeTor.Scripting;
+using Xunit;
+
+namespace InstantDungeon.Tests
+{
+    public class ScriptTests
+    {
+        [Fact]
+        public void BankScriptRunsOnItsObjectAndAnswersTriggers()
+        {
+            TestData.LoadBank();
+            GameObject root = new GameObject();
+            ScriptObject intro = null;
+            root.CreateKid<ScriptObject>(ref intro);
+            Assert.True(intro.SetScript("Intro"));
+
+            root.KidsLoop(16);
+            root.KidsLoop(16);
+            Assert.True(Engine.triggers.CheckTrigger("intro_a"));
+            Assert.False(Engine.triggers.CheckTrigger("intro_c"));
+
+            Engine.triggers.SetTrigger("intro_ping");
+            Assert.True(Engine.triggers.CheckTrigger("intro_pong"));
+
+            Engine.triggers.SetTrigger("intro_b");
+            root.KidsLoop(16);
+            Assert.True(Engine.triggers.CheckTrigger("intro_c"));
+        }
+
+        [Fact]
+        public void LoopWaitsJumpsAndExits()
+        {
+            string file = TestData.Write(Path.Combine(Path.GetTempPath(), "idtests_script/Flow.txt"),
+                "scriptengine NoSuchEngine\n" +
+                "// sleeps, then spins on a branch until s_stop is set\n" +
+                "sleep 100\n" +
+                "trigger_set s_slept\n" +
+                "label again\n" +
+                "trigger_branch s_stop, out\n" +
+                "goto again\n" +
+                "label out\n" +
+                "exit\n" +
+                "trigger_set s_never\n" +
+                "trigger_event s_pre trigger_set s_pre_seen\n" +
+                "trigger_event s_pre trigger_set s_pre_seen2\n");
+            Script script = new Script();
+            Assert.True(script.Load(file));
+            Assert.Equal("flow", script.name);
+
+            // an event whose trigger is already set fires when the script is set
+            Engine.triggers.SetTrigger("s_pre");
+            ScriptObject obj = new ScriptObject();
+            Assert.True(obj.SetScript(script));
+            Assert.IsType<GameScriptEngine>(obj.script_engine);
+            Assert.True(Engine.triggers.CheckTrigger("s_pre_seen"));
+            Assert.True(Engine.triggers.CheckTrigger("s_pre_seen2"));
+
+            obj.Loop(60);
+            Assert.False(Engine.triggers.CheckTrigger("s_slept"));
+            // the goto loop never waits; the per-frame cap returns anyway
+            obj.Loop(60);
+            Assert.True(Engine.triggers.CheckTrigger("s_slept"));
+            Assert.True(obj.script_engine.current_instruction >= 0);
+
+            Engine.triggers.SetTrigger("s_stop");
+            obj.Loop(1);
+            Assert.Equal(-1, obj.script_engine.current_instruction);
+            obj.Loop(1);
+            Assert.False(Engine.triggers.CheckTrigger("s_never"));
+        }
+    }
+}
