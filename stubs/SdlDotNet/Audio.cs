@@ -26,6 +26,8 @@ namespace SdlDotNet.Audio
 		/// </summary>
 		public static void Open(int frequency, AudioFormat format, SoundChannel channels, int chunkSize)
 		{
+			// The mixer's audio thread must stop before the process unloads the libraries.
+			AppDomain.CurrentDomain.ProcessExit += delegate { Sdl.Mix_CloseAudio(); };
 			if (Sdl.Mix_OpenAudio(frequency, (ushort)format, (int)channels, chunkSize) == 0)
 				return;
 

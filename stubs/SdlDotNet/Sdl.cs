@@ -45,6 +45,7 @@ namespace SdlDotNet
 		public static string GetError() { return Marshal.PtrToStringAnsi(SDL_GetError()); }
 
 		[DllImport(mixlib, CallingConvention = CallingConvention.Cdecl)] public static extern int Mix_OpenAudio(int frequency, ushort format, int channels, int chunksize);
+		[DllImport(mixlib, CallingConvention = CallingConvention.Cdecl)] public static extern void Mix_CloseAudio();
 		[DllImport(mixlib, CallingConvention = CallingConvention.Cdecl)] public static extern int Mix_AllocateChannels(int numchans);
 		[DllImport(mixlib, CallingConvention = CallingConvention.Cdecl)] public static extern IntPtr Mix_LoadWAV_RW(IntPtr src, int freesrc);
 		[DllImport(mixlib, CallingConvention = CallingConvention.Cdecl)] public static extern void Mix_FreeChunk(IntPtr chunk);
