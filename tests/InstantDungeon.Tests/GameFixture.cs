@@ -1,0 +1,119 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using aldeTor;
+using aldeTor.Input;
+using GamePlay;
+using Xunit;
+
+namespace InstantDungeon.Tests
+{
+    /// <summary>
+    /// Starts the whole program once, the way AppMain.GameMain does (render thread, window, mixer, the
+    /// loading and perm banks of the repository's data, Game.Initialize, Game.Start), with a user folder of
+    /// its own. The test thread then takes the CPU thread's place and runs frames.
+    /// </summary>
+    public class GameFixture : IDisposable
+    {
+        public static string UserDir;
+
+        public GameFixture()
+        {
+            string root = TestData.RepoRoot();
+            UserDir = Path.Combine(Path.GetTempPath(), "idgame_" + System.Diagnostics.Process.GetCurrentProcess().Id);
+            if (Directory.Exists(UserDir))
+                Directory.Delete(UserDir, true);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", UserDir);
+
+            ManualResetEvent ready = new ManualResetEvent(false);
+            Exception failure = null;
+            Thread render_thread = new Thread(() => Engine.Go(args => {
+              try {
+                Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture("en-US");
+                Game.video_settings.Load();
+                Engine.Setup_SetGameName("Instant Dungeon!");
+                Engine.Setup_SetFullscreen(false);
+                Engine.Setup_SetScreenSize(480, 272);
+                Engine.render.Setup_SetRenderPipeline("deferred2d_sans_normals");
+                Engine.Setup_SetPath(root + "/data", root + "/shaders");
+                Engine.Setup();
+                Game.LoadConf();
+                Game.HighScoreInit();
+                Engine.SetLoadingProgressCB(null);
+                Engine.Initialize();
+                Engine.assets.LoadAssetBank("loading");
+                Engine.assets.LoadAssetBank("perm");
+                Game.Initialize();
+                Game.Start();
+              } catch (Exception e) {
+                failure = e;
+              }
+                ready.Set();
+            }, new string[0], true));
+            render_thread.IsBackground = true;
+            render_thread.Start();
+            Assert.True(ready.WaitOne(120000), "the game did not start");
+            Assert.Null(failure);
+            Frames(2);
+        }
+
+        /// <summary>
+        /// Runs n frames of AppMain's main loop.
+        /// </summary>
+        public void Frames(int n)
+        {
+            for (int i = 0; i < n; i++)
+            {
+                Engine.Loop();
+                Game.Loop(Engine.clocks.GetLoopDelta("main"));
+            }
+        }
+
+        /// <summary>
+        /// Back to a fresh title screen, as after a quit from play.
+        /// </summary>
+        public void Title()
+        {
+            aldeTor.GameObjects.SceneObject scene = null;
+            while (Engine.objects.FindKid<aldeTor.GameObjects.SceneObject>("title", ref scene))
+                scene.Kill();
+            Game.StartTitle();
+            Frames(5);
+        }
+
+        /// <summary>
+        /// Runs frames until the trigger is set, at most max frames; true if it was set.
+        /// </summary>
+        public bool FramesUntil(string trigger, int max)
+        {
+            for (int i = 0; i < max && !Engine.triggers.CheckTrigger(trigger); i++)
+                Frames(1);
+            return Engine.triggers.CheckTrigger(trigger);
+        }
+
+        /// <summary>
+        /// A key press and release, queued as the SDL key handlers queue them, one frame each.
+        /// </summary>
+        public void Key(SceptreeKeyCode key)
+        {
+            Digital digital = Engine.input.hw_input.keyboard.keys[(int)key];
+            MethodInfo log_event = typeof(InputSystem).GetMethod("LogEvent", BindingFlags.NonPublic | BindingFlags.Instance);
+            log_event.Invoke(Engine.input, new object[] { digital, InputEventType.Press });
+            Frames(1);
+            log_event.Invoke(Engine.input, new object[] { digital, InputEventType.Release });
+            Frames(1);
+        }
+
+        public void Dispose()
+        {
+            Engine.Final();
+        }
+    }
+
+    [CollectionDefinition("game")]
+    public class GameCollection : ICollectionFixture<GameFixture>
+    {
+    }
+}
