@@ -16,6 +16,8 @@ namespace SdlDotNet.Audio
 
 	public static class Mixer
 	{
+		internal static bool closed;
+
 		public static void Initialize()
 		{
 			Sdl.SDL_InitSubSystem(Sdl.INIT_AUDIO);
@@ -26,8 +28,9 @@ namespace SdlDotNet.Audio
 		/// </summary>
 		public static void Open(int frequency, AudioFormat format, SoundChannel channels, int chunkSize)
 		{
-			// The mixer's audio thread must stop before the process unloads the libraries.
-			AppDomain.CurrentDomain.ProcessExit += delegate { Sdl.Mix_CloseAudio(); };
+			// The mixer's audio thread must stop before the process unloads the libraries; channels
+			// finalized after that leave the closed mixer alone.
+			AppDomain.CurrentDomain.ProcessExit += delegate { closed = true; Sdl.Mix_CloseAudio(); };
 			if (Sdl.Mix_OpenAudio(frequency, (ushort)format, (int)channels, chunkSize) == 0)
 				return;
 
@@ -100,7 +103,8 @@ namespace SdlDotNet.Audio
 
 		public void Stop()
 		{
-			Sdl.Mix_HaltChannel(index);
+			if (!Mixer.closed)
+				Sdl.Mix_HaltChannel(index);
 		}
 
 		public void SetPanning(int left, int right)
