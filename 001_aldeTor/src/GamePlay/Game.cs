@@ -64,10 +64,10 @@ namespace GamePlay
                 exe_name = Path.GetFileNameWithoutExtension(exe_path);
                 exe_name = Path.GetFileNameWithoutExtension(exe_name);
                 exe_path = Path.GetDirectoryName(exe_path);
-                // The program restarts itself with the "skip_unpack" argument. Taking the name
-                // without its extension twice removes a doubled extension before ".exe" is
-                // appended.
-                Process.Start(exe_path + "\\" + exe_name + ".exe", "skip_unpack");
+                // The program restarts itself under mono with the "skip_unpack" argument. Taking
+                // the name without its extension twice removes a doubled extension before ".exe"
+                // is appended.
+                Process.Start("mono", "\"" + Path.Combine(exe_path, exe_name + ".exe") + "\" skip_unpack");
             }
         }
 
@@ -192,10 +192,10 @@ namespace GamePlay
                 return;
             }
 
-            // Lives are decremented before the check. In arcade mode, with lives left, the player
-            // respawns through a fade. Any other mode, or reaching 0, ends the game.
+            // Lives are decremented before the check. With lives left (only WeakSauce starts with
+            // more than one), the player respawns through a fade. Reaching 0 ends the game.
             pr.lives--;
-            if ((pr.play_mode == PlayMode.ActionRecipe) && (pr.lives > 0))
+            if (pr.lives > 0)
             {
                 pr.state = PlayerState.Dying;
                 Engine.triggers.ClearTrigger("fade_done");

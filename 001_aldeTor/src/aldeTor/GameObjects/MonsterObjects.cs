@@ -240,7 +240,7 @@ namespace aldeTor.GameObjects
                         }
                         else
                         {
-                            for (i = (available_dirs_count - 1); i > 0 && dir == MoveDir.Dir_Count; i--)
+                            for (i = (available_dirs_count - 1); i >= 0 && dir == MoveDir.Dir_Count; i--)
                             {
                                 if (available_dirs[i] == MoveDir.Down && mapy > tgt_y)
                                     dir = available_dirs[i];
