@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading.Tasks;
 using aldeTor;
 using aldeTor.GameObjects;
 using aldeTor.Scripting;
@@ -18,7 +19,6 @@ namespace InstantDungeon.Tests
             Assert.True(intro.SetScript("Intro"));
 
             root.KidsLoop(16);
-            root.KidsLoop(16);
             Assert.True(Engine.triggers.CheckTrigger("intro_a"));
             Assert.False(Engine.triggers.CheckTrigger("intro_c"));
 
@@ -33,7 +33,7 @@ namespace InstantDungeon.Tests
         [Fact]
         public void LoopWaitsJumpsAndExits()
         {
-            string file = TestData.Write(Path.Combine(Path.GetTempPath(), "idtests_script/Flow.txt"),
+            string file = TestData.Write(Path.GetDirectoryName(TestData.LoadBank()) + "/loose/Flow.txt",
                 "scriptengine NoSuchEngine\n" +
                 "// sleeps, then spins on a branch until s_stop is set\n" +
                 "sleep 100\n" +
@@ -61,7 +61,7 @@ namespace InstantDungeon.Tests
             obj.Loop(60);
             Assert.False(Engine.triggers.CheckTrigger("s_slept"));
             // the goto loop never waits; the per-frame cap returns anyway
-            obj.Loop(60);
+            Assert.True(Task.Run(() => obj.Loop(60)).Wait(5000), "the frame did not return");
             Assert.True(Engine.triggers.CheckTrigger("s_slept"));
             Assert.True(obj.script_engine.current_instruction >= 0);
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using aldeTor;
+using aldeTor.Assets;
 using Xunit;
 
 // The tests share Engine's static subsystems (triggers, clocks, assets), so they run one at a time.
@@ -62,10 +63,18 @@ namespace InstantDungeon.Tests
             Write(b + "/scenes/Level1/actors/Door.txt", "ObjectType = Script\nscript = auto\ncreate_trigger = scene_start\n");
             Write(b + "/scenes/Level1/scripts/Door.txt", "trigger_set level1_door_ran\n");
 
-            Engine.Setup_SetPath(root, root);
-            Engine.Setup();
+            // as AppMain loads its first bank, with the root put back for the other tests
+            string previous = Asset.root_path;
+            Asset.SetRootPath(root);
             Engine.SetLoadingProgressCB(null);
-            Assert.True(Engine.assets.LoadAssetBank(Bank));
+            try
+            {
+                Assert.True(Engine.assets.LoadAssetBank(Bank));
+            }
+            finally
+            {
+                Asset.SetRootPath(previous);
+            }
             data_path = root;
             return b;
         }

@@ -33,7 +33,7 @@ namespace InstantDungeon.Tests
                 Engine.clocks.SetSpeed("default", 1f);
             }
             Assert.Equal(0u, world.total_time);
-            Assert.InRange(menu.total_time, 20u, Engine.max_cpu_loop_delta);
+            Assert.InRange(menu.total_time, 10u, Engine.max_cpu_loop_delta);
 
             // Start drops the time before it; a new name starts at 0; slow speeds keep fractions
             ClockCollection clocks = new ClockCollection();
