@@ -57,11 +57,12 @@ namespace instantdungeon {
             bool unpack = true;
             bool register_dbg = true;
 
-            if (args.GetLength(0) > 0) {
-                if (args[0].Equals("skip_unpack"))
+            // Either argument may come first, so skip_unpack and record go together.
+            foreach (string arg in args) {
+                if (arg.Equals("skip_unpack"))
                     unpack = false;
 
-                if (args[0].Equals("record"))
+                if (arg.Equals("record"))
                     register_dbg = false;
             }
 

@@ -66,11 +66,17 @@ namespace aldeTor.TileMaps
 						if (x < 0)
 							x = width + x;
 						break;
+					// input_tile reads the map tile nearest the input position, as Clamp does.
 					case eEdgeMode.Clamp:
+					case eEdgeMode.input_tile:
 						if (x > width_minus_one)
 							x = width_minus_one;
 						else if (x < 0)
 							x = 0;
+						break;
+					// The map is reflected at its edges: -1 reads 0, width reads width - 1.
+					case eEdgeMode.MirrorFromTopLeft:
+						x = x < 0 ? -x - 1 : 2 * width - x - 1;
 						break;
 					default:
 						return 0;
@@ -89,10 +95,14 @@ namespace aldeTor.TileMaps
 							y = height + y;
 						break;
 					case eEdgeMode.Clamp:
+					case eEdgeMode.input_tile:
 						if (y > height_minus_one)
 							y = height_minus_one;
 						else if (y < 0)
 							y = 0;
+						break;
+					case eEdgeMode.MirrorFromTopLeft:
+						y = y < 0 ? -y - 1 : 2 * height - y - 1;
 						break;
 					default:
 						return 0;
