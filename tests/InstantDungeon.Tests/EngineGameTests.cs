@@ -1,0 +1,155 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Threading;
+using aldeTor;
+using aldeTor.Assets;
+using aldeTor.GameObjects;
+using aldeTor.Input;
+using aldeTor.Mathematics;
+using aldeTor.TileMaps;
+using Xunit;
+
+namespace InstantDungeon.Tests
+{
+    /// <summary>
+    /// The window, input, sound, textures and drawing of the running program.
+    /// </summary>
+    [Collection("game")]
+    public class EngineGameTests
+    {
+        readonly GameFixture game;
+
+        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_PushEvent(byte[] sdl_event);
+        [DllImport("libSDL2_mixer-2.0.so.0")] static extern int Mix_Playing(int channel);
+
+        public EngineGameTests(GameFixture game)
+        {
+            this.game = game;
+        }
+
+        static byte[] SdlEvent(uint type, int sym)
+        {
+            byte[] e = new byte[56];
+            BitConverter.GetBytes(type).CopyTo(e, 0);
+            BitConverter.GetBytes(sym).CopyTo(e, 20);
+            return e;
+        }
+
+        [Fact]
+        public void KeysAndTheCloseButtonReachTheInputSystem()
+        {
+            game.Title();
+            Digital down = Engine.input.hw_input.keyboard.keys[(int)SceptreeKeyCode.Down];
+            // SDL2's key code for the down arrow arrives under SDL 1.2's number
+            uint presses = down.raw_presses, releases = down.raw_releases;
+            SDL_PushEvent(SdlEvent(0x300, 0x40000051));
+            SDL_PushEvent(SdlEvent(0x301, 0x40000051));
+            for (int i = 0; i < 20 && down.raw_releases == releases; i++)
+                game.Frames(1);
+            Assert.Equal(presses + 1, down.raw_presses);
+            Assert.Equal(releases + 1, down.raw_releases);
+
+            SDL_PushEvent(SdlEvent(0x100, 0));
+            for (int i = 0; i < 20 && Engine.input.game_input.quit.held == 0; i++)
+                game.Frames(1);
+            Assert.True(Engine.input.game_input.quit.held > 0);
+        }
+
+        [Fact]
+        public void ABankSoundPlaysOnAMixerChannelUntilStopped()
+        {
+            Engine.sound.SoundStopByChannelMask(uint.MaxValue);
+            Assert.Equal(0, Mix_Playing(-1));
+            uint id = Engine.sound.SoundPlay(0x80000000, "music_base1", 0, 100f, 0f, true);
+            Assert.NotEqual(0u, id);
+            Assert.Equal(1, Mix_Playing(-1));
+            Engine.sound.SoundStop(id);
+            Assert.Equal(0, Mix_Playing(-1));
+            Assert.Equal(0u, Engine.sound.SoundPlay(0x80000000, "no_such_sound", 0, 100f));
+        }
+
+        [Fact]
+        public void BankTexturesHaveGLNamesAndSheetsTheirCells()
+        {
+            TextureAsset texture = null;
+            Assert.True(Engine.assets.Find("font", ref texture));
+            Assert.NotEqual(0, texture.texgen);
+            Assert.Equal(128, texture.width);
+            FontSheetAsset font = null;
+            Assert.True(Engine.assets.Find("font", ref font));
+            Assert.Same(texture, font.texture_asset);
+            Assert.Equal(16, font.sprite_cols_per_row);
+            Assert.Equal(96, font.total_sprites);
+            Assert.Equal(1, font.GetSprite('"').colomn);
+            Assert.Null(font.GetSprite('~'));
+        }
+
+        [Fact]
+        public void ALitSpriteIsDrawnIntoFinalAndAnUnlitOneStaysDark()
+        {
+            game.Title();
+            SceneObject title = null;
+            while (Engine.objects.FindKid("title", ref title))
+                title.Kill();
+            GameObject stage = null;
+            Engine.objects.CreateKid(ref stage);
+            OrthoCameraObject camera = null;
+            stage.CreateKid(ref camera);
+            camera.camera_asset = "screen";
+            SpriteObject lit = null, unlit = null;
+            stage.CreateKid(ref lit);
+            lit.spritesheet = "items";
+            stage.CreateKid(ref unlit);
+            unlit.spritesheet = "items";
+            unlit.mat.Trans(100, 40, 0);
+            PointLightObject light = null;
+            stage.CreateKid(ref light);
+            light.falloff_radius = 48;
+            light.diffuse.color.Set(1, 1, 1);
+
+            string dir = Path.Combine(Path.GetTempPath(), "idframes_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            // past the title's fade in
+            game.Frames(80);
+            Engine.render.EnableFrameRecording(dir, "frame", "final", "final");
+            game.Frames(5);
+            Engine.render.DisableFrameRecording();
+            Thread.Sleep(200);
+            stage.Kill();
+            game.Frames(2);
+
+            string[] frames = Directory.GetFiles(dir, "*.png");
+            Assert.NotEmpty(frames);
+            using (Bitmap frame = new Bitmap(frames[frames.Length - 1]))
+            {
+                // 480x272, two pixels a world unit; the lit sprite covers the centre
+                Color centre = frame.GetPixel(frame.Width / 2, frame.Height / 2);
+                Color unlit_sprite = frame.GetPixel(frame.Width / 2 + 200, frame.Height / 2 - 80);
+                Color empty = frame.GetPixel(frame.Width / 2 - 150, frame.Height / 2 + 100);
+                Assert.True(centre.R + centre.G + centre.B > 150);
+                Assert.True(unlit_sprite.R + unlit_sprite.G + unlit_sprite.B < 30);
+                Assert.True(empty.R + empty.G + empty.B < 30);
+            }
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void TileMapEdgeModesReadOffTheMap()
+        {
+            TileMap map = new TileMap(3, 2, eEdgeMode.TileZero);
+            map.SetTile(0, 0, 5);
+            map.SetTile(2, 1, 7);
+            Assert.Equal(0, map.GetTile(-1, 0));
+            map.edge_mode = eEdgeMode.Repeat;
+            Assert.Equal(7, map.GetTile(-1, -1));
+            map.edge_mode = eEdgeMode.input_tile;
+            Assert.Equal(5, map.GetTile(-4, -3));
+            Assert.Equal(7, map.GetTile(9, 9));
+            map.edge_mode = eEdgeMode.MirrorFromTopLeft;
+            Assert.Equal(5, map.GetTile(-1, -1));
+            Assert.Equal(7, map.GetTile(3, 2));
+        }
+    }
+}
