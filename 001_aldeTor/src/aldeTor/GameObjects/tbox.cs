@@ -941,7 +941,7 @@ namespace aldeTor.GameObjects {
 				update_required = true;
 			}
 			if (Engine.triggers.CheckTrigger("resolution")) {
-				display_mode_index = (display_mode_index + 1) % max_display_mode;
+				display_mode_index = (display_mode_index + 1) % (max_display_mode + 1);
 				update_resolution_values();
 				update_required = true;
 			}
