@@ -1963,7 +1963,8 @@ namespace GamePlay
             Engine.triggers.ClearTrigger("fade_done");
             Engine.triggers.SetTrigger("fade_out");
             
-            if (!SaveContinueData(false))
+            // The continue data of this level's start stays valid, so the title offers continue.
+            if (!save_data.Save())
             {
                 Engine.triggers.SetTrigger("save_error_on");
             }
