@@ -4,7 +4,9 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using aldeTor;
+using aldeTor.GameObjects;
 using aldeTor.Input;
+using aldeTor.Scenes;
 using GamePlay;
 using Xunit;
 
@@ -103,6 +105,43 @@ namespace InstantDungeon.Tests
             log_event.Invoke(Engine.input, new object[] { digital, InputEventType.Press });
             Frames(1);
             log_event.Invoke(Engine.input, new object[] { digital, InputEventType.Release });
+            Frames(1);
+        }
+
+        /// <summary>
+        /// A new game from the title: PLAY, then the mode that many steps right of arcade, then action.
+        /// </summary>
+        public PlayerRecord NewGame(int steps)
+        {
+            Game.save_data.continue_data.valid = false;
+            Title();
+            Key(SceptreeKeyCode.Return);
+            Assert.True(FramesUntil("select_active", 5));
+            for (int i = 0; i < steps; i++)
+                Key(SceptreeKeyCode.Right);
+            Key(SceptreeKeyCode.Return);
+            WaitForState(GameState.PlayingGame);
+            Frames(2);
+            return Game.GetPlayerRecord(0);
+        }
+
+        public void WaitForState(GameState state)
+        {
+            for (int i = 0; i < 1000 && Game.state != state; i++)
+                Frames(1);
+            Assert.Equal(state, Game.state);
+        }
+
+        public static T Actor<T>(string name) where T : GameObject
+        {
+            T actor = null;
+            Assert.True(Scene.FindSceneActor<T>(name, ref actor), name);
+            return actor;
+        }
+
+        public void MovePlayerOnto(GameSpriteObject target)
+        {
+            Actor<PlayerObject>("player").mat.Trans(target.center.x, target.center.y, 20);
             Frames(1);
         }
 

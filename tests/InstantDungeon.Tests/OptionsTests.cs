@@ -63,23 +63,14 @@ namespace InstantDungeon.Tests
                 game.Key(SceptreeKeyCode.Down);
             }
             game.Key(SceptreeKeyCode.Return);
-            for (int i = 0; i < 200 && Game.state == GameState.TitleScreen; i++)
-                game.Frames(1);
-            Assert.Equal(GameState.PlayingGame, Game.state);
+            game.WaitForState(GameState.PlayingGame);
             game.Frames(2);
             return Game.GetPlayerRecord(0);
         }
 
-        static T Actor<T>(string name) where T : GameObject
-        {
-            T actor = null;
-            Assert.True(Scene.FindSceneActor<T>(name, ref actor), name);
-            return actor;
-        }
-
         void MovePlayerTo(float x, float y)
         {
-            Actor<PlayerObject>("player").mat.Trans(x, y, 20);
+            GameFixture.Actor<PlayerObject>("player").mat.Trans(x, y, 20);
             game.Frames(1);
         }
 
@@ -91,17 +82,17 @@ namespace InstantDungeon.Tests
             Assert.Equal(PracticeSizes.Medium, pr.practice_info.size);
             Assert.Equal(13, pr.current_level);
             Assert.Equal(1, pr.practice_round);
-            Assert.Equal(0.25f, Actor<AmbientLightObject>("ambient").ambient.intensity);
+            Assert.Equal(0.25f, GameFixture.Actor<AmbientLightObject>("ambient").ambient.intensity);
             SceneObject scene = null;
             MonsterObject monster = null;
             Assert.True(Engine.objects.FindKid<SceneObject>("dungeon", ref scene));
             Assert.False(scene.FindKid<MonsterObject>(0, ref monster));
 
             // the door leads to the next round, of the same size
-            GameSpriteObject key = Actor<GameSpriteObject>("key");
+            GameSpriteObject key = GameFixture.Actor<GameSpriteObject>("key");
             MovePlayerTo(key.center.x, key.center.y);
             game.Frames(1);
-            DoorObject door = Actor<DoorObject>("door");
+            DoorObject door = GameFixture.Actor<DoorObject>("door");
             MovePlayerTo(door.center.x, door.center.y);
             for (int i = 0; i < 200 && pr.practice_round == 1; i++)
                 game.Frames(1);
@@ -145,7 +136,7 @@ namespace InstantDungeon.Tests
             string conf = Game.usrdir + "/video.conf";
             File.Delete(conf);
             OpenOptionsItem(2, "video_active");
-            VideoMenuObject menu = Actor<VideoMenuObject>("video_menu");
+            VideoMenuObject menu = GameFixture.Actor<VideoMenuObject>("video_menu");
             TextObject size = null;
             Assert.True(menu.FindKid<TextObject>("resolution_val", ref size));
 
@@ -193,10 +184,10 @@ namespace InstantDungeon.Tests
 
             // a medium practice maze is wider than the view; the player at its left edge
             StartPractice(2, 1, 0);
-            DungeonMapObject map = Actor<DungeonMapObject>("map");
+            DungeonMapObject map = GameFixture.Actor<DungeonMapObject>("map");
             VelocityObject camera = null;
-            Assert.True(Actor<OrthoCameraObject>("camera_main").FindKid<VelocityObject>(0, ref camera));
-            float y = Actor<PlayerObject>("player").center.y;
+            Assert.True(GameFixture.Actor<OrthoCameraObject>("camera_main").FindKid<VelocityObject>(0, ref camera));
+            float y = GameFixture.Actor<PlayerObject>("player").center.y;
             MovePlayerTo(map.bounding_box.left + 8, y);
             // the pad lets the view go 2 * 16 past the map's edge
             Assert.Equal(map.bounding_box.left + 120 - 32, camera.trans.val.x);

@@ -22,28 +22,6 @@ namespace InstantDungeon.Tests
             this.game = game;
         }
 
-        /// <summary>
-        /// An arcade game from the title (no saved game, so item 0 is PLAY).
-        /// </summary>
-        PlayerRecord NewGame()
-        {
-            Game.save_data.continue_data.valid = false;
-            game.Title();
-            game.Key(SceptreeKeyCode.Return);
-            Assert.True(game.FramesUntil("select_active", 5));
-            game.Key(SceptreeKeyCode.Return);
-            WaitForState(GameState.PlayingGame);
-            game.Frames(2);
-            return Game.GetPlayerRecord(0);
-        }
-
-        void WaitForState(GameState state)
-        {
-            for (int i = 0; i < 1000 && Game.state != state; i++)
-                game.Frames(1);
-            Assert.Equal(state, Game.state);
-        }
-
         void WaitWhilePaused()
         {
             for (int i = 0; i < 10 && Engine.triggers.CheckTrigger("paused"); i++)
@@ -61,7 +39,7 @@ namespace InstantDungeon.Tests
         [Fact]
         public void PauseStopsTheDefaultClockAndResumeRestartsIt()
         {
-            NewGame();
+            game.NewGame(0);
             game.Key(SceptreeKeyCode.Escape);
             Assert.True(Engine.triggers.CheckTrigger("paused"));
             SimpleTextMenuLayoutObject menu = null;
@@ -87,13 +65,13 @@ namespace InstantDungeon.Tests
         [Fact]
         public void QuitFromPauseGoesBackToTheTitle()
         {
-            NewGame();
+            game.NewGame(0);
             // level 2: the run is saved
             Game.NextLevel();
             game.Key(SceptreeKeyCode.Escape);
             game.Key(SceptreeKeyCode.Down);
             game.Key(SceptreeKeyCode.Return);
-            WaitForState(GameState.TitleScreen);
+            game.WaitForState(GameState.TitleScreen);
             SceneObject scene = null;
             Assert.True(Engine.objects.FindKid<SceneObject>("title", ref scene, 0));
             Assert.False(Engine.objects.FindKid<SceneObject>("dungeon", ref scene, 0));
@@ -108,7 +86,7 @@ namespace InstantDungeon.Tests
         [Fact]
         public void ContinueRestoresTheRunSavedInSaveDat()
         {
-            PlayerRecord pr = NewGame();
+            PlayerRecord pr = game.NewGame(0);
             pr.score = 1234;
             pr.lives = 2;
             pr.current_powerup = PowerUpType.Knife;
@@ -125,7 +103,7 @@ namespace InstantDungeon.Tests
             Assert.True(Scene.FindSceneActor<TopMenuObject>("top_menu", ref menu));
             Assert.Equal(3, menu.item_count);
             game.Key(SceptreeKeyCode.Return);
-            WaitForState(GameState.PlayingGame);
+            game.WaitForState(GameState.PlayingGame);
 
             pr = Game.GetPlayerRecord(0);
             Assert.Equal(PlayMode.ActionRecipe, pr.play_mode);

@@ -21,95 +21,48 @@ namespace InstantDungeon.Tests
             this.game = game;
         }
 
-        /// <summary>
-        /// PLAY on the title, then the mode that many steps right of arcade, then action.
-        /// </summary>
-        void ChooseMode(int steps)
-        {
-            Game.save_data.continue_data.valid = false;
-            game.Title();
-            game.Key(SceptreeKeyCode.Return);
-            Assert.True(game.FramesUntil("select_active", 5));
-            for (int i = 0; i < steps; i++)
-                game.Key(SceptreeKeyCode.Right);
-            game.Key(SceptreeKeyCode.Return);
-        }
-
-        PlayerRecord NewGame(int steps)
-        {
-            ChooseMode(steps);
-            for (int i = 0; i < 200 && Game.state == GameState.TitleScreen; i++)
-                game.Frames(1);
-            Assert.Equal(GameState.PlayingGame, Game.state);
-            game.Frames(2);
-            return Game.GetPlayerRecord(0);
-        }
-
-        static T Actor<T>(string name) where T : GameObject
-        {
-            T actor = null;
-            Assert.True(Scene.FindSceneActor<T>(name, ref actor), name);
-            return actor;
-        }
-
-        void MovePlayerOnto(GameSpriteObject target)
-        {
-            PlayerObject player = Actor<PlayerObject>("player");
-            player.mat.Trans(target.center.x, target.center.y, 20);
-            game.Frames(1);
-        }
-
         [Fact]
         public void EachModeStartsAtItsLevelWithItsLives()
         {
-            PlayerRecord pr = NewGame(0);
+            PlayerRecord pr = game.NewGame(0);
             Assert.Equal(PlayMode.ActionRecipe, pr.play_mode);
             Assert.Equal(1, pr.current_level);
             Assert.Equal(1, pr.lives);
-            Assert.Equal(1f, Actor<AmbientLightObject>("ambient").ambient.intensity);
+            Assert.Equal(1f, GameFixture.Actor<AmbientLightObject>("ambient").ambient.intensity);
 
-            pr = NewGame(2);
+            pr = game.NewGame(2);
             Assert.Equal(PlayMode.BossBlend, pr.play_mode);
             Assert.Equal(5, pr.current_level);
             Assert.Equal(LevelType.Dragon, pr.level_type);
 
-            pr = NewGame(3);
+            pr = game.NewGame(3);
             Assert.Equal(PlayMode.DarkRoast, pr.play_mode);
             Assert.Equal(Game.conf.darkroast_start_level + 1, pr.current_level);
-            Assert.Equal(0f, Actor<AmbientLightObject>("ambient").ambient.intensity);
+            Assert.Equal(0f, GameFixture.Actor<AmbientLightObject>("ambient").ambient.intensity);
 
-            pr = NewGame(4);
+            pr = game.NewGame(4);
             Assert.Equal(PlayMode.SoulSuccor, pr.play_mode);
             Assert.Equal(Game.conf.soulsuccor_start_level + 1, pr.current_level);
 
-            pr = NewGame(6);
+            pr = game.NewGame(6);
             Assert.Equal(PlayMode.WeakSauce, pr.play_mode);
             Assert.Equal(1, pr.current_level);
             Assert.Equal(3, pr.lives);
-
-            // practice opens the practice menu, whose start sets practice
-            ChooseMode(5);
-            Assert.True(game.FramesUntil("practice_on", 5));
-            Engine.triggers.SetTrigger("practice");
-            Assert.True(game.FramesUntil("new_level", 200));
-            pr = Game.GetPlayerRecord(0);
-            Assert.Equal(PlayMode.Practice, pr.play_mode);
-            Assert.Equal(1, pr.practice_round);
         }
 
         [Fact]
         public void TheKeyOpensTheDoorToTheNextLevel()
         {
-            PlayerRecord pr = NewGame(0);
-            DoorObject door = Actor<DoorObject>("door");
+            PlayerRecord pr = game.NewGame(0);
+            DoorObject door = GameFixture.Actor<DoorObject>("door");
             Assert.False(door.open);
 
-            MovePlayerOnto(Actor<GameSpriteObject>("key"));
+            game.MovePlayerOnto(GameFixture.Actor<GameSpriteObject>("key"));
             Assert.Equal(1, pr.keys);
             game.Frames(1);
             Assert.True(door.open);
 
-            MovePlayerOnto(door);
+            game.MovePlayerOnto(door);
             Assert.True(Game.switch_level);
             for (int i = 0; i < 200 && pr.current_level == 1; i++)
                 game.Frames(1);
@@ -122,10 +75,10 @@ namespace InstantDungeon.Tests
         [Fact]
         public void AMonstersTouchEndsArcadeAndCostsALifeInWeakSauce()
         {
-            PlayerRecord pr = NewGame(0);
+            PlayerRecord pr = game.NewGame(0);
             Engine.triggers.SetTrigger("new_skeleton");
             game.Frames(1);
-            MovePlayerOnto(Actor<WandererObject>("skeleton"));
+            game.MovePlayerOnto(GameFixture.Actor<WandererObject>("skeleton"));
             Assert.Equal(0, pr.lives);
             Assert.Equal(GameState.GameOver, Game.state);
             Assert.True(game.FramesUntil("gameover", 2));
@@ -135,10 +88,10 @@ namespace InstantDungeon.Tests
             Assert.Equal(GameState.PlayingGame, Game.state);
             Assert.Equal(1, pr.lives);
 
-            pr = NewGame(6);
+            pr = game.NewGame(6);
             Engine.triggers.SetTrigger("new_skeleton");
             game.Frames(1);
-            MovePlayerOnto(Actor<WandererObject>("skeleton"));
+            game.MovePlayerOnto(GameFixture.Actor<WandererObject>("skeleton"));
             Assert.Equal(2, pr.lives);
             Assert.Equal(GameState.PlayingGame, Game.state);
             Assert.Equal(PlayerState.Dying, pr.state);
