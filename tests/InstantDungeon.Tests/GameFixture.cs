@@ -100,11 +100,18 @@ namespace InstantDungeon.Tests
         /// </summary>
         public void Key(SceptreeKeyCode key)
         {
+            KeyEvent(key, true);
+            KeyEvent(key, false);
+        }
+
+        /// <summary>
+        /// A key pressed (and held) or released, then one frame.
+        /// </summary>
+        public void KeyEvent(SceptreeKeyCode key, bool press)
+        {
             Digital digital = Engine.input.hw_input.keyboard.keys[(int)key];
             MethodInfo log_event = typeof(InputSystem).GetMethod("LogEvent", BindingFlags.NonPublic | BindingFlags.Instance);
-            log_event.Invoke(Engine.input, new object[] { digital, InputEventType.Press });
-            Frames(1);
-            log_event.Invoke(Engine.input, new object[] { digital, InputEventType.Release });
+            log_event.Invoke(Engine.input, new object[] { digital, press ? InputEventType.Press : InputEventType.Release });
             Frames(1);
         }
 

@@ -1,4 +1,3 @@
-using System.Reflection;
 using aldeTor;
 using aldeTor.Assets;
 using aldeTor.GameObjects;
@@ -24,39 +23,13 @@ namespace InstantDungeon.Tests
         }
 
         /// <summary>
-        /// A new game in the mode that many steps right of arcade on the game select menu.
-        /// </summary>
-        PlayerRecord NewGame(int steps)
-        {
-            Game.save_data.continue_data.valid = false;
-            game.Title();
-            game.Key(SceptreeKeyCode.Return);
-            Assert.True(game.FramesUntil("select_active", 5));
-            for (int i = 0; i < steps; i++)
-                game.Key(SceptreeKeyCode.Right);
-            game.Key(SceptreeKeyCode.Return);
-            for (int i = 0; i < 200 && Game.state == GameState.TitleScreen; i++)
-                game.Frames(1);
-            Assert.Equal(GameState.PlayingGame, Game.state);
-            game.Frames(2);
-            return Game.GetPlayerRecord(0);
-        }
-
-        static T Actor<T>(string name) where T : GameObject
-        {
-            T actor = null;
-            Assert.True(Scene.FindSceneActor<T>(name, ref actor), name);
-            return actor;
-        }
-
-        /// <summary>
         /// Spawns the actor by its trigger and returns it once it is placed.
         /// </summary>
         T Spawn<T>(string trigger, string name) where T : GameSpriteObject
         {
             Engine.triggers.SetTrigger(trigger);
             game.Frames(2);
-            return Actor<T>(name);
+            return GameFixture.Actor<T>(name);
         }
 
         void FramesFor(int ms)
@@ -66,31 +39,13 @@ namespace InstantDungeon.Tests
                 game.Frames(1);
         }
 
-        void MovePlayerOnto(GameSpriteObject target)
-        {
-            PlayerObject player = Actor<PlayerObject>("player");
-            player.mat.Trans(target.center.x, target.center.y, 20);
-            game.Frames(1);
-        }
-
-        /// <summary>
-        /// The action key pressed (and held) or released, as the SDL key handlers queue it.
-        /// </summary>
-        void Action(bool press)
-        {
-            Digital digital = Engine.input.hw_input.keyboard.keys[(int)SceptreeKeyCode.Space];
-            MethodInfo log_event = typeof(InputSystem).GetMethod("LogEvent", BindingFlags.NonPublic | BindingFlags.Instance);
-            log_event.Invoke(Engine.input, new object[] { digital, press ? InputEventType.Press : InputEventType.Release });
-            game.Frames(1);
-        }
-
         /// <summary>
         /// Puts the player on the centre of map cell (x, y), facing dir.
         /// </summary>
         PlayerObject PlacePlayer(int x, int y, MoveDir dir)
         {
-            DungeonMapObject map = Actor<DungeonMapObject>("map");
-            PlayerObject player = Actor<PlayerObject>("player");
+            DungeonMapObject map = GameFixture.Actor<DungeonMapObject>("map");
+            PlayerObject player = GameFixture.Actor<PlayerObject>("player");
             player.mat.Trans((x + 0.5f) * map.spritesheet_asset.sprite_width, (y + 0.5f) * map.spritesheet_asset.sprite_height, 20);
             player.face_dir = dir;
             game.Frames(1);
@@ -109,7 +64,7 @@ namespace InstantDungeon.Tests
         /// </summary>
         static void FindCorridor(out int x, out int y)
         {
-            DungeonMapObject map = Actor<DungeonMapObject>("map");
+            DungeonMapObject map = GameFixture.Actor<DungeonMapObject>("map");
             for (y = 1; y < map.tilemap_asset.map.height - 1; y++)
                 for (x = 2; x < map.tilemap_asset.map.width - 2; x++)
                     if (Open(map, x - 1, y) && Open(map, x, y) && Open(map, x + 1, y))
@@ -120,44 +75,44 @@ namespace InstantDungeon.Tests
         [Fact]
         public void EachPowerUpIsPickedUpShownAndUsed()
         {
-            PlayerRecord pr = NewGame(6);
-            UiPowerUpObject icon = Actor<UiPowerUpObject>("ui_powerup");
+            PlayerRecord pr = game.NewGame(6);
+            UiPowerUpObject icon = GameFixture.Actor<UiPowerUpObject>("ui_powerup");
             int x, y;
             FindCorridor(out x, out y);
             foreach (PowerUpType type in new[] { PowerUpType.Knife, PowerUpType.Fireball, PowerUpType.Lightning, PowerUpType.Torch, PowerUpType.Sheild, PowerUpType.Teleport })
             {
                 Assert.True(icon.hide);
-                MovePlayerOnto(Spawn<PowerUpObject>("new_" + type.ToString().ToLower(), "powerup_" + type.ToString().ToLower()));
+                game.MovePlayerOnto(Spawn<PowerUpObject>("new_" + type.ToString().ToLower(), "powerup_" + type.ToString().ToLower()));
                 Assert.Equal(type, pr.current_powerup);
                 game.Frames(1);
                 Assert.False(icon.hide);
                 PlayerObject player = PlacePlayer(x, y, MoveDir.Right);
-                Action(true);
-                Action(false);
+                game.KeyEvent(SceptreeKeyCode.Space, true);
+                game.KeyEvent(SceptreeKeyCode.Space, false);
                 switch (type)
                 {
                     case PowerUpType.Knife:
-                        Assert.Equal(MoveDir.Right, Actor<ProjectileObject>("knife_right").dir);
+                        Assert.Equal(MoveDir.Right, GameFixture.Actor<ProjectileObject>("knife_right").dir);
                         break;
                     case PowerUpType.Fireball:
                         // a pair, both ways along the way the player faces
-                        Actor<ProjectileObject>("fireball_right");
-                        Actor<ProjectileObject>("fireball_left");
+                        GameFixture.Actor<ProjectileObject>("fireball_right");
+                        GameFixture.Actor<ProjectileObject>("fireball_left");
                         break;
                     case PowerUpType.Lightning:
                         game.Frames(2);
-                        Assert.True(Actor<LightningObject>("lightning").player_spawned);
+                        Assert.True(GameFixture.Actor<LightningObject>("lightning").player_spawned);
                         break;
                     case PowerUpType.Torch:
                         game.Frames(2);
-                        Actor<SpriteObject>("lit_torch");
-                        Actor<TorchPointLightObject>("torch_light");
+                        GameFixture.Actor<SpriteObject>("lit_torch");
+                        GameFixture.Actor<TorchPointLightObject>("torch_light");
                         break;
                     case PowerUpType.Sheild:
                         // held up while the action is held; kept until it takes a hit
-                        Action(true);
+                        game.KeyEvent(SceptreeKeyCode.Space, true);
                         Assert.Equal(PlayerState.Sheilding, pr.state);
-                        Action(false);
+                        game.KeyEvent(SceptreeKeyCode.Space, false);
                         Assert.Equal(PlayerState.Walking, pr.state);
                         Assert.Equal(PowerUpType.Sheild, pr.current_powerup);
                         pr.current_powerup = PowerUpType.None;
@@ -166,12 +121,12 @@ namespace InstantDungeon.Tests
                         // gone (no collisions) until the second press; he comes back where he went
                         Assert.True(player.hide);
                         Assert.False(player.colbox.active);
-                        Actor<SpriteObject>("teleport_cloud");
+                        GameFixture.Actor<SpriteObject>("teleport_cloud");
                         for (int i = 0; i < 100 && player.hide; i++)
                         {
                             player.mat.x += 0.1f;
-                            Action(true);
-                            Action(false);
+                            game.KeyEvent(SceptreeKeyCode.Space, true);
+                            game.KeyEvent(SceptreeKeyCode.Space, false);
                         }
                         Assert.False(player.hide);
                         Assert.True(player.colbox.active);
@@ -187,24 +142,24 @@ namespace InstantDungeon.Tests
         [Fact]
         public void AThrownKnifeKillsAWandererWhichDropsACoin()
         {
-            PlayerRecord pr = NewGame(0);
+            PlayerRecord pr = game.NewGame(0);
             int x, y;
             FindCorridor(out x, out y);
-            MovePlayerOnto(Spawn<PowerUpObject>("new_knife", "powerup_knife"));
+            game.MovePlayerOnto(Spawn<PowerUpObject>("new_knife", "powerup_knife"));
             WandererObject skeleton = Spawn<WandererObject>("new_skeleton", "skeleton");
-            DungeonMapObject map = Actor<DungeonMapObject>("map");
+            DungeonMapObject map = GameFixture.Actor<DungeonMapObject>("map");
             skeleton.speed = 0;
             skeleton.mat.Trans((x + 1.5f) * map.spritesheet_asset.sprite_width, (y + 0.5f) * map.spritesheet_asset.sprite_height, 20);
             PlacePlayer(x, y, MoveDir.Right);
-            Action(true);
-            Action(false);
+            game.KeyEvent(SceptreeKeyCode.Space, true);
+            game.KeyEvent(SceptreeKeyCode.Space, false);
             for (int i = 0; i < 60 && !skeleton.is_dead; i++)
                 game.Frames(1);
             Assert.True(skeleton.is_dead);
             Assert.False(skeleton.colbox.active);
             // the coin lies where it died
             int score = pr.score;
-            MovePlayerOnto(skeleton);
+            game.MovePlayerOnto(skeleton);
             Assert.True(pr.score > score);
             Assert.Equal(1, pr.lives);
             Assert.Equal(GameState.PlayingGame, Game.state);
@@ -213,22 +168,22 @@ namespace InstantDungeon.Tests
         [Fact]
         public void AShieldAbsorbsOneHitAndBreaks()
         {
-            PlayerRecord pr = NewGame(6);
+            PlayerRecord pr = game.NewGame(6);
             WandererObject skeleton = Spawn<WandererObject>("new_skeleton", "skeleton");
             skeleton.speed = 0;
-            MovePlayerOnto(Spawn<PowerUpObject>("new_sheild", "powerup_sheild"));
-            Action(true);
+            game.MovePlayerOnto(Spawn<PowerUpObject>("new_sheild", "powerup_sheild"));
+            game.KeyEvent(SceptreeKeyCode.Space, true);
             Assert.Equal(PlayerState.Sheilding, pr.state);
-            MovePlayerOnto(skeleton);
+            game.MovePlayerOnto(skeleton);
             Assert.Equal(3, pr.lives);
             Assert.Equal(PowerUpType.None, pr.current_powerup);
             Assert.Equal(PlayerState.Walking, pr.state);
-            Actor<SpriteObject>("broken_sheild");
-            Action(false);
+            GameFixture.Actor<SpriteObject>("broken_sheild");
+            game.KeyEvent(SceptreeKeyCode.Space, false);
             // the next touch costs a life
             PlacePlayer(pr.entry_map_pos.x, pr.entry_map_pos.y, MoveDir.Up);
             game.Frames(1);
-            MovePlayerOnto(skeleton);
+            game.MovePlayerOnto(skeleton);
             Assert.Equal(2, pr.lives);
         }
 
@@ -239,14 +194,14 @@ namespace InstantDungeon.Tests
         [Fact]
         public void BossBlendPlaysTheBossesInTurn()
         {
-            PlayerRecord pr = NewGame(2);
+            PlayerRecord pr = game.NewGame(2);
             string[] bosses = { "dragon", "snake", "wizard" };
             System.Diagnostics.Stopwatch watch;
             for (int b = 0; b < 3; b++)
             {
                 Assert.Equal(5 * (b + 1), pr.current_level);
                 Assert.Equal((LevelType)(b + 1), pr.level_type);
-                MonsterObject boss = Actor<MonsterObject>(bosses[b]);
+                MonsterObject boss = GameFixture.Actor<MonsterObject>(bosses[b]);
                 WandererObject wanderer = null;
                 Assert.False(Scene.FindSceneActor<WandererObject>("skeleton", ref wanderer));
                 switch (b)
@@ -274,9 +229,9 @@ namespace InstantDungeon.Tests
                         Assert.False(bolt.player_spawned);
                         break;
                 }
-                MovePlayerOnto(Actor<GameSpriteObject>("key"));
+                game.MovePlayerOnto(GameFixture.Actor<GameSpriteObject>("key"));
                 game.Frames(1);
-                MovePlayerOnto(Actor<DoorObject>("door"));
+                game.MovePlayerOnto(GameFixture.Actor<DoorObject>("door"));
                 Assert.True(Game.switch_level);
                 for (int i = 0; i < 200 && pr.current_level == 5 * (b + 1); i++)
                     game.Frames(1);
