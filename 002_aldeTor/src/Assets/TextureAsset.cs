@@ -93,10 +93,8 @@ namespace aldeTor.Assets {
         private static void GetPixelFormat(PixelInternalFormat format, out PixelFormat pixel_format, out PixelType pixel_type) {
             pixel_type = PixelType.UnsignedByte;
             switch (format) {
-                case PixelInternalFormat.DepthComponent:
                 case PixelInternalFormat.DepthComponent16:
                 case PixelInternalFormat.DepthComponent24:
-                case PixelInternalFormat.DepthComponent32:
                     pixel_format = PixelFormat.DepthComponent;
                     pixel_type = PixelType.Float;
                     break;
@@ -127,9 +125,6 @@ namespace aldeTor.Assets {
                 case PixelInternalFormat.Rgba16f:
                     pixel_format = PixelFormat.Rgba;
                     pixel_type = PixelType.Float;
-                    break;
-                case PixelInternalFormat.Luminance:
-                    pixel_format = PixelFormat.Luminance;
                     break;
                 default:
                     pixel_format = PixelFormat.Rgba;
