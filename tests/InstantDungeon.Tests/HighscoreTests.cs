@@ -113,6 +113,13 @@ namespace InstantDungeon.Tests
             game.Key(SceptreeKeyCode.Escape);
             Assert.True(game.FramesUntil("options_on", 5));
             Assert.False(Engine.triggers.CheckTrigger("scores_view_on"));
+
+            // a network viewer on a mode with no table sets up without a rank to show
+            pr.hscore_view_mode = PlayMode.Practice;
+            HighscoreTableViewerObject network_viewer = new HighscoreTableViewerObject();
+            network_viewer.network_scores = true;
+            network_viewer.ChangeTable();
+            pr.hscore_view_mode = PlayMode.WeakSauce;
         }
     }
 }

@@ -2,6 +2,7 @@ using aldeTor;
 using aldeTor.GameObjects;
 using aldeTor.Input;
 using aldeTor.Scenes;
+using aldeTor.Scripting;
 using GamePlay;
 using Xunit;
 
@@ -70,6 +71,34 @@ namespace InstantDungeon.Tests
             Assert.Equal(0, pr.keys);
             // the new level starts where the player left, facing the same way
             Assert.Equal(door.face_dir, pr.entry_dir);
+        }
+
+        [Fact]
+        public void TheCameraWaitsForThePlayerThenKeepsItsTopOnTheMap()
+        {
+            // the title has a map and no player; the dungeon has both
+            game.Title();
+            OrthoCameraObject camera = new OrthoCameraObject();
+            camera.top = 16;
+            camera.bottom = -16;
+            VelocityObject velobj = null;
+            camera.CreateKid<VelocityObject>(ref velobj);
+            CameraScriptEngine engine = new CameraScriptEngine();
+            engine.parent_object = camera;
+            ScriptInstructionState state = new ScriptInstructionState();
+            uint time = 16;
+            string[] args = { "lock_top" };
+            for (state.loops = 0; state.loops < 2; state.loops++)
+                Assert.Equal(eScriptReturnCode.SUCCESS, engine.follow_player(state, ref time, args));
+
+            game.NewGame(0);
+            TileMapObject map = GameFixture.Actor<TileMapObject>("map");
+            PlayerObject player = GameFixture.Actor<PlayerObject>("player");
+            player.mat.Trans(player.center.x, map.bounding_box.top - 8, 20);
+            game.Frames(1);
+            velobj.trans.val.y = map.bounding_box.top;
+            engine.follow_player(state, ref time, args);
+            Assert.Equal(map.bounding_box.top - camera.top, velobj.trans.val.y);
         }
 
         [Fact]

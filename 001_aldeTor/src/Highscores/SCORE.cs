@@ -264,9 +264,9 @@ namespace Highscores {
                 if (entries.GetLength(0) < 3)
                     continue;
 
-                entries[0].Trim();
-                entries[1].Trim();
-                entries[2].Trim();
+                entries[0] = entries[0].Trim();
+                entries[1] = entries[1].Trim();
+                entries[2] = entries[2].Trim();
 
                 this.AddScore(entries[0], Convert.ToInt32(entries[1]), Convert.ToBoolean(entries[2]));
             }

@@ -424,7 +424,7 @@ namespace aldeTor.GameObjects
 			player_rank = pr.last_rank;
 
 			int net_rank;
-			if (this.network_scores == true)
+			if (this.network_scores == true && ht != null)
 			{
 				int score;
 				// On the network table the player is found by network id, not by the last local

@@ -176,7 +176,7 @@ namespace aldeTor.GameObjects
 					{
 						map.GetTileProps(x1, y1, out prop);
 						if (prop.block_motion)
-							return false;
+							can_build_a_wall = false;
 					}
 				}
 			}
@@ -259,7 +259,7 @@ namespace aldeTor.GameObjects
 				mat.y -= err;
 				mat.y -= colbox.base_rect.bottom;
 			}
-			return true;
+			return can_build_a_wall;
 		}
 
 		bool MoveUp(float dist)

@@ -25,8 +25,9 @@ namespace aldeTor.Scripting
 				return eScriptReturnCode.SUCCESS;
 			}
 
-			// Lookups run only on the first loop; player and velobj are reused on later loops.
-			if (instruction_state.loops == 0)
+			// Lookups run on the first loop, and again until the map and the player are found;
+			// player and velobj are then reused on later loops.
+			if (instruction_state.loops == 0 || map == null || player == null)
 			{
 				ir = Engine.input.game_input.player_input[0];
 				camera = (OrthoCameraObject)parent_object;
