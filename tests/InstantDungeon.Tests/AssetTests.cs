@@ -1,6 +1,10 @@
+using System.Collections.Generic;
+using System.IO;
 using aldeTor;
 using aldeTor.Assets;
 using aldeTor.GameObjects;
+using aldeTor.Helpers;
+using aldeTor.Scripting;
 using Xunit;
 
 namespace InstantDungeon.Tests
@@ -74,6 +78,60 @@ namespace InstantDungeon.Tests
             Assert.True(bank.Find<ScriptAsset>("outro", ref script));
 
             Assert.False(bank.LoadAssetBank("no_such_bank"));
+        }
+
+        [Fact]
+        public void ASavedSceneAndScriptLoadBackWithTheirScriptsAndTriggers()
+        {
+            string dir = Path.GetDirectoryName(TestData.LoadBank()) + "/saved";
+            SceneAsset level = null;
+            Assert.True(Engine.assets.Find("level1", ref level));
+            Assert.True(level.scene.Save(dir, "copy"));
+            Script door = new Script();
+            Assert.True(door.Load(dir + "/copy/scripts/door.txt"));
+            Assert.Equal("trigger_set", door.instructions[0].method);
+
+            ScriptAsset intro = null;
+            Assert.True(Engine.assets.Find("intro", ref intro));
+            Assert.True(intro.script.Save(dir + "/intro.txt"));
+            Script again = new Script();
+            Assert.True(again.Load(dir + "/intro.txt"));
+            Assert.Equal(intro.script.instructions.Count, again.instructions.Count);
+            Assert.Single(again.trigger_events);
+            Assert.Equal("intro_ping", again.trigger_events[0].trigger_name);
+        }
+
+        public struct Span
+        {
+            public int from, to;
+        }
+
+        public class Fields
+        {
+            public Span span;
+            public Dictionary<string, int> counts = new Dictionary<string, int>();
+            public List<int> order = new List<int> { 4, 7 };
+            public int[] none;
+            public Fields child;
+        }
+
+        [Fact]
+        public void FieldPathsReachStructsAndSetKeysAgainAndEveryFieldIsWritten()
+        {
+            Fields fields = new Fields();
+            Assert.True(ObjHelpers.SetFieldByString(fields, "span.to", "3"));
+            Assert.Equal(3, fields.span.to);
+            // an animation channel sets its cached field every frame
+            ObjFieldSummary count = new ObjFieldSummary(fields, "counts[a]");
+            Assert.True(count.SetValue("1"));
+            Assert.True(count.IncrementValue(1));
+            Assert.Equal(2, fields.counts["a"]);
+
+            Dictionary<string, string> written = null;
+            Assert.True(ObjHelpers.ObjFieldsToKeyValuePairs(fields, ref written, null, null));
+            Assert.Equal("3", written["span.to"]);
+            Assert.Equal("2", written["counts[a]"]);
+            Assert.Equal("7", written["order[1]"]);
         }
 
         [Fact]

@@ -1,14 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 using aldeTor;
 using aldeTor.Assets;
 using aldeTor.GameObjects;
 using aldeTor.Input;
 using aldeTor.Mathematics;
+using aldeTor.Render;
 using aldeTor.TileMaps;
+using OpenTK.Graphics.OpenGL;
 using Xunit;
 
 namespace InstantDungeon.Tests
@@ -23,6 +27,7 @@ namespace InstantDungeon.Tests
 
         [DllImport("libSDL2-2.0.so.0")] static extern int SDL_PushEvent(byte[] sdl_event);
         [DllImport("libSDL2_mixer-2.0.so.0")] static extern int Mix_Playing(int channel);
+        [DllImport("libSDL2_mixer-2.0.so.0")] static extern int Mix_Volume(int channel, int volume);
 
         public EngineGameTests(GameFixture game)
         {
@@ -68,6 +73,25 @@ namespace InstantDungeon.Tests
             Engine.sound.SoundStop(id);
             Assert.Equal(0, Mix_Playing(-1));
             Assert.Equal(0u, Engine.sound.SoundPlay(0x80000000, "no_such_sound", 0, 100f));
+
+            // the master volume scales what is played
+            Engine.sound.SetMasterVolume(50);
+            id = Engine.sound.SoundPlay(0x1, "music_base1", 0, 100f, 0f, true);
+            Engine.sound.SetMasterVolume(100);
+            int channel = 0;
+            while (Mix_Playing(channel) == 0)
+                channel++;
+            Assert.Equal(50, Mix_Volume(channel, -1));
+            Engine.sound.SoundStop(id);
+
+            // with both channels busy, the lower priority gives way, though it is the newer sound
+            uint high = Engine.sound.SoundPlay(0x2, "music_base1", 5, 100f, 0f, true);
+            uint low = Engine.sound.SoundPlay(0x1, "music_base1", 1, 100f, 0f, true);
+            Assert.NotEqual(0u, Engine.sound.SoundPlay(0x3, "music_base1", 5, 100f, 0f, true));
+            Engine.sound.SoundStop(low);
+            Assert.Equal(2, Mix_Playing(-1));
+            Engine.sound.SoundStop(high);
+            Engine.sound.SoundStopByChannelMask(uint.MaxValue);
         }
 
         [Fact]
@@ -133,6 +157,110 @@ namespace InstantDungeon.Tests
                 Assert.True(empty.R + empty.G + empty.B < 30);
             }
             Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void ATileMapSpansItsTilesOnceBothAssetsAreFoundAndItsFarEdgeIsOutside()
+        {
+            // the sheet is found on the first loop, the map only on the next
+            TileMapObject obj = new TileMapObject();
+            obj.spritesheet = "tiles";
+            obj.tilemap = "late_map";
+            obj.Loop(0);
+            TileMapAsset asset = new TileMapAsset();
+            asset.name = "late_map";
+            asset.map = new TileMap(3, 2, eEdgeMode.TileZero);
+            Engine.assets.Add(asset);
+            obj.Loop(0);
+            float width = 3 * obj.spritesheet_asset.sprite_width, height = 2 * obj.spritesheet_asset.sprite_height;
+            Assert.Equal(width, obj.bounding_box.right);
+            Assert.Equal(height, obj.bounding_box.top);
+
+            RenderListNode node = new RenderListNode();
+            node.Setup(obj);
+            int x, y;
+            Assert.True(node.GetMapCoords(new Vec3(width - 1, height - 1, 0), out x, out y));
+            Assert.False(node.GetMapCoords(new Vec3(width, height, 0), out x, out y));
+            Assert.Equal(2, x);
+            Assert.Equal(1, y);
+        }
+
+        [Fact]
+        public void AStickHeldRightMovesRightForItsTimeAndButtonsReachEveryControl()
+        {
+            Analog stick = new Analog();
+            stick.SetDeadZone(0f);
+            stick.SetInputRange(0f, 0.5f, 1f);
+            stick.SetOutputRange(0f, 1f);
+            stick.Loop(0.5f, 16);
+            stick.Loop(1f, 16);
+            Assert.Equal(0.5f, stick.delta);
+
+            // as Game maps the stick: right while the axis is over 0.65
+            PlayerInputRecord player = new PlayerInputRecord();
+            InputMap right = new InputMap(stick, player.right, InputMapModeEnum.Range, 0.65f, 1.0f);
+            for (int i = 0; i < 3; i++)
+                right.Loop(16);
+            Assert.Equal(48u, player.right.held);
+
+            Digital key = new Digital();
+            key.Press();
+            new InputMap(key, player.shoot).Loop(16);
+            Assert.Equal(1u, player.shoot.pressed);
+        }
+
+        static void OnRenderThread(LoadingProgressCB work)
+        {
+            uint id;
+            Assert.True(Engine.render.render_thread_command_queue.AddCommand(out id, true, true, work, 0f, 0));
+        }
+
+        [Fact]
+        public void TheRenderThreadTakesEveryCommandBlendsAsAskedAndUploadsNewQuads()
+        {
+            // two threads queue at once; each command runs once
+            int ran = 0;
+            LoadingProgressCB count = (progress, ticks) => ran++;
+            Action queue = () => {
+                uint id;
+                for (int i = 0; i < 5000; i++)
+                    Engine.render.render_thread_command_queue.AddCommand(out id, true, false, count, 0f, 0);
+            };
+            Assert.True(Task.WaitAll(new[] { Task.Run(queue), Task.Run(queue) }, 20000), "the queue stalled");
+            OnRenderThread((progress, ticks) => { });
+            Assert.Equal(10000, ran);
+
+            Dictionary<BlendMode, int[]> blend = new Dictionary<BlendMode, int[]>();
+            int[] sizes = new int[2];
+            OnRenderThread((progress, ticks) => {
+                foreach (BlendMode mode in new[] { BlendMode.Additive, BlendMode.Max, BlendMode.PremultipliedAlpha })
+                {
+                    Engine.render.SetBlendMode(mode);
+                    int[] state = new int[3];
+                    GL.GetInteger(GetPName.BlendEquationRgb, out state[0]);
+                    GL.GetInteger(GetPName.BlendSrcRgb, out state[1]);
+                    GL.GetInteger(GetPName.BlendDstRgb, out state[2]);
+                    blend[mode] = state;
+                }
+                Engine.render.SetBlendMode(BlendMode.None);
+
+                // a quad added after a draw that kept the batch is uploaded with it
+                QuadBatch batch = new QuadBatch();
+                batch.InitForSprites(4);
+                batch.AddQuad(0, 0, 0, 1, 1, 0, 0, 1, 1);
+                batch.Draw();
+                GL.GetBufferParameter(BufferTarget.ArrayBuffer, BufferParameterName.BufferSize, out sizes[0]);
+                batch.AddQuad(1, 0, 0, 1, 1, 0, 0, 1, 1);
+                batch.Draw();
+                GL.GetBufferParameter(BufferTarget.ArrayBuffer, BufferParameterName.BufferSize, out sizes[1]);
+                batch.Dispose();
+                GL.BindVertexArray(0);
+            });
+            Assert.Equal((int)BlendEquationMode.FuncAdd, blend[BlendMode.Additive][0]);
+            Assert.Equal((int)BlendEquationMode.Max, blend[BlendMode.Max][0]);
+            Assert.Equal((int)BlendingFactorSrc.One, blend[BlendMode.PremultipliedAlpha][1]);
+            Assert.Equal((int)BlendingFactorDest.OneMinusSrcAlpha, blend[BlendMode.PremultipliedAlpha][2]);
+            Assert.Equal(2 * sizes[0], sizes[1]);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System;
 using aldeTor;
 using aldeTor.GameObjects;
 using aldeTor.Input;
@@ -58,7 +59,12 @@ namespace InstantDungeon.Tests
             DoorObject door = GameFixture.Actor<DoorObject>("door");
             Assert.False(door.open);
 
+            // a one-shot callback that removes itself while the hit is resolved
+            uint once = 0;
+            int fired = 0;
+            once = Engine.collision.Add("player", "key", data => { fired++; Engine.collision.Remove(once); });
             game.MovePlayerOnto(GameFixture.Actor<GameSpriteObject>("key"));
+            Assert.Equal(1, fired);
             Assert.Equal(1, pr.keys);
             game.Frames(1);
             Assert.True(door.open);
@@ -74,31 +80,49 @@ namespace InstantDungeon.Tests
         }
 
         [Fact]
-        public void TheCameraWaitsForThePlayerThenKeepsItsTopOnTheMap()
+        public void TheCameraWaitsForThePlayerAndTheMapThenKeepsItsTopOnTheMap()
         {
-            // the title has a map and no player; the dungeon has both
-            game.Title();
             OrthoCameraObject camera = new OrthoCameraObject();
             camera.top = 16;
             camera.bottom = -16;
             VelocityObject velobj = null;
             camera.CreateKid<VelocityObject>(ref velobj);
-            CameraScriptEngine engine = new CameraScriptEngine();
-            engine.parent_object = camera;
-            ScriptInstructionState state = new ScriptInstructionState();
             uint time = 16;
             string[] args = { "lock_top" };
-            for (state.loops = 0; state.loops < 2; state.loops++)
-                Assert.Equal(eScriptReturnCode.SUCCESS, engine.follow_player(state, ref time, args));
+            ScriptInstructionState state = new ScriptInstructionState();
+            Func<CameraScriptEngine, eScriptReturnCode> loop = camera_engine => {
+                eScriptReturnCode code = camera_engine.follow_player(state, ref time, args);
+                state.loops++;
+                return code;
+            };
+
+            // the title has a map and no player
+            game.Title();
+            CameraScriptEngine player_late = new CameraScriptEngine();
+            player_late.parent_object = camera;
+            Assert.Equal(eScriptReturnCode.SUCCESS, loop(player_late));
+            Assert.Equal(eScriptReturnCode.SUCCESS, loop(player_late));
 
             game.NewGame(0);
             TileMapObject map = GameFixture.Actor<TileMapObject>("map");
             PlayerObject player = GameFixture.Actor<PlayerObject>("player");
             player.mat.Trans(player.center.x, map.bounding_box.top - 8, 20);
             game.Frames(1);
+            float locked = map.bounding_box.top - camera.top;
             velobj.trans.val.y = map.bounding_box.top;
-            engine.follow_player(state, ref time, args);
-            Assert.Equal(map.bounding_box.top - camera.top, velobj.trans.val.y);
+            loop(player_late);
+            Assert.Equal(locked, velobj.trans.val.y);
+
+            // the map is not ready on the first loop
+            state.loops = 0;
+            CameraScriptEngine map_late = new CameraScriptEngine();
+            map_late.parent_object = camera;
+            map.name = "map_not_ready";
+            loop(map_late);
+            map.name = "map";
+            velobj.trans.val.y = map.bounding_box.top;
+            loop(map_late);
+            Assert.Equal(locked, velobj.trans.val.y);
         }
 
         [Fact]

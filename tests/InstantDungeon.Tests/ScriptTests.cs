@@ -71,5 +71,49 @@ namespace InstantDungeon.Tests
             obj.Loop(1);
             Assert.False(Engine.triggers.CheckTrigger("s_never"));
         }
+
+        static ScriptObject Run(string name, string text, GameObject parent)
+        {
+            Script script = new Script();
+            Assert.True(script.Load(TestData.Write(Path.GetDirectoryName(TestData.LoadBank()) + "/loose/" + name + ".txt", text)));
+            ScriptObject obj = null;
+            parent.CreateKid<ScriptObject>(ref obj);
+            Assert.True(obj.SetScript(script));
+            return obj;
+        }
+
+        [Fact]
+        public void ALoopedWaitWaitsItsFullCountEachTime()
+        {
+            // the loop jumps back onto the sloop, which then waits its three frames again
+            ScriptObject obj = Run("Count", "do 2\nsloop 3\nloop\ntrigger_set c_done\n", new GameObject());
+            for (int i = 0; i < 6; i++)
+                obj.Loop(16);
+            Assert.False(Engine.triggers.CheckTrigger("c_done"));
+            obj.Loop(16);
+            Assert.True(Engine.triggers.CheckTrigger("c_done"));
+        }
+
+        [Fact]
+        public void HandlersTakeEachArgumentAsWritten()
+        {
+            GameObject parent = new GameObject();
+            VelocityObject velobj = null;
+            parent.CreateKid<VelocityObject>(ref velobj);
+            // a "!" waits for that trigger alone to be clear; a field or axis with no value is left
+            Engine.triggers.SetTrigger("w_a");
+            ScriptObject obj = Run("Args",
+                "trigger_wait !w_a, w_b\n" +
+                "set_field name, moved, hide\n" +
+                "vel set, trans, x, 5, y\n" +
+                "trigger_set w_done\n", parent);
+            obj.Loop(16);
+            Assert.False(Engine.triggers.CheckTrigger("w_done"));
+            Engine.triggers.SetTrigger("w_b");
+            obj.Loop(16);
+            Assert.True(Engine.triggers.CheckTrigger("w_done"));
+            Assert.Equal("moved", parent.name);
+            Assert.Equal(5f, velobj.trans.val.x);
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using aldeTor;
 using aldeTor.GameObjects;
+using aldeTor.Helpers;
 using aldeTor.Mathematics;
 using aldeTor.TileMaps;
 using aldeTor.Time;
@@ -90,6 +91,32 @@ namespace InstantDungeon.Tests
             rng.SetSeed(42);
             Assert.Equal(a, rng.Rand(0, 1000000));
             Assert.Equal(b, rng.Rand(0, 1000000));
+        }
+
+        [Fact]
+        public void RangesWrapToTheirEndsAndMazesStayInTheirRegion()
+        {
+            Assert.Equal(9, MathHelpers.StepThruRange(0, -1, 0, 9, true));
+            Assert.Equal(0, MathHelpers.StepThruRange(9, 1, 0, 9, true));
+            Assert.Equal(1f, new Vec2(1, 0).Cross(new Vec2(0, 1)));
+
+            // an even region leaves the tiles right of and below it alone
+            TileMap map = new TileMap(6, 6, eEdgeMode.TileZero);
+            for (int y = 0; y < 6; y++)
+                for (int x = 0; x < 6; x++)
+                    map.SetTile(x, y, 9);
+            MazeMaker maze = new MazeMaker();
+            maze.SetFloorAndWall(1, 2);
+            for (int seed = 1; seed <= 10; seed++)
+            {
+                maze.SetSeed(seed);
+                maze.MakeMaze1(map, 0, 0, 4, 4);
+                for (int i = 0; i < 6; i++)
+                {
+                    Assert.Equal(9, map.GetTile(4, i));
+                    Assert.Equal(9, map.GetTile(i, 4));
+                }
+            }
         }
 
         [Fact]

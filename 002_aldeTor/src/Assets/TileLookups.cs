@@ -107,7 +107,9 @@ namespace aldeTor.Assets {
                     if ((uint)t.border_mask < (uint)tile.border_mask)
                         remove.Add(t);
                     else {
+                        // the new tile is refused, so the smaller ones stay
                         can_add = true;
+                        remove.Clear();
                         break;
                     }
                 }
@@ -676,8 +678,8 @@ namespace aldeTor.Assets {
                 foreach (Tile t2 in tiles) {
                     if (animations.TryGetValue(t2.number, out anim) == true) {
                         anim_tile = anim.GetTile(time, x, y);
-                        GetTile(anim_tile, out t);
-                        list.Add(t.image);
+                        if (GetTile(anim_tile, out t))
+                            list.Add(t.image);
                     }
                     else
                         list.Add(t2.image);

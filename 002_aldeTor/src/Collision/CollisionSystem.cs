@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using aldeTor;
 using aldeTor.GameObjects;
 
@@ -137,13 +138,14 @@ namespace aldeTor.Collision
 
 		/// <summary>
 		/// Callbacks match on the exact order of the groups. A callback registered as (b, a) does
-		/// not fire for a hit reported as (a, b).
+		/// not fire for a hit reported as (a, b). The callbacks registered when the hit is resolved
+		/// run, so a callback may add or remove callbacks.
 		/// </summary>
 		void ResolveCollision(string group_a, GameObject parent_a, CollisionObject colobj_a, string group_b, GameObject parent_b, CollisionObject colobj_b)
 		{
 			CollisionData col_data = new CollisionData(parent_a, colobj_a, parent_b, colobj_b);
 
-			foreach (CollisionCallback c in callbacks)
+			foreach (CollisionCallback c in callbacks.ToArray())
 			{
 				if (c.group_a.Equals(group_a) && c.group_b.Equals(group_b)) c.callback(col_data);
 			}
@@ -226,14 +228,14 @@ namespace aldeTor.Collision
 
 		/// <summary>
 		/// A key equal to itself means a test within one group. Any other pair is tested in the
-		/// registered order. Callbacks that add or remove a callback on a new pair change
-		/// tests_requested during this enumeration, which throws.
+		/// registered order. The pairs requested when the loop starts are tested, so callbacks may
+		/// add or remove callbacks.
 		/// </summary>
 		public void Loop(uint time_delta)
 		{
-			foreach (KeyValuePair<string, Dictionary<string, int>> first_group in tests_requested)
+			foreach (KeyValuePair<string, Dictionary<string, int>> first_group in tests_requested.ToArray())
 			{
-				foreach (KeyValuePair<string, int> second_group in first_group.Value)
+				foreach (KeyValuePair<string, int> second_group in first_group.Value.ToArray())
 				{
 					if (first_group.Key.Equals(second_group.Key))
 					{

@@ -1090,7 +1090,7 @@ namespace aldeTor.GameObjects
         {
             base.Dispose();
             tilemap_asset = null;
-            tileproperties_sheet = null;
+            tileproperties_sheet_asset = null;
             spritesheet_asset = null;
         }
 
@@ -1126,7 +1126,9 @@ namespace aldeTor.GameObjects
         {
             if(tilemap_asset == null)
             {
-                Engine.assets.Find<Assets.TileMapAsset>(tilemap, ref tilemap_asset);
+                // A sheet found before the map did not build the box; the map builds it.
+                if (Engine.assets.Find<Assets.TileMapAsset>(tilemap, ref tilemap_asset) && spritesheet_asset != null)
+                    BuildBaseBoundingBox();
             }
 
             if(tileproperties_sheet_asset == null && !string.IsNullOrEmpty(tileproperties_sheet))
@@ -1239,7 +1241,7 @@ namespace aldeTor.GameObjects
                 x = 0;
                 res = false;
             }
-            else if(point.x > max_x)
+            else if(point.x >= max_x)
             {
                 x = tilemap_asset.map.width - 1;
                 res = false;
@@ -1247,7 +1249,7 @@ namespace aldeTor.GameObjects
             else
             {
                 // Truncation toward zero is a floor here because point.x >= min_x. A point exactly
-                // on max_x gives x == map width, one past the last tile.
+                // on max_x is past the last tile.
                 x = (int)((point.x - min_x) / spritesheet_asset.sprite_width);
             }
 
@@ -1256,7 +1258,7 @@ namespace aldeTor.GameObjects
                 y = 0;
                 res = false;
             }
-            else if(point.y > max_y)
+            else if(point.y >= max_y)
             {
                 y = tilemap_asset.map.height - 1;
                 res = false;

@@ -168,7 +168,7 @@ namespace aldeTor.GameObjects
             }
             // A "Layout" item adds no object of its own; its placement and subitems attach to this
             // object.
-            if (layout_item.ObjectType.Equals("Layout"))
+            if ("Layout".Equals(layout_item.ObjectType))
             {                
                 this.AddKids(null, this, layout_item.trans, layout_item.script);
                 success = this.CreateSubItems(this, layout_item);

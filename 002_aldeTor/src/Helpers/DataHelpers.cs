@@ -16,7 +16,9 @@ namespace aldeTor.Helpers
         /// </summary>
         private static void make_crc_table()
         {
-            crc_table = new UInt32[256];
+            // The table is filled before it is published, so another thread never reads it half
+            // built.
+            UInt32[] table = new UInt32[256];
             UInt32 c;
             int n, k;
             for (n = 0; n < 256; n++)
@@ -33,8 +35,9 @@ namespace aldeTor.Helpers
                         c = c >> 1;
                     }
                 }
-                crc_table[n] = c;
+                table[n] = c;
             }
+            crc_table = table;
         }
         
         public static UInt32 update_crc(UInt32 crc, ref byte[] data, int start, int len)

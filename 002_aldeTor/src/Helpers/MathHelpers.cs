@@ -29,7 +29,7 @@ namespace aldeTor.Helpers
                 }
                 if (new_val < min)
                 {
-                    new_val = (min - new_val) % (range + 1);
+                    new_val = (min - new_val - 1) % (range + 1);
                     new_val = max - new_val;
                 }
             }

@@ -21,6 +21,10 @@ namespace aldeTor.Helpers {
 		public MethodInfo tryget_method;
 		public object[] tryget_args;
 		public bool field_setup;
+		// a struct field on the path is read as a boxed copy; SetValue stores it back
+		public object struct_parent;
+		public FieldInfo struct_fi;
+		public object struct_box;
 
 		// init stuff
 		public ObjFieldSummary() {
@@ -47,6 +51,9 @@ namespace aldeTor.Helpers {
 			add_args = null;
 			tryget_method = null;
 			tryget_args = null;
+			struct_parent = null;
+			struct_fi = null;
+			struct_box = null;
 		}
 		
 		// setup
@@ -111,6 +118,10 @@ namespace aldeTor.Helpers {
 				if (pi == null) {
 					return false;
 				}
+				if (!string.IsNullOrEmpty(postfix)) {
+					object value = pi.GetValue(obj, null);
+					return value != null && SetField(value, postfix);
+				}
 				set_method = pi.GetSetMethod ();
 				get_method = pi.GetGetMethod ();
 				type = ObjFieldType.Property;
@@ -173,7 +184,7 @@ namespace aldeTor.Helpers {
 					if (string.IsNullOrEmpty (postfix)) {
 						type = ObjFieldType.DictElement;
 						this.dict = dict_obj;
-						this.add_method = et.GetMethod ("Add");
+						this.add_method = et.GetMethod ("set_Item");
 						this.add_args = new object[2];
 						this.add_args[0] = parms[0];
 						ft = ets[1];
@@ -210,6 +221,13 @@ namespace aldeTor.Helpers {
 					if (obj == null) {
 						obj = Activator.CreateInstance (fi.FieldType);
 						fi.SetValue (oldobj, obj);
+					}
+					if (fi.FieldType.IsValueType) {
+						bool found = SetField(obj, postfix);
+						struct_parent = oldobj;
+						struct_fi = fi;
+						struct_box = obj;
+						return found;
 					}
 				}
 				return SetField(obj, postfix);
@@ -260,6 +278,9 @@ namespace aldeTor.Helpers {
 				}
 				add_method.Invoke (dict, add_args);
 				break;
+			}
+			if (struct_fi != null) {
+				struct_fi.SetValue(struct_parent, struct_box);
 			}
 			return true;
 		}

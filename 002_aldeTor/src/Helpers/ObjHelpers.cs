@@ -79,6 +79,10 @@ namespace aldeTor.Helpers {
 			    // Get the field's value
 			    var value = field.GetValue(obj);
 			    var ftype = field.FieldType;
+			    // a null field has nothing to write
+			    if (value == null) {
+			    	continue;
+			    }
 			    
 				// List/array types
 				if (ftype.IsArray) 
@@ -104,6 +108,13 @@ namespace aldeTor.Helpers {
 						foreach (dynamic item in enumerable) {
 							string key = item.Key.ToString();
 							ObjFieldsToKeyValuePairs(item.Value, ref dictionary, prefix + field.Name + "[" + key + "]", argtypes[1]);
+						}
+					}
+					else if (gentype == typeof(List<>))
+					{
+						IList list = (IList) value;
+						for (int i = 0; i < list.Count; i++) {
+							ObjFieldsToKeyValuePairs<object>(list[i], ref dictionary, prefix + field.Name + "[" + i.ToString() + "]", ftype.GetGenericArguments()[0]);
 						}
 					}
 				} 

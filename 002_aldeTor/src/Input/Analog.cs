@@ -120,7 +120,7 @@ namespace aldeTor.Input
 
          float comp_raw_val = ((1.0f - percentage) * output_min) + (percentage * output_max);
          // Update delta values
-         delta = val - comp_raw_val;
+         delta = comp_raw_val - val;
          // Update val with the computed value
          val = comp_raw_val;
       }
@@ -151,8 +151,6 @@ namespace aldeTor.Input
             else
                dst.Release();
          } else if(val_is_over_min_max) {
-            // Hold time is added a second time here on frames with no state change.
-            a2d_info.held += time_delta;
             dst.held = Math.Max(a2d_info.held, dst.held);
          }
          a2d_info.prev_state = val_is_over_min_max;

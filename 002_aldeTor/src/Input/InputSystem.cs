@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using SdlDotNet.Input;
 
 namespace aldeTor.Input
@@ -21,6 +22,9 @@ namespace aldeTor.Input
 		public InputMapper input_mapper;
 		public GameInputRecord game_input;
 
+		// The SDL handlers log events on the render thread while the game thread replays them, so
+		// the ring is written and read under one lock.
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		void LogEvent(Digital input, InputEventType type)
 		{
 			// The ring holds 256 slots and never checks for overrun: more than 255 unprocessed
@@ -32,6 +36,7 @@ namespace aldeTor.Input
 			next_event = next_event % events_count;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		void ProcessEvents()
 		{
 			int c, start;
@@ -247,9 +252,10 @@ namespace aldeTor.Input
 
 		void hw_loop(uint time_delta)
 		{
-			// With a render thread the SDL queue is drained elsewhere through PollInputEvents.
+			// With a render thread the SDL queue and the joystick are read elsewhere through
+			// PollInputEvents.
 			if (!Engine.render.use_render_thread)
-				SdlDotNet.Core.Events.Poll();
+				PollInputEvents();
 
 
 			ProcessEvents(); //carry out the events in the queue

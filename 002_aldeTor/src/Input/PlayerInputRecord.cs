@@ -52,6 +52,7 @@ namespace aldeTor.Input
          pause = buttons[5];
          start = buttons[6];
          selectb = buttons[7];
+         shoot = buttons[8];
       }
 
       /// <summary>

@@ -69,8 +69,9 @@ namespace aldeTor.Mathematics {
 			return vals[0]*vec.vals[0] + vals[1]*vec.vals[1];
 		}
 
-		public Vec2 Cross(Vec2 vec) {
-			return new Vec2(vals[1]*vec.vals[2] - vals[2]*vec.vals[1], vals[2]*vec.vals[0] - vals[0]*vec.vals[2]);
+		// The cross product of two vectors in the plane points out of it; this is its length.
+		public float Cross(Vec2 vec) {
+			return vals[0]*vec.vals[1] - vals[1]*vec.vals[0];
 		}
 
 		public float Length() {

@@ -274,6 +274,7 @@ namespace aldeTor.Render
             this.current_quads++;
             this.current_verts += 4;
             this.current_indices += 6;
+            this.committed = false;
 
             return true;
         }
@@ -351,6 +352,7 @@ namespace aldeTor.Render
             this.current_quads++;
             this.current_verts += 4;
             this.current_indices += 6;
+            this.committed = false;
 
             return true;
         }
@@ -449,6 +451,7 @@ namespace aldeTor.Render
             this.current_quads++;
             this.current_verts += 4;
             this.current_indices += 6;
+            this.committed = false;
 
             return true;
         }
@@ -549,6 +552,7 @@ namespace aldeTor.Render
             this.current_quads++;
             this.current_verts += 4;
             this.current_indices += 6;
+            this.committed = false;
             return true;
         }
         
@@ -729,7 +733,7 @@ namespace aldeTor.Render
 
             if (text == null)
                 return true;
-            if (sprite_sheet == null)
+            if (!(sprite_sheet is Assets.FontSheetAsset))
                 return false;
 
             if (sprite_sheet is Assets.FontSheetAsset)

@@ -139,14 +139,14 @@ namespace aldeTor.Render
 
 				case BlendMode.PremultipliedAlpha:
 					GL.Enable(EnableCap.Blend);
-					GL.BlendFunc(BlendingFactorSrc.SrcAlpha, BlendingFactorDest.One);
+					GL.BlendFunc(BlendingFactorSrc.One, BlendingFactorDest.OneMinusSrcAlpha);
 					GL.BlendEquation(BlendEquationMode.FuncAdd);
 					break;
 
 				case BlendMode.Additive:
 					GL.Enable(EnableCap.Blend);
 					GL.BlendFunc(BlendingFactorSrc.SrcAlpha, BlendingFactorDest.One);
-					GL.BlendEquation(BlendEquationMode.FuncReverseSubtract);
+					GL.BlendEquation(BlendEquationMode.FuncAdd);
 					break;
 
 				case BlendMode.Multiply:
@@ -159,6 +159,7 @@ namespace aldeTor.Render
 					GL.Enable(EnableCap.Blend);
 					GL.BlendFuncSeparate(BlendingFactorSrc.One, BlendingFactorDest.One, 
 											BlendingFactorSrc.One, BlendingFactorDest.Zero);
+					GL.BlendEquation(BlendEquationMode.Max);
 					break;
 
 				case BlendMode.Add:

@@ -219,13 +219,14 @@ namespace aldeTor.Render
 				Engine.DebugConsoleWriteLine("FB Details: Dpth = Texgen = " + depth_buffer.texgen.ToString());
 			}
 
-			// If the status is incomplete, fbo is set to 0, and later Use calls then bind the
-			// default framebuffer.
+			// If the status is incomplete, the framebuffer is deleted and fbo set to 0, and later
+			// Use calls then bind the default framebuffer.
 			FramebufferErrorCode status = GL.CheckFramebufferStatus(FramebufferTarget.Framebuffer);
 
 			if (status != FramebufferErrorCode.FramebufferComplete)
 			{
 				// un-assign the framebuffer
+				GL.DeleteFramebuffer(this.fbo);
 				this.fbo = 0;
 
 				Engine.DebugConsoleWriteLine("Error:FB Complete status = " + status.ToString());

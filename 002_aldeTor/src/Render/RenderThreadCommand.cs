@@ -58,12 +58,12 @@ namespace aldeTor.Render
             command = null;
             id = 0;
             // Blocks while the ring is full; the render thread must keep calling ProcessCommands
-            // or a waiting caller spins forever.
+            // or a waiting caller spins forever. The wait lets go of the callers' lock.
             while (commands[next_command].state == RenderThreadCommandState.Submitted)
             {
                 if (wait == true)
                 {
-                    System.Threading.Thread.Sleep(1);
+                    System.Threading.Monitor.Wait(commands, 1);
                 }
                 else
                 {
@@ -115,15 +115,19 @@ namespace aldeTor.Render
         {
             RenderThreadCommand command;
 
-            if (GetNextCommand(wait_for_queue, out command, out id) == false) return false;
+            // One caller at a time takes a slot, fills it and moves on.
+            lock (commands)
+            {
+                if (GetNextCommand(wait_for_queue, out command, out id) == false) return false;
 
-            command.type = type;
-            command.asset = asset;
+                command.type = type;
+                command.asset = asset;
 
-            // State is set last so the render thread never sees a Submitted slot whose fields are
-            // still being filled.
-            command.state = RenderThreadCommandState.Submitted;
-            AdvanceNextCommand();
+                // State is set last so the render thread never sees a Submitted slot whose fields
+                // are still being filled.
+                command.state = RenderThreadCommandState.Submitted;
+                AdvanceNextCommand();
+            }
             if (wait_for_complete == true) WaitForCommand(command.id);
 
             return true;
@@ -133,15 +137,19 @@ namespace aldeTor.Render
         {
             RenderThreadCommand command;
 
-            if (GetNextCommand(wait_for_queue, out command, out id) == false) return false;
+            // One caller at a time takes a slot, fills it and moves on.
+            lock (commands)
+            {
+                if (GetNextCommand(wait_for_queue, out command, out id) == false) return false;
 
-            command.type = RenderThreadCommandType.DoLoadingProgressCB;
-            command.progress_cb = progress_cb;
-            command.progress = progress;
-            command.ticks = ticks;
+                command.type = RenderThreadCommandType.DoLoadingProgressCB;
+                command.progress_cb = progress_cb;
+                command.progress = progress;
+                command.ticks = ticks;
 
-            command.state = RenderThreadCommandState.Submitted;
-            AdvanceNextCommand();
+                command.state = RenderThreadCommandState.Submitted;
+                AdvanceNextCommand();
+            }
             if (wait_for_complete == true) WaitForCommand(command.id);
 
             return true;
@@ -151,12 +159,16 @@ namespace aldeTor.Render
         {
             RenderThreadCommand command;
 
-            if (GetNextCommand(wait_for_queue, out command, out id) == false) return false;
+            // One caller at a time takes a slot, fills it and moves on.
+            lock (commands)
+            {
+                if (GetNextCommand(wait_for_queue, out command, out id) == false) return false;
 
-            command.type = type;
+                command.type = type;
 
-            command.state = RenderThreadCommandState.Submitted;
-            AdvanceNextCommand();
+                command.state = RenderThreadCommandState.Submitted;
+                AdvanceNextCommand();
+            }
             if (wait_for_complete == true) WaitForCommand(command.id);
 
             return true;

@@ -176,11 +176,13 @@ namespace aldeTor.Render
         public bool AddSprite(int col, int row, bool flip_x, bool flip_y, Mathematics.Vec3 center)
         {
             // When full with auto_draw set, Draw flushes and only empties the batch if auto_clear
-            // is also set; otherwise the next write goes past the array end.
+            // is also set; a batch still full refuses the sprite.
             if (this.current_sprites >= this.max_sprites)
             {
                 if (auto_draw)
                     Draw();
+                if (this.current_sprites >= this.max_sprites)
+                    return false;
             }
             this.hw_addsprites(col, row, flip_x, flip_y, center);
             this.current_sprites++;
@@ -231,9 +233,8 @@ namespace aldeTor.Render
 
             if (text == null)
                 return true;
-            // font_sheet stays null when the sheet is not a FontSheetAsset, so the loop's first
-            // use of it throws.
-            if (sprite_sheet == null)
+            // Text needs a font sheet; any other sheet, or none, refuses it.
+            if (!(sprite_sheet is Assets.FontSheetAsset))
                 return false;
 
             if (sprite_sheet is Assets.FontSheetAsset)

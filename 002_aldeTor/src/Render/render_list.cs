@@ -282,7 +282,7 @@ namespace aldeTor.Render
 				x = 0;
 				res = false;
 			}
-			else if (point.x > map_width)
+			else if (point.x >= map_width)
 			{
 				x = tilemap.map.width - 1;
 				res = false;
@@ -297,7 +297,7 @@ namespace aldeTor.Render
 				y = 0;
 				res = false;
 			}
-			else if (point.y > map_height)
+			else if (point.y >= map_height)
 			{
 				y = tilemap.map.height - 1;
 				res = false;

@@ -207,9 +207,7 @@ namespace aldeTor.Scenes
                 {
                     ScriptAsset asset = null;
 
-                    // Looks the script up by the scene name passed in, not by the actor's script
-                    // name.
-                    scene.Find<ScriptAsset>(name, ref asset);
+                    scene.Find<ScriptAsset>(actor.script, ref asset);
 
                     if (asset != null && asset.script != null)
                     {

@@ -305,6 +305,7 @@ namespace aldeTor.Scripting
 			for( int i=0; i<arg_count; i++ )
 			{
 				current_arg = args[i];
+				should_be_set = true;
 				// A leading "!" makes this argument wait for the trigger to be clear instead of
 				// set.
 				if( current_arg.StartsWith("!") )
@@ -439,7 +440,7 @@ namespace aldeTor.Scripting
 			string tempstring2;
 			// Arguments are read as (field name, value) pairs starting at index 0, all applied to
 			// the parent object.
-			for( int i = 0 ; i < args.GetLength( 0 ) ; i+=2 )
+			for( int i = 0 ; i < args.GetLength( 0 )-1 ; i+=2 )
 			{
 				tempstring1 = args[ i ];
 				tempstring2 = args[ i + 1 ];
@@ -479,7 +480,7 @@ namespace aldeTor.Scripting
 			string tempstring1;
 			string tempstring2;
 			// Arguments after the child name are read as (field, value) pairs starting at index 1.
-			for( int i = 1 ; i < args.GetLength( 0 ) ; i+=2 )
+			for( int i = 1 ; i < args.GetLength( 0 )-1 ; i+=2 )
 			{
 				tempstring1 = args[ i ];
 				tempstring2 = args[ i + 1 ];
@@ -607,7 +608,7 @@ namespace aldeTor.Scripting
 
 			// Arguments after the operation and channel are read as (axis, value) pairs starting
 			// at index 2.
-			for( int i = 2; i < args.GetLength(0); i+=2 )
+			for( int i = 2; i < args.GetLength(0)-1; i+=2 )
 			{
 				chan = args[i];
 				val = Convert.ToSingle( args[i+1] );

@@ -124,7 +124,7 @@ namespace aldeTor.Scripting
         /// <summary>
         /// Kept as fields so the loop below does not allocate argument arrays every frame.
         /// </summary>
-        protected string[] rndrtgts_lights = { "lightbuffer", "lights" };
+        protected string[] rndrtgts_lights = { "normals", "normals", "lightbuffer", "lights" };
         protected string[] nrmls = { "normals" };
         protected string[] diff = { "diffuse" };
 

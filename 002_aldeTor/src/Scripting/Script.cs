@@ -179,6 +179,9 @@ namespace aldeTor.Scripting
       outstr = outstr + "# Instructions\n";
       foreach (ScriptInstruction instruction in this.instructions)
       {
+        // the scriptengine line is written above
+        if (instruction.method.Equals("scriptengine"))
+          continue;
         outstr = outstr + instruction.method;
         if (instruction.args.GetLength(0) > 0)
         {
@@ -192,7 +195,7 @@ namespace aldeTor.Scripting
       outstr = outstr + "# Event Actions\n";
       foreach (ScriptTriggerEvent trigger in this.trigger_events)
       {
-        outstr = outstr + trigger.trigger_name;
+        outstr = outstr + "trigger_event " + trigger.trigger_name;
         outstr = outstr + " ";
 
         outstr = outstr + trigger.instruction.method;

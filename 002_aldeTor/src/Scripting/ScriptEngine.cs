@@ -163,7 +163,9 @@ namespace aldeTor.Scripting
 					// fields it sets itself.
 					return_status = (eScriptReturnCode)method_info.Invoke(this, args);
 
-					current_instruction_state.loops++;
+					// A jump (Continue) has loaded its target fresh, which starts at loops 0.
+					if (return_status != eScriptReturnCode.Continue)
+						current_instruction_state.loops++;
 				}
 
 				i++;

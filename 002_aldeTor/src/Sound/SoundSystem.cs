@@ -167,7 +167,7 @@ namespace aldeTor.Sound
         {
           channel = this.channels[x];
         }
-        else if (this.channels[x].snd_id < channel.snd_id)
+        else if (this.channels[x].priority == channel.priority && this.channels[x].snd_id < channel.snd_id)
         {
           channel = this.channels[x];
         }
@@ -200,7 +200,7 @@ namespace aldeTor.Sound
 
       // Ids start at 1, so 0 stays reserved for failure; after wrapping, id 0 would be issued.
       this.next_id = this.next_id + 1;
-      sound_channel.SoundPlay(this.next_id, priority, sound, volume, panning, loop);
+      sound_channel.SoundPlay(this.next_id, priority, sound, volume * this.master_volume, panning, loop);
 
       return this.next_id;
     }
@@ -254,7 +254,7 @@ namespace aldeTor.Sound
         return;
       }
 
-      channel.SoundSetVolume(vol, blend_time);
+      channel.SoundSetVolume(vol * this.master_volume, blend_time);
     }
     public void SoundSetPan(UInt32 snd_id, int panning, UInt32 blend_time)
     {

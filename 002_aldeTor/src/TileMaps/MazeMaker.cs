@@ -44,10 +44,11 @@ namespace aldeTor.TileMaps
 				}
 			}
 
-			//carve the maze (make a grid of walls and randomly connecting cells)
-			for (y = start_y + 1; y < stop_y; y += 2)
+			//carve the maze (make a grid of walls and randomly connecting cells); the last row and
+			//column are border, so carving stops before them
+			for (y = start_y + 1; y < stop_y - 1; y += 2)
 			{
-				for (x = start_x + 1; x < stop_x; x += 2)
+				for (x = start_x + 1; x < stop_x - 1; x += 2)
 				{
 					map.SetTile(x, y, floor);
 					if (rand.CoinFlip()) map.SetTile(x + 1, y, floor);

@@ -127,21 +127,23 @@ namespace aldeTor.TileMaps
 		//file doesn't exist, we'll create a new one.
 		public bool Save(string filename)
 		{
-			FileStream f = System.IO.File.OpenWrite(filename);
-			if (f == null) return false;
+			using (FileStream f = System.IO.File.OpenWrite(filename))
+			{
+				if (f == null) return false;
 
-			byte[] iobuf;
+				byte[] iobuf;
 
-			// The file layout is a 4 byte width, a 4 byte height in machine byte order, then
-			// width*height tile bytes row by row.
-			iobuf = BitConverter.GetBytes(width);
-			f.Write(iobuf, 0, iobuf.GetLength(0));
-			iobuf = BitConverter.GetBytes(height);
-			f.Write(iobuf, 0, iobuf.GetLength(0));
+				// The file layout is a 4 byte width, a 4 byte height in machine byte order, then
+				// width*height tile bytes row by row.
+				iobuf = BitConverter.GetBytes(width);
+				f.Write(iobuf, 0, iobuf.GetLength(0));
+				iobuf = BitConverter.GetBytes(height);
+				f.Write(iobuf, 0, iobuf.GetLength(0));
 
-			f.Write(map, 0, map.GetLength(0));
+				f.Write(map, 0, map.GetLength(0));
 
-			f.Close();
+				f.Close();
+			}
 
 			return true;
 		}
@@ -149,27 +151,29 @@ namespace aldeTor.TileMaps
 		//Load the tilemap in the indicated input file.
 		public bool Load(string filename)
 		{
-			FileStream f = System.IO.File.OpenRead(filename);
-			if (f == null) return false;
+			using (FileStream f = System.IO.File.OpenRead(filename))
+			{
+				if (f == null) return false;
 
-			byte[] iobuf;
+				byte[] iobuf;
 
-			iobuf = new byte[4];
-			f.Read(iobuf, 0, 4);
-			this.width = BitConverter.ToInt32(iobuf, 0);
-			f.Read(iobuf, 0, 4);
-			this.height = BitConverter.ToInt32(iobuf, 0);
+				iobuf = new byte[4];
+				f.Read(iobuf, 0, 4);
+				this.width = BitConverter.ToInt32(iobuf, 0);
+				f.Read(iobuf, 0, 4);
+				this.height = BitConverter.ToInt32(iobuf, 0);
 
-			width_minus_one = width - 1;
-			height_minus_one = height - 1;
+				width_minus_one = width - 1;
+				height_minus_one = height - 1;
 
-			// The buffer is sized from the header, so a header bigger than the file leaves the
-			// remaining tiles at 0.
-			this.map = new byte[width * height];
+				// The buffer is sized from the header, so a header bigger than the file leaves the
+				// remaining tiles at 0.
+				this.map = new byte[width * height];
 
-			f.Read(map, 0, map.GetLength(0));
+				f.Read(map, 0, map.GetLength(0));
 
-			f.Close();
+				f.Close();
+			}
 
 			return true;
 		}

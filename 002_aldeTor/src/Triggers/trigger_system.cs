@@ -99,7 +99,8 @@ namespace aldeTor.Triggers
 
             if (!events_by_trigger.TryGetValue(name, out trigger_array)) return;
 
-            foreach (TriggerEvent trigger_event in trigger_array)
+            // A callback may add events for this trigger; those fire when added.
+            foreach (TriggerEvent trigger_event in trigger_array.ToArray())
             {
                 DoTriggerEvent(trigger, trigger_event);
             }
