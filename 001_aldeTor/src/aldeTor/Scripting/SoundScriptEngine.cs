@@ -41,7 +41,7 @@ namespace aldeTor.Scripting
 				0f,
 				Convert.ToBoolean(args[2]));
 
-			return eScriptReturnCode.FAILURE;
+			return eScriptReturnCode.NextInstruction;
 		}
 	}
 }
