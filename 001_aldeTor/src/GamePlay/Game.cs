@@ -93,7 +93,7 @@ namespace GamePlay
                 return;
             }
 
-            Engine.sound.SoundPlay(16, "enter_door", 0, save_data.sfx_volume);
+            Engine.sound.SoundPlay((uint)GameSoundChannels.DoorSFX, "enter_door", 0, save_data.sfx_volume);
             // The collision box is turned off so the door cannot fire again while the fade runs.
             // The level switches when the fade is done.
             player.colbox.active = false;
@@ -121,7 +121,7 @@ namespace GamePlay
             pr = GetPlayerRecord(0);
             pr.keys++;
             key.Kill();
-            Engine.sound.SoundPlay(32, "pickup_key", 0, save_data.sfx_volume);
+            Engine.sound.SoundPlay((uint)GameSoundChannels.PickUpSFX, "pickup_key", 0, save_data.sfx_volume);
         }
 
         public static void PlayerOnMonsterColCB(CollisionData cdata)
@@ -184,7 +184,7 @@ namespace GamePlay
                 player.PutDownSheild();
                 monster.active = false;
                 pr.current_powerup = PowerUpType.None;
-                Engine.sound.SoundPlay(1, "sheild_break", 0, save_data.sfx_volume);
+                Engine.sound.SoundPlay((uint)GameSoundChannels.WeaponSFX, "sheild_break", 0, save_data.sfx_volume);
 
                 Scene.CreateSceneActor("broken_sheild", out obj);
                 sprite = obj as SpriteObject;
@@ -204,8 +204,8 @@ namespace GamePlay
                 pr.current_powerup = PowerUpType.None;
                 player.colbox.active = false;
                 player.hide = true;
-                Engine.sound.SoundStopByChannelMask(2047);
-                Engine.sound.SoundPlay(8, "you_died", 0, save_data.sfx_volume);
+                Engine.sound.SoundStopByChannelMask((uint)GameSoundChannels.SFXChannels);
+                Engine.sound.SoundPlay((uint)GameSoundChannels.FanfareSFX, "you_died", 0, save_data.sfx_volume);
 
                 if (Scene.CreateSceneActor("player_corpse", out obj))
                 {
@@ -218,8 +218,8 @@ namespace GamePlay
 
             player.SetAnim("player_die", true, true);
             state = GameState.GameOver;
-            Engine.sound.SoundStopByChannelMask(2047);
-            Engine.sound.SoundPlay(8, "gameover", 0, save_data.sfx_volume);
+            Engine.sound.SoundStopByChannelMask((uint)GameSoundChannels.SFXChannels);
+            Engine.sound.SoundPlay((uint)GameSoundChannels.FanfareSFX, "gameover", 0, save_data.sfx_volume);
             music.StopMusic();
             player.colbox.active = false;
             pr.state = PlayerState.Dead;
@@ -263,14 +263,14 @@ namespace GamePlay
                 pr.quest_points++;
                 if (code != QuestUpdateReturnCode.Completed)
                 {
-                    Engine.sound.SoundPlay(4, "quest_point", 0, save_data.sfx_volume);
+                    Engine.sound.SoundPlay((uint)GameSoundChannels.QuestPointSFX, "quest_point", 0, save_data.sfx_volume);
                 }
             }
 
             if (code == QuestUpdateReturnCode.Completed)
             {
                 Engine.triggers.SetTrigger("quest_complete");
-                Engine.sound.SoundPlay(8, "quest_complete", 0, save_data.sfx_volume);
+                Engine.sound.SoundPlay((uint)GameSoundChannels.FanfareSFX, "quest_complete", 0, save_data.sfx_volume);
                 pr.quests_completed++;
             }
 
@@ -324,7 +324,7 @@ namespace GamePlay
             powerup.type = old_powerup;
             PowerUpObject.SetPowerUpImage(powerup, old_powerup);
             powerup.active = false;
-            Engine.sound.SoundPlay(32, "pickup_powerup", 0, save_data.sfx_volume);
+            Engine.sound.SoundPlay((uint)GameSoundChannels.PickUpSFX, "pickup_powerup", 0, save_data.sfx_volume);
         }
 
         public static void CreateFloatingScore(int value, float x, float y)
@@ -375,7 +375,7 @@ namespace GamePlay
             treasure = cdata.parent_b as GameSpriteObject;
             pr = GetPlayerRecord(0);
             pr.score += treasure.value;
-            Engine.sound.SoundPlay(2, "pickup_treasure", 0, save_data.sfx_volume);
+            Engine.sound.SoundPlay((uint)GameSoundChannels.CoinSFX, "pickup_treasure", 0, save_data.sfx_volume);
             pr.RecordTreasureGrab(treasure.name);
 
             if (pr.play_mode != PlayMode.AdventureMix)
@@ -391,14 +391,14 @@ namespace GamePlay
                     pr.quest_points++;
                     if (code != QuestUpdateReturnCode.Completed)
                     {
-                        Engine.sound.SoundPlay(4, "quest_point", 0, save_data.sfx_volume);
+                        Engine.sound.SoundPlay((uint)GameSoundChannels.QuestPointSFX, "quest_point", 0, save_data.sfx_volume);
                     }
                 }
 
                 if (code == QuestUpdateReturnCode.Completed)
                 {
                     Engine.triggers.SetTrigger("quest_complete");
-                    Engine.sound.SoundPlay(8, "quest_complete", 0, save_data.sfx_volume);
+                    Engine.sound.SoundPlay((uint)GameSoundChannels.FanfareSFX, "quest_complete", 0, save_data.sfx_volume);
                     pr.quests_completed++;
                 }
             }
@@ -423,7 +423,7 @@ namespace GamePlay
             extra_life = cdata.parent_b as GameSpriteObject;
             pr = GetPlayerRecord(0);
             pr.lives += extra_life.value;
-            Engine.sound.SoundPlay(32, "pickup_extra_life", 0, save_data.sfx_volume);
+            Engine.sound.SoundPlay((uint)GameSoundChannels.PickUpSFX, "pickup_extra_life", 0, save_data.sfx_volume);
             CreateFloating1Up(extra_life.value, extra_life.mat.x, extra_life.mat.y + 2f);
             extra_life.Kill();
         }
@@ -450,7 +450,7 @@ namespace GamePlay
 
                 if (wanderer.die_sound != null)
                 {
-                    Engine.sound.SoundPlay(128, wanderer.die_sound, 0, save_data.sfx_volume);
+                    Engine.sound.SoundPlay((uint)GameSoundChannels.MonsterSounds, wanderer.die_sound, 0, save_data.sfx_volume);
                 }
 
                 if (wanderer.die_animation != null)
@@ -503,14 +503,14 @@ namespace GamePlay
                         pr.quest_points++;
                         if (code != QuestUpdateReturnCode.Completed)
                         {
-                            Engine.sound.SoundPlay(4, "quest_point", 0, save_data.sfx_volume);
+                            Engine.sound.SoundPlay((uint)GameSoundChannels.QuestPointSFX, "quest_point", 0, save_data.sfx_volume);
                         }
                     }
 
                     if (code == QuestUpdateReturnCode.Completed)
                     {
                         Engine.triggers.SetTrigger("quest_complete");
-                        Engine.sound.SoundPlay(8, "quest_complete", 0, save_data.sfx_volume);
+                        Engine.sound.SoundPlay((uint)GameSoundChannels.FanfareSFX, "quest_complete", 0, save_data.sfx_volume);
                         pr.quests_completed++;
                     }
                 }
@@ -519,7 +519,7 @@ namespace GamePlay
             {
                 // Monsters that are not wanderers cannot be killed. A hit only turns them away.
                 monster.TurnAwayFrom((cdata.parent_a as RenderObject).center);
-                Engine.sound.SoundPlay(128, "monster_die", 0, save_data.sfx_volume);
+                Engine.sound.SoundPlay((uint)GameSoundChannels.MonsterSounds, "monster_die", 0, save_data.sfx_volume);
             }
 
             if (cdata.parent_a is ProjectileObject)
@@ -1306,7 +1306,7 @@ namespace GamePlay
             map.Loop(0);
             map.SetSpriteSheet(maze_material.spritesheet);
             // Only sounds on the masked channels are stopped here.
-            Engine.sound.SoundStopByChannelMask(384);
+            Engine.sound.SoundStopByChannelMask((uint)GameSoundChannels.MonsterSFX);
 
             Engine.objects.FindKid<SceneObject>("dungeon", ref scene);
             DoorObject door = null;
@@ -1404,7 +1404,7 @@ namespace GamePlay
                             Engine.triggers.SetTrigger("quest_intro");
                         }
 
-                        Engine.sound.SoundPlay(8, "new_quest", 0, save_data.sfx_volume);
+                        Engine.sound.SoundPlay((uint)GameSoundChannels.FanfareSFX, "new_quest", 0, save_data.sfx_volume);
                         // Every fifth completed quest flags an extra life. The flag was cleared
                         // above, so it covers only this level.
                         if (pr.quests_completed > 0 && pr.quests_completed % 5  == 0)
@@ -1859,7 +1859,7 @@ namespace GamePlay
                 scene.Kill();
             }
             
-            Engine.sound.SoundStopByChannelMask(32768);
+            Engine.sound.SoundStopByChannelMask((uint)GameSoundChannels.MusicLevel1);
 
             Restart();
             state = GameState.PlayingGame;
@@ -1982,7 +1982,7 @@ namespace GamePlay
 
         public static void UpdateVolumes()
         {
-            Engine.sound.SoundSetVolByChannelMask(2047, save_data.sfx_volume, 250);
+            Engine.sound.SoundSetVolByChannelMask((uint)GameSoundChannels.SFXChannels, save_data.sfx_volume, 250);
             music.UpdateVolume();
         }
 

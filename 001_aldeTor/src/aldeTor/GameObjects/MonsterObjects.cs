@@ -384,7 +384,7 @@ namespace aldeTor.GameObjects
                         SetAnim("dragon_shoot", true, false);
                         mouth_open = 150;
 
-                        Engine.sound.SoundPlay(128, "shoot_fireball", 0, Game.save_data.sfx_volume, 0.0f, false);
+                        Engine.sound.SoundPlay((uint)GameSoundChannels.MonsterSounds, "shoot_fireball", 0, Game.save_data.sfx_volume, 0.0f, false);
                     }
                 }
             }
@@ -480,7 +480,7 @@ namespace aldeTor.GameObjects
         {
             // updates is zero only on the first call, so the move sound starts once.
             if (updates == 0)
-                Engine.sound.SoundPlay(128, "snake_move", 0, Game.save_data.sfx_volume, 0.0f, true);
+                Engine.sound.SoundPlay((uint)GameSoundChannels.MonsterSounds, "snake_move", 0, Game.save_data.sfx_volume, 0.0f, true);
 
             base.Loop(time_delta);
 
@@ -1023,7 +1023,7 @@ namespace aldeTor.GameObjects
             state = WizardState.Appearing;
             SpawnTeleportCloud();
 
-            Engine.sound.SoundPlay(128, "wizard_appear", 0, Game.save_data.sfx_volume, 0.0f, false);
+            Engine.sound.SoundPlay((uint)GameSoundChannels.MonsterSounds, "wizard_appear", 0, Game.save_data.sfx_volume, 0.0f, false);
             state_timer = appear_time;
 
             last_map_pos.x = xpos;
@@ -1089,7 +1089,7 @@ namespace aldeTor.GameObjects
                 FireLightning(MoveDir.Up);
                 FireLightning(MoveDir.Down);
                 shot_lightning = true;
-                Engine.sound.SoundPlay(128, "wizard_shoot_electricity", 0, Game.save_data.sfx_volume, 0.0f, false);
+                Engine.sound.SoundPlay((uint)GameSoundChannels.MonsterSounds, "wizard_shoot_electricity", 0, Game.save_data.sfx_volume, 0.0f, false);
             }
             if (state_timer < 0)
             {
@@ -1097,7 +1097,7 @@ namespace aldeTor.GameObjects
                 state_timer = appear_time;
                 shot_lightning = false;
                 SpawnTeleportCloud();
-                Engine.sound.SoundPlay(128, "wizard_disappear", 0, Game.save_data.sfx_volume, 0.0f, false);
+                Engine.sound.SoundPlay((uint)GameSoundChannels.MonsterSounds, "wizard_disappear", 0, Game.save_data.sfx_volume, 0.0f, false);
             }
         }
         /// <summary>

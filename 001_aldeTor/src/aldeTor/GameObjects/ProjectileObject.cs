@@ -162,7 +162,7 @@ namespace aldeTor.GameObjects
 				//death sound
 				if (hit_wall_sound!=null)
 				{
-					Engine.sound.SoundPlay(1, hit_wall_sound, 0, GamePlay.Game.save_data.sfx_volume, 0, false);
+					Engine.sound.SoundPlay((uint)GamePlay.GameSoundChannels.WeaponSFX, hit_wall_sound, 0, GamePlay.Game.save_data.sfx_volume, 0, false);
 				}
 				MakeHitWallActor();
 				Kill();

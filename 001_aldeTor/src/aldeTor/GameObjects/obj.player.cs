@@ -700,7 +700,7 @@ namespace aldeTor.GameObjects
 			map.GetTileProps(x, y, out p);
 			if (p.block_motion)
 				{
-				Engine.sound.SoundPlay(1, "throw_knife_fail", 0, Game.save_data.sfx_volume);
+				Engine.sound.SoundPlay((uint)GameSoundChannels.WeaponSFX, "throw_knife_fail", 0, Game.save_data.sfx_volume);
 				return;
 				}
 			GameObject obj;
@@ -711,7 +711,7 @@ namespace aldeTor.GameObjects
 			// checked.
 			proj.mat.Trans(mat.x, mat.y, mat.z + 1);
 			prec.current_powerup = PowerUpType.None;
-			Engine.sound.SoundPlay(1, "throw_knife", 0, Game.save_data.sfx_volume);
+			Engine.sound.SoundPlay((uint)GameSoundChannels.WeaponSFX, "throw_knife", 0, Game.save_data.sfx_volume);
 		}
 
 		/// <summary>
@@ -764,7 +764,7 @@ namespace aldeTor.GameObjects
 					bool created_left = CreateFireball(MoveDir.Left);
 					if (!created_right && !created_left)
 						{
-						Engine.sound.SoundPlay(1, "throw_knife_fail", 0, Game.save_data.sfx_volume);
+						Engine.sound.SoundPlay((uint)GameSoundChannels.WeaponSFX, "throw_knife_fail", 0, Game.save_data.sfx_volume);
 						return; // fail..
 						}
 					} break;
@@ -774,13 +774,13 @@ namespace aldeTor.GameObjects
 					bool created_down = CreateFireball(MoveDir.Down);
 					if (!created_up && !created_down)
 						{
-						Engine.sound.SoundPlay(1, "throw_knife_fail", 0, Game.save_data.sfx_volume);
+						Engine.sound.SoundPlay((uint)GameSoundChannels.WeaponSFX, "throw_knife_fail", 0, Game.save_data.sfx_volume);
 						return; // fail..
 						}
 					} break;
 				}
 			prec.current_powerup = PowerUpType.None;
-			Engine.sound.SoundPlay(1, "shoot_fireball", 0, Game.save_data.sfx_volume);
+			Engine.sound.SoundPlay((uint)GameSoundChannels.WeaponSFX, "shoot_fireball", 0, Game.save_data.sfx_volume);
 		}
 
 		/// <summary>
@@ -833,7 +833,7 @@ namespace aldeTor.GameObjects
 			FireLightning(MoveDir.Up);
 			FireLightning(MoveDir.Down);
 			prec.current_powerup = PowerUpType.None;
-			Engine.sound.SoundPlay(127, "wizard_shoot_electricity", 0, Game.save_data.sfx_volume);
+			Engine.sound.SoundPlay((uint)GameSoundChannels.PlayerSFX, "wizard_shoot_electricity", 0, Game.save_data.sfx_volume);
 			frozen_timer = 1000;
 			AnimationObject anim = null;
 			FindKid<AnimationObject>(0, ref anim);
@@ -855,7 +855,7 @@ namespace aldeTor.GameObjects
 			torch.mat.Trans(center);
 			torch.mat.z = 10;
 			prec.current_powerup = PowerUpType.None;
-			Engine.sound.SoundPlay(1, "torch_light", 0, Game.save_data.sfx_volume);
+			Engine.sound.SoundPlay((uint)GameSoundChannels.WeaponSFX, "torch_light", 0, Game.save_data.sfx_volume);
 		}
 
 		public void PutUpSheild()
@@ -864,7 +864,7 @@ namespace aldeTor.GameObjects
 			pre_sheild_image.Set(image);
 			SetAnim("player_sheild_stand", false, true);
 			prec.state = PlayerState.Sheilding;
-			Engine.sound.SoundPlay(1, "put_up_sheild", 0, Game.save_data.sfx_volume);
+			Engine.sound.SoundPlay((uint)GameSoundChannels.WeaponSFX, "put_up_sheild", 0, Game.save_data.sfx_volume);
 			// Raising the shield lifts any movement restriction at once.
 			verboten_timer = 0;
 		}
@@ -881,7 +881,7 @@ namespace aldeTor.GameObjects
 				}
 
 			prec.state = PlayerState.Walking;
-			Engine.sound.SoundPlay(1, "put_down_sheild", 0, Game.save_data.sfx_volume);
+			Engine.sound.SoundPlay((uint)GameSoundChannels.WeaponSFX, "put_down_sheild", 0, Game.save_data.sfx_volume);
 		}
 
 		/// <summary>
@@ -913,7 +913,7 @@ namespace aldeTor.GameObjects
 		/// </summary>
 		public void StartTeleporting()
 		{
-			Engine.sound.SoundPlay(1, "wizard_appear", 0, Game.save_data.sfx_volume);
+			Engine.sound.SoundPlay((uint)GameSoundChannels.WeaponSFX, "wizard_appear", 0, Game.save_data.sfx_volume);
 			hide = true;
 			colbox.active = false;
 			teleporting = true;
@@ -932,7 +932,7 @@ namespace aldeTor.GameObjects
 			SpawnTeleportCloud();
 			teleport_timer = 300;
 			frozen_timer = 500;
-			Engine.sound.SoundPlay(1, "wizard_appear", 0, Game.save_data.sfx_volume);
+			Engine.sound.SoundPlay((uint)GameSoundChannels.WeaponSFX, "wizard_appear", 0, Game.save_data.sfx_volume);
 		}
 
 
