@@ -159,7 +159,7 @@ namespace GamePlay
                     (monster as MonsterObject).TurnAwayFrom(player.center);
                 }
                 // An inactive monster is harmless. It only turns away, and the player is kept out
-                // of its spot for 500 for the given time.
+                // of its spot for 500 ms.
                 player.SetVerbotenPos(monster.center, 500);
                 return;
             }
@@ -567,7 +567,6 @@ namespace GamePlay
         private static bool SaveContinueData(bool is_valid)
         {
             PlayerRecord pr;
-            bool succ;
 
             pr = GetPlayerRecord(0);
             
@@ -580,8 +579,7 @@ namespace GamePlay
             save_data.continue_data.quest_points = pr.quest_points;
             save_data.continue_data.valid = is_valid;
 
-            succ = save_data.Save();
-            return succ;
+            return save_data.Save();
         }
 
         public static bool UpdatePersonalBests(PlayMode mode, int score)
@@ -1024,7 +1022,6 @@ namespace GamePlay
             PlayerRecord pr;
             string monster;
             int monster_pool = 0;
-            int v;
 
             pr = GetPlayerRecord(0);
 
@@ -1040,8 +1037,7 @@ namespace GamePlay
             monster_pool = (pr.dungeon_level - 1) / 2;
             for (int i = 0; i < monster_pool; i++)
             {
-                v = i % 10;
-                switch (v)
+                switch (i % 10)
                 {
                     default:
                         monster = "new_skeleton";
@@ -1477,10 +1473,10 @@ namespace GamePlay
                     // Boss speeds grow geometrically with boss_level and then stop at a cap. The
                     // dragon reaches 0.25 at about boss 17.
                     pr.dragon_speed *= (float)Math.Pow(1.1, pr.boss_level - 1);
-                    pr.dragon_speed = (float)Math.Min(pr.dragon_speed, 0.25f);
+                    pr.dragon_speed = Math.Min(pr.dragon_speed, 0.25f);
                     pr.fireball_speed = 0.06f;
                     pr.fireball_speed *= (float)Math.Pow(1.0417, pr.boss_level - 1);
-                    pr.fireball_speed = (float)Math.Min(pr.fireball_speed, 0.125f);
+                    pr.fireball_speed = Math.Min(pr.fireball_speed, 0.125f);
                     // The pause drops 50 per boss level and never goes below 100. Boss 1 gives
                     // 1000, and boss 19 and later give 100.
                     pr.dragon_pause_time = 1000 - (pr.boss_level - 1) * 50;
@@ -1494,7 +1490,7 @@ namespace GamePlay
                     dir = MoveDir.Up;
                     pr.snake_speed = 0.075f;
                     pr.snake_speed *= (float)Math.Pow(1.055, pr.boss_level - 1);
-                    pr.snake_speed = (float)Math.Min(pr.snake_speed, 0.2f);
+                    pr.snake_speed = Math.Min(pr.snake_speed, 0.2f);
                     pr.snake_parts = Math.Min(pr.boss_level + 7, 27);
                     map.MakeSnakeMaze(maze_material.floor, maze_material.wall);
                     break;
@@ -2067,23 +2063,23 @@ namespace GamePlay
             {
                 if (Engine.input.hw_input.keyboard.keys[(int)SceptreeKeyCode.F5].pressed > 0)
                 {
-                    string os, t;
+                    string timestamp, frame_dir;
 
-                    os = DateTime.Now.ToString();
-                    os = os.Replace('/', '-');
-                    os = os.Replace(' ', '_');
-                    os = os.Replace(':', '-');
-                    t = "/tmp/frames/" + os;
+                    timestamp = DateTime.Now.ToString();
+                    timestamp = timestamp.Replace('/', '-');
+                    timestamp = timestamp.Replace(' ', '_');
+                    timestamp = timestamp.Replace(':', '-');
+                    frame_dir = "/tmp/frames/" + timestamp;
                     try
                     {
                         Directory.CreateDirectory("/tmp/frames");
-                        Directory.CreateDirectory(t);
+                        Directory.CreateDirectory(frame_dir);
                     }
                     catch
                     {
                     }
 
-                    Engine.render.EnableFrameRecording(t, "frame","final","final");
+                    Engine.render.EnableFrameRecording(frame_dir, "frame","final","final");
                     Engine.Setup_SetMinCpuLoopDelta(8*4);
                 }
 

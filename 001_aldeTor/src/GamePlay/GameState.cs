@@ -210,16 +210,12 @@ namespace GamePlay
 
 		public int RecordMonsterKill(string monster)
 		{
-			int	status = 0;
-
-			return status;
+			return 0;
 		}
 
 		public int RecordTreasureGrab(string treasure)
 		{
-			int	status = 0;
-
-			return status;
+			return 0;
 		}
 
 		public void Reset()

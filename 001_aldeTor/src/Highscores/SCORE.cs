@@ -104,7 +104,6 @@ namespace Highscores {
 
         // returns the rank the score was placed at, or -1 on failure
         public int AddScore(string name, int score, bool player_score) {
-            int nscore = 0;
             Highscore insert_score;
 
             if (scores.Count >= max_entries) {
@@ -120,8 +119,7 @@ namespace Highscores {
             }
 
             scores.Sort();
-            nscore = GetRankByID(insert_score.id);
-            return nscore;
+            return GetRankByID(insert_score.id);
         }
 
         private int GetRankByID(uint id) {
@@ -532,8 +530,7 @@ namespace Highscores {
         }
 
         public bool CheckNetworkHighscoreTableRefeshing(PlayMode mode) {
-            bool refreshing = false;
-            return refreshing;
+            return false;
         }
 
         public string GetNetworkHighscoreStatus(PlayMode mode) {

@@ -55,7 +55,7 @@ namespace instantdungeon {
             string data_dir = "/tmp/idungeon/data";
             string shaders_dir = "/tmp/idungeon/shaders";
             bool unpack = true;
-            bool register_dbg = true;
+            bool use_render_thread = true;
 
             // Either argument may come first, so skip_unpack and record go together.
             foreach (string arg in args) {
@@ -63,7 +63,7 @@ namespace instantdungeon {
                     unpack = false;
 
                 if (arg.Equals("record"))
-                    register_dbg = false;
+                    use_render_thread = false;
             }
 
      		Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture("en-US");
@@ -90,7 +90,7 @@ namespace instantdungeon {
                 Engine.Setup_SetPath(data_dir, shaders_dir);
             }
 
-            Engine.Go(GameMain, args, register_dbg);
+            Engine.Go(GameMain, args, use_render_thread);
 
             //and delete it when done
             if (Engine.platform.Equals("sdl")) {
