@@ -100,8 +100,8 @@ namespace InstantDungeon.Tests
             game.Title();
             CameraScriptEngine player_late = new CameraScriptEngine();
             player_late.parent_object = camera;
-            Assert.Equal(eScriptReturnCode.SUCCESS, loop(player_late));
-            Assert.Equal(eScriptReturnCode.SUCCESS, loop(player_late));
+            Assert.Equal(eScriptReturnCode.Wait, loop(player_late));
+            Assert.Equal(eScriptReturnCode.Wait, loop(player_late));
 
             game.NewGame(0);
             TileMapObject map = GameFixture.Actor<TileMapObject>("map");

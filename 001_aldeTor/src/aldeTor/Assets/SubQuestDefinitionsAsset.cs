@@ -73,8 +73,8 @@ namespace aldeTor.Assets
 			// Only entries ahead of the cursor are reshuffled, so already-used ones are not
 			// repeated this pass. After the last pick the cursor wraps to 0 and the front of the
 			// array is shuffled again.
-			int tmp = Math.Min(order_len-next_order_index, this.order_shuffle_count);
-			ArrayHelpers.ShuffleSubArray(this.order, Engine.random, next_order_index, tmp);
+			int shuffle_len = Math.Min(order_len-next_order_index, this.order_shuffle_count);
+			ArrayHelpers.ShuffleSubArray(this.order, Engine.random, next_order_index, shuffle_len);
 
 			return ret;
 		}

@@ -24,9 +24,6 @@ namespace aldeTor.GameObjects
 		public override void Loop(uint time_delta)
 		{
 			base.Loop(time_delta);
-			//check save data
-			PlayerRecord rec=Game.GetPlayerRecord(0);
-			
 		}
 
 		/// <summary>
@@ -62,7 +59,7 @@ namespace aldeTor.GameObjects
 				return PlaceDoor((DoorObject)obj);
 			}
 
-			PlayerRecord save_data=Game.GetPlayerRecord(0);
+			PlayerRecord record=Game.GetPlayerRecord(0);
 
 			//find an open spot
 			for (tries=0;tries<100;tries++)
@@ -70,7 +67,7 @@ namespace aldeTor.GameObjects
 
 
 				//always assume 1 wall thickness
-				switch (save_data.level_type)
+				switch (record.level_type)
 				{
 				case LevelType.Dungeon:
 				case LevelType.Wizard:
@@ -123,8 +120,8 @@ namespace aldeTor.GameObjects
 			if (success)
 			{
 				used_spaces.Add(sample);
-				obj.mat.x = ((float)sample.x+0.5f)*spritesheet_asset.sprite_width;
-				obj.mat.y = ((float)sample.y+0.5f)*spritesheet_asset.sprite_height;
+				obj.mat.x = (sample.x+0.5f)*spritesheet_asset.sprite_width;
+				obj.mat.y = (sample.y+0.5f)*spritesheet_asset.sprite_height;
 			}
 			return success;
 		}
@@ -142,14 +139,14 @@ namespace aldeTor.GameObjects
 				return false;
 			}
 
-			PlayerRecord save_data=Game.GetPlayerRecord(0);
+			PlayerRecord record=Game.GetPlayerRecord(0);
 
 			//find an open spot
 			for (tries=0;tries<100;tries++)
 			{
 
 				// Non-dungeon levels only put doors on the top row, facing Down.
-				if (save_data.level_type!=LevelType.Dungeon)
+				if (record.level_type!=LevelType.Dungeon)
 				{
 					//top and bottom
 					sample.y=tilemap_asset.map.height-1;
@@ -214,8 +211,8 @@ namespace aldeTor.GameObjects
 			{
 				door.map_pos.Set(sample);
 				used_spaces.Add(sample);
-				door.mat.x = ((float)sample.x+0.5f)*spritesheet_asset.sprite_width;
-				door.mat.y = ((float)sample.y+0.5f)*spritesheet_asset.sprite_height;
+				door.mat.x = (sample.x+0.5f)*spritesheet_asset.sprite_width;
+				door.mat.y = (sample.y+0.5f)*spritesheet_asset.sprite_height;
 				
 				//use an extra space horizontally and vertically
 				used_spaces.Add(sample.Clone(1, 0));
@@ -244,8 +241,8 @@ namespace aldeTor.GameObjects
 			sample.y=tilemap_asset.map.height-2;
 			used_spaces.Add(sample);//reserve the space
 
-			dragon.mat.x = ((float)sample.x+0.5f)*spritesheet_asset.sprite_width;
-			dragon.mat.y = ((float)sample.y+0.5f)*spritesheet_asset.sprite_height;
+			dragon.mat.x = (sample.x+0.5f)*spritesheet_asset.sprite_width;
+			dragon.mat.y = (sample.y+0.5f)*spritesheet_asset.sprite_height;
 
 			return true;
 
@@ -604,44 +601,44 @@ namespace aldeTor.GameObjects
 			}
 
 			//do a weird inner grid like the original game
-			int quarter_row=0;
-			int changer=0;
+			int grid_col=0;
+			int grid_row=0;
 
 			for (row = start_y+2; row < stop_y-2; row+=2)
 			{
-				quarter_row=0;
+				grid_col=0;
 				for (col = start_x+2; col < stop_x-2; col+=2)
 				{
 
 					//make a full wall
 					map.SetTile(col,row,wall);
 					//make a column wall
-					if (changer%4<2)
+					if (grid_row%4<2)
 					{
-						if (quarter_row%4<2 && changer%2==0)
+						if (grid_col%4<2 && grid_row%2==0)
 						{
 							map.SetTile(col,row+1,wall);
 						}
-						if (quarter_row%4==2)
+						if (grid_col%4==2)
 						{
 							map.SetTile(col+1,row,wall);
 						}
 					}
 					else
 					{
-						if (quarter_row%4>1 && changer%2==0)
+						if (grid_col%4>1 && grid_row%2==0)
 						{
 							map.SetTile(col,row+1,wall);
 						}
-						if (quarter_row%4==0)
+						if (grid_col%4==0)
 						{
 							map.SetTile(col+1,row,wall);
 						}
 
 					}
-					quarter_row++;
+					grid_col++;
 				}
-				changer++;
+				grid_row++;
 			}
 
 			//for the outer walls

@@ -57,27 +57,27 @@ namespace aldeTor.GameObjects
 		{
 			String str;
 
-			TextObject key = null;
+			TextObject text_obj = null;
 
 				str = "rank_" + num.ToString();
-				base.FindKid<TextObject>(str, ref key);
-				if (key != null)
+				base.FindKid<TextObject>(str, ref text_obj);
+				if (text_obj != null)
 				{
-					key.hide = on;
+					text_obj.hide = on;
 				}
 
 				str = "name_" + num.ToString();
-				base.FindKid<TextObject>(str, ref key);
-				if (key != null)
+				base.FindKid<TextObject>(str, ref text_obj);
+				if (text_obj != null)
 				{
-					key.hide = on;
+					text_obj.hide = on;
 				}
 
 				str = "score_" + num.ToString();
-				base.FindKid<TextObject>(str, ref key);
-				if (key != null)
+				base.FindKid<TextObject>(str, ref text_obj);
+				if (text_obj != null)
 				{
-					key.hide = on;
+					text_obj.hide = on;
 				}
 		}
 
@@ -96,8 +96,6 @@ namespace aldeTor.GameObjects
 			{
 				cr = current_rank - 1;
 			}
-
-			PlayerRecord pr = Game.GetPlayerRecord(0);
 
 			int pos;
 
@@ -128,27 +126,25 @@ namespace aldeTor.GameObjects
 		{
 			PlayerRecord pr = Game.GetPlayerRecord(0);
 
-			int blink = (int)(total_time % 400) / 100;
-
 			String net_status;
 
-			TextObject tox = null;
+			TextObject text_obj = null;
 
-			base.FindKid<TextObject>("psn_scores_refresh_text", ref tox);
-			if (tox == null)
+			base.FindKid<TextObject>("psn_scores_refresh_text", ref text_obj);
+			if (text_obj == null)
 			{
 				return;
 			}
 
 			if (this.network_scores == false)
 			{
-				tox.hide = true;
+				text_obj.hide = true;
 				return;
 			}
 
 			net_status = Game.highscore_mgr.GetNetworkHighscoreStatus(pr.hscore_view_mode);
-			tox.text = "Network Status - " + net_status;
-			tox.hide = false;
+			text_obj.text = "Network Status - " + net_status;
+			text_obj.hide = false;
 
 			return;
 
@@ -157,7 +153,7 @@ namespace aldeTor.GameObjects
 		private void PlaceItem(int num, TextObject item)
 		{
 			// Row y from the top, for example row 2 with offset 0 gives 2 * -12 + -8 = -32.
-			float y = (float)num * y_spacing + y_start + y_offset;
+			float y = num * y_spacing + y_start + y_offset;
 			TransformObject trans = null;
 
 			// adjust for bad behavior at the wrap-around
@@ -180,45 +176,45 @@ namespace aldeTor.GameObjects
 		{
 			String str;
 
-			TextObject key = null;
+			TextObject text_obj = null;
 
 				str = "rank_" + num.ToString();
-				base.FindKid<TextObject>(str, ref key, 0);
-				if (key != null)
+				base.FindKid<TextObject>(str, ref text_obj, 0);
+				if (text_obj != null)
 				{
 					// Ranks are 0-based internally and shown 1-based, padded to two characters,
 					// e.g. 0 becomes " 1.".
-					key.text = ((rank + 1).ToString()).PadLeft(2) + "."; // format for num of significant digits
+					text_obj.text = ((rank + 1).ToString()).PadLeft(2) + "."; // format for num of significant digits
 
-					PlaceItem(num, key);
+					PlaceItem(num, text_obj);
 				}
 
 				str = "name_" + num.ToString();
-				base.FindKid<TextObject>(str, ref key);
-				if (key != null)
+				base.FindKid<TextObject>(str, ref text_obj);
+				if (text_obj != null)
 				{
-					key.text = name;
+					text_obj.text = name;
 
-					PlaceItem(num, key);
+					PlaceItem(num, text_obj);
 				}
 
 				str = "score_" + num.ToString();
-				base.FindKid<TextObject>(str, ref key);
-				if (key != null)
+				base.FindKid<TextObject>(str, ref text_obj);
+				if (text_obj != null)
 				{
 					PlayerRecord pr = Game.GetPlayerRecord(0);
 					// AdventureMix scores are shown with "QP "; every other mode with "$".
 					if (pr.hscore_view_mode == PlayMode.AdventureMix)
 					{
-						key.text = "QP ";
+						text_obj.text = "QP ";
 					}
 					else
 					{
-						key.text = "$";
+						text_obj.text = "$";
 					}
-					key.text += score.ToString();
+					text_obj.text += score.ToString();
 
-					PlaceItem(num, key);
+					PlaceItem(num, text_obj);
 				}
 		}
 
@@ -247,14 +243,14 @@ namespace aldeTor.GameObjects
 
 			int i;
 			// Fills one row more than a page so a partly scrolled view has no gap at the bottom.
-			for (i = 0, cr = cr; i < (scores_per_page + 1); i++, cr++)
+			for (i = 0; i < (scores_per_page + 1); i++, cr++)
 			{
 				ht.GetScoreByRank(cr, out score, out name);
 				UpdateValueString(i , cr, name, score);
 			}
 
 			LayoutObject lo = null;
-			TextObject tox = null;
+			TextObject text_obj = null;
 			if (network_scores == true)
 			{
 				Scene.FindSceneActor<LayoutObject>("net_scores_label", ref lo);
@@ -266,9 +262,9 @@ namespace aldeTor.GameObjects
 
 			if (lo != null)
 			{
-				if (lo.FindKid<TextObject>(0, ref tox) == true)
+				if (lo.FindKid<TextObject>(0, ref text_obj) == true)
 				{
-					tox.text = ht.label;
+					text_obj.text = ht.label;
 				}
 			}
 
@@ -507,30 +503,30 @@ namespace aldeTor.GameObjects
 
             PlayerInputRecord ir = Engine.input.game_input.player_input[0];
 
-            float freq = scroll_speed;
+            float speed = scroll_speed;
 
             PlayerRecord pr;
 
-            int hmpt;
+            int mode;
 
             if (Game.state == GameState.TitleScreen)
             {
                 if (ir.left.pressed > 0)
                 {
                     pr = Game.GetPlayerRecord(0);
-                    hmpt = (int)pr.hscore_view_mode;
-                    hmpt--;
+                    mode = (int)pr.hscore_view_mode;
+                    mode--;
                     // Clamped at the first and last mode so a press at an end causes no table
                     // change or sound.
-                    if (hmpt < (int)PlayMode.WeakSauce)
+                    if (mode < (int)PlayMode.WeakSauce)
                     {
-                        hmpt = (int)PlayMode.WeakSauce; // a NO-OP
+                        mode = (int)PlayMode.WeakSauce; // a NO-OP
                     }
 
-                    if (pr.hscore_view_mode != (PlayMode)hmpt)
+                    if (pr.hscore_view_mode != (PlayMode)mode)
                     {
                         Engine.triggers.SetTrigger("menu_select");
-                        pr.hscore_view_mode = (PlayMode)hmpt;
+                        pr.hscore_view_mode = (PlayMode)mode;
                         ChangeTable();
                     }
                 }
@@ -538,17 +534,17 @@ namespace aldeTor.GameObjects
                 if (ir.right.pressed > 0)
                 {
                     pr = Game.GetPlayerRecord(0);
-                    hmpt = (int)pr.hscore_view_mode;
-                    hmpt++;
-                    if (hmpt >= (int)PlayMode.Practice)
+                    mode = (int)pr.hscore_view_mode;
+                    mode++;
+                    if (mode >= (int)PlayMode.Practice)
                     {
-                        hmpt = (int)PlayMode.Practice - 1; // a NO-OP
+                        mode = (int)PlayMode.Practice - 1; // a NO-OP
                     }
 
-                    if (pr.hscore_view_mode != (PlayMode)hmpt)
+                    if (pr.hscore_view_mode != (PlayMode)mode)
                     {
                         Engine.triggers.SetTrigger("menu_select");
-                        pr.hscore_view_mode = (PlayMode)hmpt;
+                        pr.hscore_view_mode = (PlayMode)mode;
                         ChangeTable();
                     }
                 }
@@ -571,19 +567,19 @@ namespace aldeTor.GameObjects
             // changes.
             if (ir.up.held > 0)
             {
-                y_offset -= time_delta * freq;
+                y_offset -= time_delta * speed;
                 auto_scroll = false;
             }
             if (ir.down.held > 0)
             {
-                y_offset += time_delta * freq;
+                y_offset += time_delta * speed;
                 auto_scroll = false;
             }
 
             if (auto_scroll == true)
             {
 
-                freq = auto_scroll_speed;
+                speed = auto_scroll_speed;
 
                 if (scroll_pause > 0)
                 {
@@ -594,11 +590,11 @@ namespace aldeTor.GameObjects
                 {
                     if (scroll_dir == MoveDir.Up)
                     {
-                        y_offset -= time_delta * freq;
+                        y_offset -= time_delta * speed;
                     }
                     if (scroll_dir == MoveDir.Down)
                     {
-                        y_offset += time_delta * freq;
+                        y_offset += time_delta * speed;
                     }
 
                     // y_spacing is negative, so this turns positive once the offset passes a full

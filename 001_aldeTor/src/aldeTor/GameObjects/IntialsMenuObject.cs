@@ -63,13 +63,13 @@ namespace aldeTor.GameObjects
 			Engine.triggers.ClearTrigger(smi.select_trigger);
 			Engine.triggers.SetTrigger(smi.unselect_trigger);
 
-			TextObject tox = null;
-			base.FindKid<TextObject>(smi.item, ref tox);
-			if (tox == null)
+			TextObject text_obj = null;
+			base.FindKid<TextObject>(smi.item, ref text_obj);
+			if (text_obj == null)
 			{
 				return;
 			}
-			tox.SetFontSheet(unselected_fontsheet);
+			text_obj.SetFontSheet(unselected_fontsheet);
 		}
 
 		public String select_trigger;
@@ -92,13 +92,13 @@ namespace aldeTor.GameObjects
 			Engine.triggers.ClearTrigger(smi.unselect_trigger);
 			Engine.triggers.SetTrigger(smi.select_trigger);
 
-			TextObject tox = null;
-			base.FindKid<TextObject>(smi.item, ref tox);
-			if (tox == null)
+			TextObject text_obj = null;
+			base.FindKid<TextObject>(smi.item, ref text_obj);
+			if (text_obj == null)
 			{
 				return;
 			}
-			tox.SetFontSheet(selected_fontsheet);
+			text_obj.SetFontSheet(selected_fontsheet);
 		}
 
 		private void SetMenuItem(int index)
@@ -123,12 +123,12 @@ namespace aldeTor.GameObjects
 		private void AutoAddTextItems()
 		{
 			// auto add trigger items
-			TextObject key = null;
+			TextObject text_obj = null;
 
-			while (base.FindKid<TextObject>(this.item_count, ref key) == true)
+			while (base.FindKid<TextObject>(this.item_count, ref text_obj) == true)
 			{
 				this.menu_items[item_count] = new SimpleTextMenuItem();
-				this.menu_items[item_count].item = key.name;
+				this.menu_items[item_count].item = text_obj.name;
 				item_count++;
 			}
 		}
@@ -143,9 +143,7 @@ namespace aldeTor.GameObjects
 			value = "";
 			current_index = 0;
 
-			char[] charlist = table.ToCharArray();
-
-			int clen = charlist.GetLength(0);
+			int clen = table.Length;
 			int i;
 
 			float y_spacing = -12;
@@ -199,8 +197,8 @@ namespace aldeTor.GameObjects
 						to.text = "DEL";
 					}
 					to.name = to.text;
-					p.x = (float)x * x_spacing + x_start;
-					p.y = (float)y * y_spacing + y_start;
+					p.x = x * x_spacing + x_start;
+					p.y = y * y_spacing + y_start;
 
 					this.AddKids(this, to, p, li.script);
 

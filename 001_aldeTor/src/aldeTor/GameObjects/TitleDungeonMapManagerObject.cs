@@ -65,8 +65,8 @@ namespace aldeTor.GameObjects
 			int map_width = 23;
 
 
-			float tile_height;
-			float map_width2;
+			float map_pixel_height;
+			float map_pixel_width;
 
 			// The first update creates both maps and their tile map assets; an asset that already
 			// exists is reused without rebuilding.
@@ -143,8 +143,8 @@ namespace aldeTor.GameObjects
 
 
 
-			tile_height = ((float)map1.tilemap_asset.map.height-1) * map1.spritesheet_asset.sprite_height;
-			map_width2 = ((float)map1.tilemap_asset.map.width) * map1.spritesheet_asset.sprite_width;
+			map_pixel_height = (map1.tilemap_asset.map.height-1) * map1.spritesheet_asset.sprite_height;
+			map_pixel_width = map1.tilemap_asset.map.width * map1.spritesheet_asset.sprite_width;
 
 			//right now this means [initial velocity] and then [displacement in y] only
 			float upper_screen;
@@ -153,10 +153,10 @@ namespace aldeTor.GameObjects
 			if (updates==1)
 			{
 				//set the velocity only once in the beginning
-				velobj.trans.val.y = 68-tile_height;//initialize starting position of the map manager
+				velobj.trans.val.y = 68-map_pixel_height;//initialize starting position of the map manager
 				velobj.trans.vel.y = 0.025f;//the scrolling speed
 				velobj.trans.val.z = -200;
-				velobj.trans.val.x = -map_width2 / 2.0f;//center 
+				velobj.trans.val.x = -map_pixel_width / 2.0f;//center 
 			}
 
 			{
@@ -168,13 +168,13 @@ namespace aldeTor.GameObjects
 				// rebuilt, so the jump is hidden.
 				if (velobj.trans.val.y>upper_screen)
 				{
-					velobj.trans.val.y-=2*tile_height;//move it down so we dont see gaps
+					velobj.trans.val.y-=2*map_pixel_height;//move it down so we dont see gaps
 					maze_maker.MakeMaze2(map1.tilemap_asset.map,true,0,0);
 					ok_to_rebuild_map2 = true;
 				}
 				// map2 is rebuilt once per map1 wrap, and only once map1 is within one map height
 				// of the top.
-				if (velobj.trans.val.y>upper_screen-tile_height && ok_to_rebuild_map2)
+				if (velobj.trans.val.y>upper_screen-map_pixel_height && ok_to_rebuild_map2)
 				{
 					maze_maker.MakeMaze2(map2.tilemap_asset.map,true,0,0);
 					bridge_mazes();
@@ -188,11 +188,11 @@ namespace aldeTor.GameObjects
 				// -80, so the two always tile the screen.
 				if (velobj.trans.val.y>lower_screen-12)
 				{
-					map2_vel.trans.val.y-=tile_height;
+					map2_vel.trans.val.y-=map_pixel_height;
 				}
 				else
 				{
-					map2_vel.trans.val.y+=tile_height;
+					map2_vel.trans.val.y+=map_pixel_height;
 				}
 				// map2 draws 20 units further along z than map1.
 				map2_vel.trans.val.z+=20;

@@ -471,7 +471,6 @@ namespace aldeTor.GameObjects {
 			SpriteObject   sprite_obj = null;
 			
 			var mode = game_modes[current_game_mode];
-			var record = Game.GetPlayerRecord(0);
 			
 			// input label
 			if (FindKid<TextObject>("gmode_advance", ref text_obj)) {
@@ -540,7 +539,6 @@ namespace aldeTor.GameObjects {
 			
 			// game mode specific
 			var mode = game_modes[current_game_mode];
-			var record = Game.GetPlayerRecord(0);
 			// advance on correct mode
 			if (Engine.triggers.CheckTrigger(advance_trigger)) {
 				Engine.triggers.ClearTrigger(advance_trigger);
@@ -591,7 +589,6 @@ namespace aldeTor.GameObjects {
 		
 		// --------------------------------------------------------------------
 		void UpdateValueStrings() {
-			var record = Game.GetPlayerRecord(0);
 			TextObject text = null;
 			string[] names;
 			
@@ -718,8 +715,8 @@ namespace aldeTor.GameObjects {
 		void PushValues() {
 			// The menu shows 0 to 10, while save data holds ten times that. For example, a setting
 			// of 7 is stored as 70.
-			Game.save_data.sfx_volume   = ((float)this.sfx_vol)*10;
-			Game.save_data.music_volume = ((float)this.music_vol)*10;
+			Game.save_data.sfx_volume   = this.sfx_vol*10;
+			Game.save_data.music_volume = this.music_vol*10;
 			Game.UpdateVolumes();
 		}
 		

@@ -22,7 +22,7 @@ namespace aldeTor.Scripting
 		{
 			if (parent_object == null)
 			{
-				return eScriptReturnCode.SUCCESS;
+				return eScriptReturnCode.Wait;
 			}
 
 			// Lookups run on the first loop, and again until the map and the player are found;
@@ -35,7 +35,7 @@ namespace aldeTor.Scripting
 
 				if (velobj == null)
 				{
-					return eScriptReturnCode.FAILURE;
+					return eScriptReturnCode.NextInstruction;
 				}
 
 				map = null;
@@ -45,12 +45,12 @@ namespace aldeTor.Scripting
 
 				if (map == null)
 				{
-					return eScriptReturnCode.SUCCESS;
+					return eScriptReturnCode.Wait;
 				}
 
 				if (player == null)
 				{
-					return eScriptReturnCode.SUCCESS;
+					return eScriptReturnCode.Wait;
 				}
 
 				if (args.GetLength(0) > 0)
@@ -71,7 +71,7 @@ namespace aldeTor.Scripting
 
 			if (map == null)
 			{
-				return eScriptReturnCode.SUCCESS;
+				return eScriptReturnCode.Wait;
 			}
 
 			float x = (float)Math.Floor(player.center.x);
@@ -99,8 +99,8 @@ namespace aldeTor.Scripting
 
 			// Each padding level narrows the usable view by 16 units per side before the map
 			// clamps.
-			cam_left += ((float)GamePlay.Game.save_data.border_pad * 16f);
-			cam_right -= ((float)GamePlay.Game.save_data.border_pad * 16f);
+			cam_left += (GamePlay.Game.save_data.border_pad * 16f);
+			cam_right -= (GamePlay.Game.save_data.border_pad * 16f);
 
 			float view_width = cam_right - cam_left;
 			float map_width = map.bounding_box.right - map.bounding_box.left;
@@ -162,7 +162,7 @@ namespace aldeTor.Scripting
 				}
 			}
 
-			return eScriptReturnCode.SUCCESS;
+			return eScriptReturnCode.Wait;
 		}
 	}
 }

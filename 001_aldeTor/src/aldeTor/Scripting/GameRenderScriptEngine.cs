@@ -78,7 +78,7 @@ namespace aldeTor.Scripting
 				Engine.render.DrawRenderList("main");
 			}
 
-			return eScriptReturnCode.eCompleted;
+			return eScriptReturnCode.Exit;
 		}	
 	}
 }

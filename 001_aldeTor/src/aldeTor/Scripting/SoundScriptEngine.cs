@@ -15,7 +15,7 @@ namespace aldeTor.Scripting
 			// parameter.
 			if (args.GetLength(0) < 3)
 			{
-				return eScriptReturnCode.FAILURE;
+				return eScriptReturnCode.NextInstruction;
 			}
 
 			// Enum.Parse throws on a name not in GameSoundChannels.

@@ -9,13 +9,13 @@ namespace aldeTor.Scripting {
         {
             TextObject obj = null;
             if (args.GetLength(0) < 1)
-                return eScriptReturnCode.scrSuccess;
+                return eScriptReturnCode.Wait;
 
             if (parent_object == null)
-                return eScriptReturnCode.scrSuccess;
+                return eScriptReturnCode.Wait;
 
             if (!(parent_object is TextObject))
-                return eScriptReturnCode.scrSuccess;
+                return eScriptReturnCode.Wait;
 
             obj = (TextObject)parent_object;
 
@@ -108,26 +108,26 @@ namespace aldeTor.Scripting {
                 }
             }
 
-            return eScriptReturnCode.scrSuccess;
+            return eScriptReturnCode.Wait;
         }
 
         public eScriptReturnCode text_debug(ScriptInstructionState instruction_state, ref uint elapsed_time, string[] args)
         {
             TextObject obj = null;
             if (args.GetLength(0) < 1)
-                return eScriptReturnCode.scrSuccess;
+                return eScriptReturnCode.Wait;
 
             if (parent_object == null)
-                return eScriptReturnCode.scrSuccess;
+                return eScriptReturnCode.Wait;
 
             if (!(parent_object is TextObject))
-                return eScriptReturnCode.scrSuccess;
+                return eScriptReturnCode.Wait;
 
             obj = (TextObject)parent_object;
 
             if (Engine.input.hw_input.joysticks[0].buttons[4].held <= 0 && Engine.input.hw_input.keyboard.keys[292].held <= 0) {
                 obj.text = "";
-                return eScriptReturnCode.scrContinue;
+                return eScriptReturnCode.Wait;
             }
 
             if (args[0].Equals("loop_delta")) {
@@ -139,7 +139,7 @@ namespace aldeTor.Scripting {
                 obj.text = (elapsed_time / 16).ToString();
             }
 
-            return eScriptReturnCode.scrContinue;
+            return eScriptReturnCode.Wait;
         }
     }
 }
