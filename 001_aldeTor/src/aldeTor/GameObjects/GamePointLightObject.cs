@@ -22,8 +22,8 @@ namespace aldeTor.GameObjects
 		public override void Loop(uint time_delta)
 		{
 			base.Loop(time_delta);
-			GameObject king_obj=null;
-			if (!GameObject.FindObject<GameObject>(game_sprite_id, ref king_obj))
+			GameObject sprite_obj=null;
+			if (!GameObject.FindObject<GameObject>(game_sprite_id, ref sprite_obj))
 			{
 				//our gamespriteobject that we're attached to died
 				Kill();

@@ -33,7 +33,7 @@ namespace aldeTor.GameObjects
 			hold_timer -= (int)time_delta;
 			if (hold_timer<0)
 			{
-				// Steps slightly faster than the torch, 35 to 65 ms per level.
+				// Steps slightly faster than the torch, 35 to 60 ms per level.
 				hold_timer = 35 +5*Engine.random.RandSmall(0, 6);
 				//next intensity
 				intensity = (intensity + 1) % intensities_count;

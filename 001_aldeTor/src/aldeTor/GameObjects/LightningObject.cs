@@ -82,8 +82,8 @@ namespace aldeTor.GameObjects
 			}
 			else
 			{
-				new_map_x = ((float)my_x + 0.5f)*spritesheet_asset.sprite_width;
-				new_map_y = ((float)my_y + 0.5f)*spritesheet_asset.sprite_height;
+				new_map_x = (my_x + 0.5f)*spritesheet_asset.sprite_width;
+				new_map_y = (my_y + 0.5f)*spritesheet_asset.sprite_height;
 
 			}
 
@@ -257,7 +257,7 @@ namespace aldeTor.GameObjects
 						image.flip_x = !image.flip_x;
 						break;
 				}
-				// Flip period is 85 to 175 ms in 15 ms steps if RandSmall is inclusive.
+				// Flip period is 85 to 175 ms in 15 ms steps.
 				flip_timer = 85+15*Engine.random.RandSmall(0,7);
 			}
 

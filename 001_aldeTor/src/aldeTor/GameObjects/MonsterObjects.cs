@@ -1120,21 +1120,21 @@ namespace aldeTor.GameObjects
             }
 
             GameObject obj = null;
-            LightningObject lo = null;
+            LightningObject light = null;
             Scene.CreateSceneActor("lightning", out obj);
             // The cast assumes the "lightning" actor is a LightningObject.
-            lo = (LightningObject)obj;
-            lo.placed = true;
+            light = (LightningObject)obj;
+            light.placed = true;
 
             // This uses the wizard's own spritesheet size, not the map's.
-            lo.mat.x = (mapx + 0.5f) * spritesheet_asset.sprite_width;
-            lo.mat.y = (mapy + 0.5f) * spritesheet_asset.sprite_height;
-            lo.mat.z = mat.z;
+            light.mat.x = (mapx + 0.5f) * spritesheet_asset.sprite_width;
+            light.mat.y = (mapy + 0.5f) * spritesheet_asset.sprite_height;
+            light.mat.z = mat.z;
 
-            lo.dir = ldir;
-            lo.generation = lightning_length;
-            lo.lifetime = 2000;
-            lo.growth_rate = 50;
+            light.dir = ldir;
+            light.generation = lightning_length;
+            light.lifetime = 2000;
+            light.growth_rate = 50;
         }
 
     }

@@ -55,23 +55,23 @@ namespace aldeTor.GameObjects
 			switch (dir)
 			{
 				case MoveDir.Left:
-					mat.x-=(float)time_delta*vel;
+					mat.x-=time_delta*vel;
 					break;
 				case MoveDir.Right:
-					mat.x+=(float)time_delta*vel;
+					mat.x+=time_delta*vel;
 					break;
 				case MoveDir.Down:
-					mat.y-=(float)time_delta*vel;
+					mat.y-=time_delta*vel;
 					break;
 				case MoveDir.Up:
-					mat.y+=(float)time_delta*vel;
+					mat.y+=time_delta*vel;
 					break;
 			}
 
 
 			// Offset of the position inside its tile, in pixels, with 0 at the tile's low edge.
-			tile_x = mat.x - ((float)center_x)*map.spritesheet_asset.sprite_width;
-			tile_y = mat.y - ((float)center_y)*map.spritesheet_asset.sprite_height;
+			tile_x = mat.x - center_x*map.spritesheet_asset.sprite_width;
+			tile_y = mat.y - center_y*map.spritesheet_asset.sprite_height;
 
 
 			//wall bounding for moving projectiles
@@ -83,10 +83,10 @@ namespace aldeTor.GameObjects
 
 			// With both pads at 0 the clip point is exactly the tile center, e.g. 8 for 16 pixel
 			// sprites, so a projectile stops centered on the last open tile.
-			min_tile_x = (float)(map.spritesheet_asset.sprite_width)/2.0f - 0.0f;
-			max_tile_x = (float)(map.spritesheet_asset.sprite_width)/2.0f + 0.0f;
-			min_tile_y = (float)(map.spritesheet_asset.sprite_height)/2.0f - 0.0f;
-			max_tile_y = (float)(map.spritesheet_asset.sprite_height)/2.0f + 0.0f;
+			min_tile_x = map.spritesheet_asset.sprite_width/2.0f - 0.0f;
+			max_tile_x = map.spritesheet_asset.sprite_width/2.0f + 0.0f;
+			min_tile_y = map.spritesheet_asset.sprite_height/2.0f - 0.0f;
+			max_tile_y = map.spritesheet_asset.sprite_height/2.0f + 0.0f;
 
 			TileProperties tile_props=null;
 
@@ -186,8 +186,8 @@ namespace aldeTor.GameObjects
 				if (new_actor_obj!=null)
 				{
 					SpriteObject spr_obj = (SpriteObject)new_actor_obj;
-					spr_obj.mat.x = ((float)center_x+0.5f)*map.spritesheet_asset.sprite_width;
-					spr_obj.mat.y = ((float)center_y+0.5f)*map.spritesheet_asset.sprite_height;
+					spr_obj.mat.x = (center_x+0.5f)*map.spritesheet_asset.sprite_width;
+					spr_obj.mat.y = (center_y+0.5f)*map.spritesheet_asset.sprite_height;
 					spr_obj.mat.z = -29;
 				}
 			}

@@ -53,8 +53,8 @@ namespace aldeTor.GameObjects
 			hold_timer -= (int)time_delta;
 			if (hold_timer<0)
 			{
-				// Each intensity is held for 40 to 70 ms if RandSmall is inclusive; hold_timer
-				// starts at 0, so the first frame already steps.
+				// Each intensity is held for 40 to 65 ms; hold_timer starts at 0, so the first
+				// frame already steps.
 				hold_timer = 40 +5*Engine.random.RandSmall(0, 6);
 				//next intensity
 				intensity = (intensity + 1) % intensities_count;

@@ -23,7 +23,7 @@ namespace aldeTor.GameObjects
 		public MonsterObject()
 			: base()
 		{
-			available_dirs = new MoveDir[4];
+			available_dirs = new MoveDir[(int)MoveDir.Dir_Count];
 			available_dirs_count = 0;
 			is_dead = false;
 			last_turn_map_pos = new iVec2();

@@ -65,7 +65,7 @@ namespace aldeTor.GameObjects
 		/// </summary>
 		bool MoveLeft(float dist)
 		{
-			bool can_build_a_wall = true;
+			bool can_move = true;
 
 			TileProperties prop = null;
 
@@ -88,14 +88,14 @@ namespace aldeTor.GameObjects
 				{
 					map.GetTileProps(x1, y1, out prop);
 					if (prop.block_motion)
-						can_build_a_wall = false;
+						can_move = false;
 				}
 			}
 			/* while the player moved within the boundaries of a single
 			 tile, we need to make sure that they didn't sneak half way
 			 into an adjacent tile, because this room has holes in it... */
 			/* find the player's upper or lower left corner... */
-			if (can_build_a_wall)
+			if (can_move)
 			{
 				test.Set(center);
 				{
@@ -109,12 +109,12 @@ namespace aldeTor.GameObjects
 					{
 						map.GetTileProps(x1, y1, out prop);
 						if (prop.block_motion)
-							can_build_a_wall = false;
+							can_move = false;
 					}
 				}
 			}
 			
-			if (can_build_a_wall)
+			if (can_move)
 			{
 				mat.x -= dist;
 			}
@@ -127,12 +127,12 @@ namespace aldeTor.GameObjects
 				mat.x -= err;
 				mat.x -= colbox.base_rect.left;
 			}
-			return can_build_a_wall;
+			return can_move;
 		}
 
 		bool MoveRight(float dist)
 		{
-			bool can_build_a_wall = true;
+			bool can_move = true;
 
 			TileProperties prop = null;
 
@@ -155,14 +155,14 @@ namespace aldeTor.GameObjects
 				{
 					map.GetTileProps(x1, y1, out prop);
 					if (prop.block_motion)
-						can_build_a_wall = false;
+						can_move = false;
 				}
 			}
 			/* while the player moved within the boundaries of a single
 			 tile, we need to make sure that they didn't sneak half way
 			 into an adjacent tile, because this room has holes in it... */
 			/* find the player's upper or lower right corner... */
-			if (can_build_a_wall)
+			if (can_move)
 			{
 				test.Set(center);
 				{
@@ -176,12 +176,12 @@ namespace aldeTor.GameObjects
 					{
 						map.GetTileProps(x1, y1, out prop);
 						if (prop.block_motion)
-							can_build_a_wall = false;
+							can_move = false;
 					}
 				}
 			}
 			
-			if (can_build_a_wall)
+			if (can_move)
 			{
 				mat.x += dist;
 			}
@@ -194,12 +194,12 @@ namespace aldeTor.GameObjects
 				mat.x += (map.spritesheet_asset.sprite_width-1);
 				mat.x -= colbox.base_rect.right;
 			}
-			return can_build_a_wall;
+			return can_move;
 		}
 
 		bool MoveDown(float dist)
 		{
-			bool can_build_a_wall = true;
+			bool can_move = true;
 
 			TileProperties prop = null;
 
@@ -222,14 +222,14 @@ namespace aldeTor.GameObjects
 				{
 					map.GetTileProps(x1, y1, out prop);
 					if (prop.block_motion)
-						can_build_a_wall = false;
+						can_move = false;
 				}
 			}
 			/* while the player moved within the boundaries of a single
 			 tile, we need to make sure that they didn't sneak half way
 			 into an adjacent tile, because this room has holes in it... */
 			/* find the player's upper or lower right corner... */
-			if (can_build_a_wall)
+			if (can_move)
 			{
 				test.Set(center);
 				{
@@ -243,12 +243,12 @@ namespace aldeTor.GameObjects
 					{
 						map.GetTileProps(x1, y1, out prop);
 						if (prop.block_motion)
-							can_build_a_wall = false;
+							can_move = false;
 					}
 				}
 			}
 			
-			if (can_build_a_wall)
+			if (can_move)
 			{
 				mat.y -= dist;
 			}
@@ -259,12 +259,12 @@ namespace aldeTor.GameObjects
 				mat.y -= err;
 				mat.y -= colbox.base_rect.bottom;
 			}
-			return can_build_a_wall;
+			return can_move;
 		}
 
 		bool MoveUp(float dist)
 		{
-			bool can_build_a_wall = true;
+			bool can_move = true;
 
 			TileProperties prop = null;
 
@@ -287,14 +287,14 @@ namespace aldeTor.GameObjects
 				{
 					map.GetTileProps(x1, y1, out prop);
 					if (prop.block_motion)
-						can_build_a_wall = false;
+						can_move = false;
 				}
 			}
 			/* while the player moved within the boundaries of a single
 			 tile, we need to make sure that they didn't sneak half way
 			 into an adjacent tile, because this room has holes in it... */
 			/* find the player's upper or lower right corner... */
-			if (can_build_a_wall)
+			if (can_move)
 			{
 				test.Set(center);
 				{
@@ -308,12 +308,12 @@ namespace aldeTor.GameObjects
 					{
 						map.GetTileProps(x1, y1, out prop);
 						if (prop.block_motion)
-							can_build_a_wall = false;
+							can_move = false;
 					}
 				}
 			}
 			
-			if (can_build_a_wall)
+			if (can_move)
 			{
 				mat.y += dist;
 			}
@@ -325,7 +325,7 @@ namespace aldeTor.GameObjects
 				mat.y += (map.spritesheet_asset.sprite_height-1);
 				mat.y -= colbox.base_rect.top;
 			}
-			return can_build_a_wall;
+			return can_move;
 		}
 
 
@@ -522,7 +522,7 @@ namespace aldeTor.GameObjects
 
 			// time_delta is used unscaled, so speed_acc and speed_max are per time unit of
 			// time_delta, not per second.
-			float delta_secs = (float)time_delta;
+			float delta = time_delta;
 
 			float time_at_acc;
 			float time_at_max;
@@ -539,9 +539,9 @@ namespace aldeTor.GameObjects
 			// to [0, delta], and a remainder at full speed. With speed 0, max 0.1, acc 0.001 and
 			// delta 16: time_at_acc = 16 and the speed becomes 0.016.
 			time_at_acc = (current_max - current_speed) / current_acc;
-			time_at_acc = Math.Min(time_at_acc, delta_secs);
+			time_at_acc = Math.Min(time_at_acc, delta);
 			time_at_acc = Math.Max(time_at_acc, 0);
-			time_at_max = delta_secs - time_at_acc;
+			time_at_max = delta - time_at_acc;
 
 			// Clamped first because raising the shield lowers the cap below the current speed.
 			current_speed = Math.Min(current_speed, current_max);
@@ -612,10 +612,10 @@ namespace aldeTor.GameObjects
 
 			// With key_slam_padding at 0, min and max both equal the tile centre, so the off-axis
 			// coordinate is snapped exactly to the centre line.
-			float x_pad_max = (map.spritesheet_asset.half_sprite_width - key_slam_padding);
-			float x_pad_min = (map.spritesheet_asset.half_sprite_width + key_slam_padding);
-			float y_pad_max = (map.spritesheet_asset.half_sprite_height - key_slam_padding);
-			float y_pad_min = (map.spritesheet_asset.half_sprite_height + key_slam_padding);
+			float x_pad_min = (map.spritesheet_asset.half_sprite_width - key_slam_padding);
+			float x_pad_max = (map.spritesheet_asset.half_sprite_width + key_slam_padding);
+			float y_pad_min = (map.spritesheet_asset.half_sprite_height - key_slam_padding);
+			float y_pad_max = (map.spritesheet_asset.half_sprite_height + key_slam_padding);
 
 			// The axis being travelled has its sideways flags cleared so the cross-axis coordinate
 			// is always re-centred, even where a side opening exists.
@@ -637,27 +637,27 @@ namespace aldeTor.GameObjects
 			// Each correction adds (limit - offset), moving the player back to the limit. An
 			// offset of 5 against a limit of 8 adds 3.
 			if (!can_move_left &&
-				x_off < x_pad_max)
-			{
-				mat.x += correction * (x_pad_max - x_off);
-			}
-			/* check for going over right boundary... */
-			if (!can_move_right &&
-				x_off > x_pad_min)
+				x_off < x_pad_min)
 			{
 				mat.x += correction * (x_pad_min - x_off);
 			}
+			/* check for going over right boundary... */
+			if (!can_move_right &&
+				x_off > x_pad_max)
+			{
+				mat.x += correction * (x_pad_max - x_off);
+			}
 			/* check top boundary... */
 			if (!can_move_down &&
-				y_off < y_pad_max)
+				y_off < y_pad_min)
 			{
-				mat.y += correction * (y_pad_max - y_off);
+				mat.y += correction * (y_pad_min - y_off);
 			}
 			/* check the bottom... */
 			if (!can_move_up &&
-				y_off > y_pad_min)
+				y_off > y_pad_max)
 			{
-				mat.y += correction * (y_pad_min - y_off);
+				mat.y += correction * (y_pad_max - y_off);
 			}
 
 
@@ -816,10 +816,10 @@ namespace aldeTor.GameObjects
 			light.lifetime = 1000;
 			light.growth_rate = 50;
 			light.player_spawned = true;
-			CollisionBoxObject colbox = null;
-			if (light.FindKid<CollisionBoxObject>(0, ref colbox))
+			CollisionBoxObject light_colbox = null;
+			if (light.FindKid<CollisionBoxObject>(0, ref light_colbox))
 				{
-				colbox.SetFromAsset("player_lightning_colbox");
+				light_colbox.SetFromAsset("player_lightning_colbox");
 				}
 		}
 		/// <summary>
@@ -922,13 +922,10 @@ namespace aldeTor.GameObjects
 		}
 
 		/// <summary>
-		/// This local prec shadows the field and is not used. Visibility and collision return in
-		/// Loop when teleport_timer reaches zero.
+		/// Visibility and collision return in Loop when teleport_timer reaches zero.
 		/// </summary>
 		public void StopTeleporting()
 		{
-			PlayerRecord prec = Game.GetPlayerRecord(0);
-
 			SpawnTeleportCloud();
 			teleport_timer = 300;
 			frozen_timer = 500;
