@@ -93,23 +93,17 @@ namespace aldeTor.GameObjects
             
             
             AnimationChannelProperties channel_props;
-            int tmp_int = 0;
-            UInt32 tmp_UInt32;
-            float tmp1, tmp2;
+            UInt32 time_in_key;
+            float key_val, next_val;
             float prc;
 
             //determine current key and elapsed time through that key
-            tmp_int = this.current_key;
-            this.animation_asset.GetKeyNum(this.loop_time, out this.current_key, out tmp_UInt32);
-            if (tmp_int != this.current_key)
-            {
-                tmp_int = this.current_key;
-            }
+            this.animation_asset.GetKeyNum(this.loop_time, out this.current_key, out time_in_key);
 
             //check if interpolation is requested
             if (this.animation_asset.keys[this.current_key].length > 0)
             {
-                prc = (float)tmp_UInt32 / (float)this.animation_asset.keys[this.current_key].length;
+                prc = (float)time_in_key / (float)this.animation_asset.keys[this.current_key].length;
             }
             else
             {
@@ -121,31 +115,31 @@ namespace aldeTor.GameObjects
             {
                 if (this.animation_asset.channel_properties.TryGetValue(kvp.Key, out channel_props))
                 {
-                    tmp1 = kvp.Value;
+                    key_val = kvp.Value;
                     // The last key blends back to the first only when looping; otherwise it holds
                     // its own value.
                     if (this.current_key < this.animation_asset.key_count - 1)
                     {
                         // Assumes every key has a value for each channel of this key; a missing
                         // channel throws here.
-                        tmp2 = this.animation_asset.keys[this.current_key + 1].values[kvp.Key];
+                        next_val = this.animation_asset.keys[this.current_key + 1].values[kvp.Key];
                     }
                     else if (this.loop)
                     {
-                        tmp2 = this.animation_asset.keys[0].values[kvp.Key];
+                        next_val = this.animation_asset.keys[0].values[kvp.Key];
                     }
                     else
                     {
-                        tmp2 = tmp1;
+                        next_val = key_val;
                     }
                     // Discrete channels step from key to key without blending.
                     if (!channel_props.discrete)
                     {
-                        this.current_vals[kvp.Key] = MathHelpers.LinearInterp(tmp1, tmp2, prc);
+                        this.current_vals[kvp.Key] = MathHelpers.LinearInterp(key_val, next_val, prc);
                     }
                     else
                     {
-                        this.current_vals[kvp.Key] = tmp1;
+                        this.current_vals[kvp.Key] = key_val;
                     }                    
                 }
             }

@@ -91,9 +91,9 @@ namespace aldeTor.GameObjects
         {
             if (!have_dead_kids) return;
 
-            foreach (GameObject ag in dead_kids)
+            foreach (GameObject dead_kid in dead_kids)
             {
-                kids.Remove(ag);
+                kids.Remove(dead_kid);
             }
 
             dead_kids.Clear();
@@ -416,18 +416,18 @@ namespace aldeTor.GameObjects
         /// </summary>
         public void Loop(uint time_delta)
         {
-            float to = (float)time_delta;
-            float to2 = to * to;
+            float t = (float)time_delta;
+            float t2 = t * t;
 
-            tmp.SetMult(vel, to);
+            tmp.SetMult(vel, t);
             val.AddTo(tmp);
 
-            tmp.SetMult(acc, to2 * 0.5f);
+            tmp.SetMult(acc, t2 * 0.5f);
             val.AddTo(tmp);
 
             // Velocity is updated last because the position step above needs the velocity from the
             // start of the interval.
-            tmp.SetMult(acc, to);
+            tmp.SetMult(acc, t);
             vel.AddTo(tmp);
         }
     }
@@ -1228,10 +1228,10 @@ namespace aldeTor.GameObjects
             }
 
             min_x = center.x;
-            max_x = (float)(tilemap_asset.map.width * spritesheet_asset.sprite_width);
+            max_x = tilemap_asset.map.width * spritesheet_asset.sprite_width;
             max_x += min_x;
             min_y = center.y;
-            max_y = (float)(tilemap_asset.map.height * spritesheet_asset.sprite_height);
+            max_y = tilemap_asset.map.height * spritesheet_asset.sprite_height;
             max_y += min_y;
             
             res = true;
@@ -1502,22 +1502,22 @@ namespace aldeTor.GameObjects
             if(!setup)
             {
                 Assets.TileMapAsset tm;
-                string name;
+                string tilemap_name;
                 int x;
                 int y;
 
                 // Frames with the same spritesheet, frame sheet and size share one generated
                 // tilemap asset through this name.
-                name = spritesheet + "." + tileframesheet + "." + width.ToString() + "x" + height.ToString();
-                this.tilemap = name;
+                tilemap_name = spritesheet + "." + tileframesheet + "." + width.ToString() + "x" + height.ToString();
+                this.tilemap = tilemap_name;
                 tm = null;
 
-                if (!Engine.assets.Find<Assets.TileMapAsset>(name, ref tm))
+                if (!Engine.assets.Find<Assets.TileMapAsset>(tilemap_name, ref tm))
                 {
                     tm = new Assets.TileMapAsset();
                     tm.map = new TileMaps.TileMap(width, height, TileMaps.eEdgeMode.TileZero);
                     tm.map.render_tile_zero = true; // we're going to force this in order to render out of bounds badness !
-                    tm.name = name;
+                    tm.name = tilemap_name;
                     Engine.assets.Add(tm);
 
                     for(x = 0; x < tm.map.width; x++)

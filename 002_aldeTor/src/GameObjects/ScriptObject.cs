@@ -36,9 +36,9 @@ namespace aldeTor.GameObjects
         /// </summary>
         public Boolean SetScript(String name)
         {
-            ScriptAsset tmp_script_asset = null;
-            Engine.assets.Find<ScriptAsset>(name, ref tmp_script_asset);
-            return this.SetScript(tmp_script_asset);
+            ScriptAsset script_asset = null;
+            Engine.assets.Find<ScriptAsset>(name, ref script_asset);
+            return this.SetScript(script_asset);
         }
 
         /// <summary>
@@ -46,12 +46,12 @@ namespace aldeTor.GameObjects
         /// </summary>
         public Boolean SetScript(String name, SceneAsset scene)
         {
-            ScriptAsset tmp_script_asset = null;
-            if (!scene.GetScript(name, out tmp_script_asset))
+            ScriptAsset script_asset = null;
+            if (!scene.GetScript(name, out script_asset))
             {
                 return false;
             }
-            return this.SetScript(tmp_script_asset);
+            return this.SetScript(script_asset);
         }
 
         public Boolean SetScript(ScriptAsset script_asset)

@@ -141,7 +141,6 @@ namespace aldeTor.Scenes
         public bool Save(string dirname, string name)
         {
             string path;
-            string contents;
             ObjFieldSummary ofs;
             SceneActor actor;
 
@@ -155,8 +154,7 @@ namespace aldeTor.Scenes
             Directory.CreateDirectory(path + "/actors");
             Directory.CreateDirectory(path + "/scripts");
 
-            Type tp = typeof(SceneActor);
-            FieldInfo[] fis = tp.GetFields();
+            FieldInfo[] fis = typeof(SceneActor).GetFields();
             ofs = new ObjFieldSummary();
 
             SceneAsset scene = null;
