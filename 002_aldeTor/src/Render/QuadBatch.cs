@@ -27,7 +27,7 @@ namespace aldeTor.Render
         int vio;  // vertex indices object
 
         // using a bunch of ints instead of a Vertex class kind of
-        // contradicts item oriented programming, but it avoids
+        // contradicts object oriented programming, but it avoids
         // needing to call opengl to tell it the strides every Draw()
         //
         // in return you have to call opengl to tell it the strides every Init()
@@ -126,14 +126,14 @@ namespace aldeTor.Render
 
             this.max_quads = max_quads;            
 
-            float[] new_verts = new float[4 * max_quads * floats_per_vert];
-            this.indices = new ushort[max_quads * 6];
+            float[] new_verts = new float[VERTS_PER_QUAD * max_quads * floats_per_vert];
+            this.indices = new ushort[max_quads * INDICES_PER_QUAD];
 
             // Growing keeps the quads already added; the index table is rebuilt in full since it
             // depends only on quad count.
             if (this.verts != null && this.current_quads > 0)
             {
-                Buffer.BlockCopy(this.verts, 0, new_verts, 0, this.current_quads * 4 * floats_per_vert * sizeof(float));
+                Buffer.BlockCopy(this.verts, 0, new_verts, 0, this.current_quads * VERTS_PER_QUAD * floats_per_vert * sizeof(float));
             }
             this.verts = new_verts;
 
@@ -141,8 +141,8 @@ namespace aldeTor.Render
             // written by the Add methods is top-left, bottom-left, top-right, bottom-right.
             for (i = 0; i < max_quads; i++)
             {
-                index_start = i * 6;
-                vert_start = i * 4;
+                index_start = i * INDICES_PER_QUAD;
+                vert_start = i * VERTS_PER_QUAD;
 
                 // tri 1
                 indices[index_start] = (ushort)vert_start;
@@ -272,8 +272,8 @@ namespace aldeTor.Render
             verts[start + 4] = start_v;
 
             this.current_quads++;
-            this.current_verts += 4;
-            this.current_indices += 6;
+            this.current_verts += VERTS_PER_QUAD;
+            this.current_indices += INDICES_PER_QUAD;
             this.committed = false;
 
             return true;
@@ -350,8 +350,8 @@ namespace aldeTor.Render
             verts[start + 7] = falloff;
 
             this.current_quads++;
-            this.current_verts += 4;
-            this.current_indices += 6;
+            this.current_verts += VERTS_PER_QUAD;
+            this.current_indices += INDICES_PER_QUAD;
             this.committed = false;
 
             return true;
@@ -369,7 +369,7 @@ namespace aldeTor.Render
             int start;
             float light_scale, r_scaled, g_scaled, b_scaled;
             float start_x, start_y, width, height;
-            float x, y, r, falloff, minintensity, minpower;
+            float x, y, r, falloff, minintensity, spot_exp;
             float dirx, diry;
 
             x = node.position.x;
@@ -377,7 +377,7 @@ namespace aldeTor.Render
             r = node.falloff_radius;
             falloff = node.falloff_exp;
             minintensity = node.spot_min_intensity;
-            minpower = node.spot_exp;
+            spot_exp = node.spot_exp;
             dirx = node.direction.x;
             diry = node.direction.y;
 
@@ -403,7 +403,7 @@ namespace aldeTor.Render
             verts[start + 7] = falloff;
             verts[start + 8] = dirx;
             verts[start + 9] = diry;
-            verts[start + 10] = minpower;
+            verts[start + 10] = spot_exp;
             verts[start + 11] = minintensity;
 
             start += floats_per_vert;
@@ -417,7 +417,7 @@ namespace aldeTor.Render
             verts[start + 7] = falloff;
             verts[start + 8] = dirx;
             verts[start + 9] = diry;
-            verts[start + 10] = minpower;
+            verts[start + 10] = spot_exp;
             verts[start + 11] = minintensity;
 
             start += floats_per_vert;
@@ -431,7 +431,7 @@ namespace aldeTor.Render
             verts[start + 7] = falloff;
             verts[start + 8] = dirx;
             verts[start + 9] = diry;
-            verts[start + 10] = minpower;
+            verts[start + 10] = spot_exp;
             verts[start + 11] = minintensity;
 
             start += floats_per_vert;
@@ -445,12 +445,12 @@ namespace aldeTor.Render
             verts[start + 7] = falloff;
             verts[start + 8] = dirx;
             verts[start + 9] = diry;
-            verts[start + 10] = minpower;
+            verts[start + 10] = spot_exp;
             verts[start + 11] = minintensity;
 
             this.current_quads++;
-            this.current_verts += 4;
-            this.current_indices += 6;
+            this.current_verts += VERTS_PER_QUAD;
+            this.current_indices += INDICES_PER_QUAD;
             this.committed = false;
 
             return true;
@@ -467,21 +467,21 @@ namespace aldeTor.Render
 
             int start;
         
-            float intencity_top, intencity_bottom;
-            float spotalpha, light_scale;
+            float intensity_top, intensity_bottom;
+            float alpha, light_scale;
             float start_x, start_y, width, height;
             float dirx, diry;
 
         
             GameObjects.OrthoCameraObject ocam;
-            float w;
+            float edge_y;
 
-            spotalpha = 1.0f;
+            alpha = 1.0f;
 
             start = floats_per_vert * current_verts;
 
-            intencity_top = 1.0f;
-            intencity_bottom = 1.0f;
+            intensity_top = 1.0f;
+            intensity_bottom = 1.0f;
 
             // Other camera types, or no y attenuation, leave both edges at full intensity.
             if (node.y_attenuate && camera is GameObjects.OrthoCameraObject)
@@ -489,20 +489,20 @@ namespace aldeTor.Render
                 ocam = ((GameObjects.OrthoCameraObject)camera);
                 // Matrix element 13 is the camera's y translation in the inverse view; adding top
                 // or bottom gives that edge's height for the attenuation curve.
-                w = ocam.iview_matrix.matrix[13] + ocam.top;
-                intencity_top = node.y_attenuation.GetOutputVal(w);
-                w = ocam.iview_matrix.matrix[13] + ocam.bottom;
-                intencity_bottom = node.y_attenuation.GetOutputVal(w);
+                edge_y = ocam.iview_matrix.matrix[13] + ocam.top;
+                intensity_top = node.y_attenuation.GetOutputVal(edge_y);
+                edge_y = ocam.iview_matrix.matrix[13] + ocam.bottom;
+                intensity_bottom = node.y_attenuation.GetOutputVal(edge_y);
             }
 
             // the division is a move of lightscale from the shader to the CPU
             light_scale = (1.0f / Engine.render.active_render_layer.deferred2d_options.lightscale);
-            float r1 = node.diffuse.r * light_scale * intencity_top;
-            float g1 = node.diffuse.g * light_scale * intencity_top;
-            float b1 = node.diffuse.b * light_scale * intencity_top;
-            float r2 = node.diffuse.r * light_scale * intencity_bottom;
-            float g2 = node.diffuse.g * light_scale * intencity_bottom;
-            float b2 = node.diffuse.b * light_scale * intencity_bottom;
+            float r1 = node.diffuse.r * light_scale * intensity_top;
+            float g1 = node.diffuse.g * light_scale * intensity_top;
+            float b1 = node.diffuse.b * light_scale * intensity_top;
+            float r2 = node.diffuse.r * light_scale * intensity_bottom;
+            float g2 = node.diffuse.g * light_scale * intensity_bottom;
+            float b2 = node.diffuse.b * light_scale * intensity_bottom;
             start_x = -1.0f;
             start_y = -1.0f;
             width = 2.0f;
@@ -517,7 +517,7 @@ namespace aldeTor.Render
             verts[start + 4] = r1;
             verts[start + 5] = g1;
             verts[start + 6] = b1;
-            verts[start + 7] = spotalpha;
+            verts[start + 7] = alpha;
 
             start += floats_per_vert;
             verts[start] = start_x;
@@ -527,7 +527,7 @@ namespace aldeTor.Render
             verts[start + 4] = r2;
             verts[start + 5] = g2;
             verts[start + 6] = b2;
-            verts[start + 7] = spotalpha;
+            verts[start + 7] = alpha;
 
             start += floats_per_vert;
             verts[start] = start_x + width;
@@ -537,7 +537,7 @@ namespace aldeTor.Render
             verts[start + 4] = r1;
             verts[start + 5] = g1;
             verts[start + 6] = b1;
-            verts[start + 7] = spotalpha;
+            verts[start + 7] = alpha;
 
             start += floats_per_vert;
             verts[start] = start_x + width;
@@ -547,11 +547,11 @@ namespace aldeTor.Render
             verts[start + 4] = r2;
             verts[start + 5] = g2;
             verts[start + 6] = b2;
-            verts[start + 7] = spotalpha;
+            verts[start + 7] = alpha;
 
             this.current_quads++;
-            this.current_verts += 4;
-            this.current_indices += 6;
+            this.current_verts += VERTS_PER_QUAD;
+            this.current_indices += INDICES_PER_QUAD;
             this.committed = false;
             return true;
         }
@@ -782,7 +782,7 @@ namespace aldeTor.Render
         {
             int x, y;
             byte tile;
-            int tex_row, texc_col;
+            int tex_row, tex_col;
 
             if (this.sprite_sheet == null)
                 return false;
@@ -805,9 +805,9 @@ namespace aldeTor.Render
                         if (tile < this.sprite_sheet.total_sprites)
                         {
                             tex_row = tile / this.sprite_sheet.sprite_cols_per_row;
-                            texc_col = tile % this.sprite_sheet.sprite_cols_per_row;
+                            tex_col = tile % this.sprite_sheet.sprite_cols_per_row;
 
-                            AddSprite(texc_col, tex_row, this.scratch);
+                            AddSprite(tex_col, tex_row, this.scratch);
                         }
                     }
                     this.scratch.x += sprite_sheet.sprite_width;

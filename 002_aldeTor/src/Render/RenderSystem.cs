@@ -247,7 +247,7 @@ namespace aldeTor.Render
 			// Requests a GL 4.2 context with 24-bit colour and a 16-bit depth buffer.
 			graphics = new GraphicsContext(gm, wi, 4, 2, GraphicsContextFlags.Default);
 			graphics.MakeCurrent(wi);
-			graphics.LoadAll(); //loads the GL entry points (the removed scratch context did this before)
+			graphics.LoadAll(); //loads the GL entry points
 
 			GL.Enable(EnableCap.CullFace);
 			GL.CullFace(CullFaceMode.Back);
@@ -586,16 +586,16 @@ namespace aldeTor.Render
 			string path_rt = path + "/render_targets";
 			string path_rl = path + "/render_layers";
 
-			string[] w;
+			string[] files;
 			// A missing render_targets directory, or any failure while loading, is swallowed. The
 			// pipeline then has no targets, or only those loaded before the failure.
 			try
 			{
-				w = System.IO.Directory.GetFiles(path_rt);
+				files = System.IO.Directory.GetFiles(path_rt);
 
 
 
-				foreach (string file in w)
+				foreach (string file in files)
 				{
 					if (FileHelpers.IsDir(file)) continue;
 
@@ -619,12 +619,12 @@ namespace aldeTor.Render
 
 			try
 			{
-				w = System.IO.Directory.GetFiles(path_rl);
+				files = System.IO.Directory.GetFiles(path_rl);
 
 				Dictionary<string, string> dict;
 				RenderLayer rl;
 
-				foreach (string file in w)
+				foreach (string file in files)
 				{
 					if (FileHelpers.IsDir(file)) continue;
 
@@ -844,17 +844,17 @@ namespace aldeTor.Render
 			sprite_batch.auto_draw = true;
 			sprite_batch.auto_clear = true;
 
-			int[] l_sizes = {0,1};
-			int[] l_lengths = {4,4};
+			int[] light_attr_indices = {0,1};
+			int[] light_attr_counts = {4,4};
 			light_batch = new QuadBatch();
-			light_batch.Init(8, l_sizes, l_lengths);
+			light_batch.Init(8, light_attr_indices, light_attr_counts);
 			light_batch.auto_draw = true;
 			light_batch.auto_clear = true;
 
-			int[] sl_sizes = {0,1,2};
-			int[] sl_lengths = {4,4,4};
+			int[] spotlight_attr_indices = {0,1,2};
+			int[] spotlight_attr_counts = {4,4,4};
 			spotlight_batch = new QuadBatch();
-			spotlight_batch.Init(8, sl_sizes, sl_lengths);
+			spotlight_batch.Init(8, spotlight_attr_indices, spotlight_attr_counts);
 			spotlight_batch.auto_draw = true;
 			spotlight_batch.auto_clear = true;
 

@@ -285,7 +285,7 @@ namespace aldeTor.Render
         {
             int x, y;
             byte tile;
-            int tex_row, texc_col;
+            int tex_row, tex_col;
 
             if (this.sprite_sheet == null)
                 return false;
@@ -311,9 +311,9 @@ namespace aldeTor.Render
                         {
                             // Tile 7 on a sheet 4 cells wide maps to row 1, column 3.
                             tex_row = tile / this.sprite_sheet.sprite_cols_per_row;
-                            texc_col = tile % this.sprite_sheet.sprite_cols_per_row;
+                            tex_col = tile % this.sprite_sheet.sprite_cols_per_row;
 
-                            AddSprite(texc_col, tex_row, this.scratch);
+                            AddSprite(tex_col, tex_row, this.scratch);
                         }
                     }
                     this.scratch.x += sprite_sheet.sprite_width;

@@ -436,9 +436,7 @@ namespace aldeTor.Render
 
 		public RenderListNodePersistantData(RenderListNode node)
 		{
-			RenderListNodeType type = node.type;
-			
-			switch (type)
+			switch (node.type)
 			{
 				case RenderListNodeType.TileMap:
 				{
