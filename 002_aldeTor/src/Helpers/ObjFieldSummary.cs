@@ -68,25 +68,25 @@ namespace aldeTor.Helpers {
 			PropertyInfo pi; 
 			char[] splitter = new char[] { '[', ']' };
 			string[] split_field;
-			int num = -1;
-			string num_str = "";
-			int pn, brace;
+			int index = -1;
+			string index_str = "";
+			int dot, brace;
 			int brace_end;
 			MethodInfo set_method, get_method;
 
 			Reset();
 			
 			// split
-			pn = field.IndexOf('.');
-			if (pn < 0) {
+			dot = field.IndexOf('.');
+			if (dot < 0) {
 				prefix = field;
 				postfix = string.Empty;
 			}
 			else {
 				brace = field.IndexOf('[');
-				if (brace < 0 || brace > pn) {
-					prefix = field.Substring(0, pn);
-					postfix = field.Substring(pn + 1);
+				if (brace < 0 || brace > dot) {
+					prefix = field.Substring(0, dot);
+					postfix = field.Substring(dot + 1);
 				}
 				else {
 					brace_end = field.IndexOf(']');
@@ -102,10 +102,10 @@ namespace aldeTor.Helpers {
 			split_field = prefix.Split(splitter);
 			prefix = split_field[0];
 			if (split_field.GetLength(0) > 1) {
-				if (!int.TryParse(split_field[1], out num)) {
-					num = -1;
+				if (!int.TryParse(split_field[1], out index)) {
+					index = -1;
 				}
-				num_str = split_field[1];
+				index_str = split_field[1];
 			}
 
 
@@ -137,14 +137,14 @@ namespace aldeTor.Helpers {
 			// array check
 			if (et.IsArray) {
 				// set as array index
-				if (num < 0) {
+				if (index < 0) {
 					return false;
 				} else {
 					obj = fi.GetValue (obj);
 					Array array = (Array)obj;
 
 					// index out of range
-					if (num >= array.GetLength(0)) {
+					if (index >= array.GetLength(0)) {
 						return false;
 					}
 
@@ -152,16 +152,16 @@ namespace aldeTor.Helpers {
 					if (string.IsNullOrEmpty (postfix)) {
 						type = ObjFieldType.ArrayElement;
 						this.a = array;
-						this.array_index = num;
+						this.array_index = index;
 						this.ft = et;
 						return true;
 					}
 
 					// setup instantiated element?
-					obj = array.GetValue (num);
+					obj = array.GetValue (index);
 					if (obj == null) {
 						obj = Activator.CreateInstance (et);
-						array.SetValue (obj, num);
+						array.SetValue (obj, index);
 					}
 
 					et = obj.GetType ();
@@ -174,9 +174,9 @@ namespace aldeTor.Helpers {
 					Type[] ets = et.GetGenericArguments();
 					object[] parms = new object[2];
 					if (ets[0].IsEnum) {
-						parms[0] = Enum.Parse(ets[0], num_str);
+						parms[0] = Enum.Parse(ets[0], index_str);
 					} else {
-						parms[0] = Convert.ChangeType(num_str, ets[0]);
+						parms[0] = Convert.ChangeType(index_str, ets[0]);
 					}
 					object dict_obj = fi.GetValue(obj);
 
@@ -208,13 +208,13 @@ namespace aldeTor.Helpers {
 						add.Invoke (dict_obj, parms);
 					}
 					et = obj.GetType ();
-					num = 0;
+					index = 0;
 				}
 			}
 
 			// recurse
 			if (!string.IsNullOrEmpty (postfix)) {
-				if (num < 0) {
+				if (index < 0) {
 					object oldobj;
 					oldobj = obj;
 					obj = fi.GetValue (obj);

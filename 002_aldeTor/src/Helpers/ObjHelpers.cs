@@ -103,7 +103,6 @@ namespace aldeTor.Helpers {
 					{
 						object dobj = field.GetValue(obj);
 						var argtypes = ftype.GetGenericArguments();
-						ftype.GetInterface("IEnumerable", true);
 						var enumerable = (IEnumerable) dobj;
 						foreach (dynamic item in enumerable) {
 							string key = item.Key.ToString();
@@ -174,20 +173,20 @@ namespace aldeTor.Helpers {
 		// enum stepper
 		public static int StepEnumInt(Type enum_type, int start_val, int step, bool loop) {
 			int ret = start_val + step;
-			int num = Enum.GetValues (enum_type).GetLength (0);
-			if (ret >= 0 && ret < num) {
+			int count = Enum.GetValues (enum_type).GetLength (0);
+			if (ret >= 0 && ret < count) {
 				return ret;
 			}
-			if (ret >= num) {
+			if (ret >= count) {
 				if (loop) {
-					ret %= num;
+					ret %= count;
 				} else {
-					ret = num - 1;
+					ret = count - 1;
 				}
 			}
 			while (ret<0) {
 				if (loop) {
-					ret = num + ret;
+					ret = count + ret;
 				} else {
 					ret = 0;
 				}

@@ -69,7 +69,7 @@ namespace aldeTor.Input
    /// </summary>
    public enum KeyCode
    {
-      KSYMBOL_IDENTIFIER_1 = 49,
-      KSYMBOL_IDENTIFIER_3 = 51
+      Alpha1 = 49,
+      Alpha3 = 51
    }
 }

@@ -340,20 +340,20 @@ namespace aldeTor.Scripting
 				return eScriptReturnCode.NextInstruction;
 			}
 
-			string tempstring = args[0];
-			string new_instruction = args[1];
+			string trigger_name = args[0];
+			string target_label = args[1];
 
 			// A leading "!" makes the jump happen when the trigger is clear.
-			if( tempstring.StartsWith("!") )
+			if( trigger_name.StartsWith("!") )
 			{
 				should_be_set = false;
-				tempstring = tempstring.Remove( 0, 1 );
+				trigger_name = trigger_name.Remove( 0, 1 );
 			}
 
-			if( Engine.triggers.CheckTrigger( tempstring ) == should_be_set )
+			if( Engine.triggers.CheckTrigger( trigger_name ) == should_be_set )
 			{
 				// The jump target is the second argument and is handed to igoto.
-				return igoto( new_instruction );
+				return igoto( target_label );
 			}
 
 			return eScriptReturnCode.NextInstruction;
@@ -436,15 +436,15 @@ namespace aldeTor.Scripting
 				return eScriptReturnCode.NextInstruction;
 			}
 
-			string tempstring1;
-			string tempstring2;
+			string field_name;
+			string field_value;
 			// Arguments are read as (field name, value) pairs starting at index 0, all applied to
 			// the parent object.
 			for( int i = 0 ; i < args.GetLength( 0 )-1 ; i+=2 )
 			{
-				tempstring1 = args[ i ];
-				tempstring2 = args[ i + 1 ];
-				ObjHelpers.SetFieldByString( field_parent, tempstring1, tempstring2 );
+				field_name = args[ i ];
+				field_value = args[ i + 1 ];
+				ObjHelpers.SetFieldByString( field_parent, field_name, field_value );
 			}
 
 			return eScriptReturnCode.NextInstruction;
@@ -477,14 +477,14 @@ namespace aldeTor.Scripting
 				return eScriptReturnCode.NextInstruction;
 			}
 
-			string tempstring1;
-			string tempstring2;
+			string field_name;
+			string field_value;
 			// Arguments after the child name are read as (field, value) pairs starting at index 1.
 			for( int i = 1 ; i < args.GetLength( 0 )-1 ; i+=2 )
 			{
-				tempstring1 = args[ i ];
-				tempstring2 = args[ i + 1 ];
-				ObjHelpers.SetFieldByString( field_parent, tempstring1, tempstring2 );
+				field_name = args[ i ];
+				field_value = args[ i + 1 ];
+				ObjHelpers.SetFieldByString( field_parent, field_name, field_value );
 			}
 
 			return eScriptReturnCode.NextInstruction;
@@ -576,7 +576,7 @@ namespace aldeTor.Scripting
 		public eScriptReturnCode vel( ScriptInstructionState instruction_state, ref uint elapsed_time, string[] args )
 		{
 			Vec3 channel = null;
-			string chan;
+			string axis;
 			float val;
 			int op;
 
@@ -610,7 +610,7 @@ namespace aldeTor.Scripting
 			// at index 2.
 			for( int i = 2; i < args.GetLength(0)-1; i+=2 )
 			{
-				chan = args[i];
+				axis = args[i];
 				val = Convert.ToSingle( args[i+1] );
 
 				switch(op)
@@ -618,27 +618,27 @@ namespace aldeTor.Scripting
 				// default shares the set branch, matching the fallback in vel_string_to_operation.
 				default:
 				case VEL_OP_SET:
-					if( chan.Equals("x") )
+					if( axis.Equals("x") )
 						channel.x = val;
-					else if( chan.Equals("y") )
+					else if( axis.Equals("y") )
 						channel.y = val;
-					else if( chan.Equals("z") )
+					else if( axis.Equals("z") )
 						channel.z = val;
 					break;
 				case VEL_OP_ADD:
-					if( chan.Equals("x") )
+					if( axis.Equals("x") )
 						channel.x += val;
-					else if( chan.Equals("y") )
+					else if( axis.Equals("y") )
 						channel.y += val;
-					else if( chan.Equals("z") )
+					else if( axis.Equals("z") )
 						channel.z += val;
 					break;
 				case VEL_OP_MULT:
-					if( chan.Equals("x") )
+					if( axis.Equals("x") )
 						channel.x *= val;
-					else if( chan.Equals("y") )
+					else if( axis.Equals("y") )
 						channel.y *= val;
-					else if( chan.Equals("z") )
+					else if( axis.Equals("z") )
 						channel.z *= val;
 					break;
 				}
@@ -655,7 +655,7 @@ namespace aldeTor.Scripting
 		public eScriptReturnCode vel_rand( ScriptInstructionState instruction_state, ref uint elapsed_time, string[] args )
 		{
 			Vec3 channel = null;
-			string chan; 
+			string axis; 
 			float low; 
 			float high;
 			float val;
@@ -690,7 +690,7 @@ namespace aldeTor.Scripting
 			// picks a different number on every run.
 			for( int i = 2; i < args.GetLength(0); i+=3 )
 			{
-				chan = args[i];
+				axis = args[i];
 				low = Convert.ToSingle( args[i+1] );
 				high = Convert.ToSingle( args[i+2] );
 				val = Engine.random.Rand(low, high);
@@ -699,27 +699,27 @@ namespace aldeTor.Scripting
 				{
 				default:
 				case VEL_OP_SET:
-					if( chan.Equals("x") )
+					if( axis.Equals("x") )
 						channel.x = val;
-					else if( chan.Equals("y") )
+					else if( axis.Equals("y") )
 						channel.y = val;
-					else if( chan.Equals("z") )
+					else if( axis.Equals("z") )
 						channel.z = val;
 					break;
 				case VEL_OP_ADD:
-					if( chan.Equals("x") )
+					if( axis.Equals("x") )
 						channel.x += val;
-					else if( chan.Equals("y") )
+					else if( axis.Equals("y") )
 						channel.y += val;
-					else if( chan.Equals("z") )
+					else if( axis.Equals("z") )
 						channel.z += val;
 					break;
 				case VEL_OP_MULT:
-					if( chan.Equals("x") )
+					if( axis.Equals("x") )
 						channel.x *= val;
-					else if( chan.Equals("y") )
+					else if( axis.Equals("y") )
 						channel.y *= val;
-					else if( chan.Equals("z") )
+					else if( axis.Equals("z") )
 						channel.z *= val;
 					break;
 				}
@@ -1405,19 +1405,19 @@ namespace aldeTor.Scripting
 				return eScriptReturnCode.NextInstruction;
 			}
 
-			string tempstring = args[0];
-			string new_instruction = args[1];
+			string platform_name = args[0];
+			string target_label = args[1];
 
 			// A leading "!" makes the jump happen when the platform is not the one named.
-			if( tempstring.StartsWith("!") )
+			if( platform_name.StartsWith("!") )
 			{
 				case_matches = false;
-				tempstring = tempstring.Remove( 0, 1 );
+				platform_name = platform_name.Remove( 0, 1 );
 			}
 
-			if( Engine.platform.Equals( tempstring ) == case_matches )
+			if( Engine.platform.Equals( platform_name ) == case_matches )
 			{
-				return igoto( new_instruction );
+				return igoto( target_label );
 			}
 
 			return eScriptReturnCode.NextInstruction;

@@ -26,8 +26,7 @@ namespace aldeTor.Scripting
     {
       this.method_info = null;
       this.method = method;
-      // Keywords are renamed to mgoto, mdo and mloop, presumably because they clash with C#
-      // keywords as method names.
+      // goto, do and loop are handled by the methods mgoto, mdo and mloop.
       if (this.method.Equals("goto") == true)
       {
         this.method = "mgoto";
@@ -94,7 +93,7 @@ namespace aldeTor.Scripting
           continue;
         }
 
-        string instruction;
+        string args_text;
         string method = line_parts[0].Trim().ToLower();
         if (method.Length < 1)
         {
@@ -137,26 +136,26 @@ namespace aldeTor.Scripting
 
           if (line_parts.GetLength(0) > 1)
           {
-            instruction = line_parts[1].Trim();
+            args_text = line_parts[1].Trim();
           }
           else
           {
-            instruction = "";
+            args_text = "";
           }
-          new_trigger.instruction = new ScriptInstruction(method, instruction);
+          new_trigger.instruction = new ScriptInstruction(method, args_text);
           this.trigger_events.Add(new_trigger);
         }
         else
         {
           if (line_parts.GetLength(0) > 1)
           {
-            instruction = line_parts[1].Trim();
+            args_text = line_parts[1].Trim();
           }
           else
           {
-            instruction = "";
+            args_text = "";
           }
-          this.instructions.Add(new ScriptInstruction(method, instruction));
+          this.instructions.Add(new ScriptInstruction(method, args_text));
         }
       }
 

@@ -313,22 +313,22 @@ namespace aldeTor.Scripting
 
 		public eScriptReturnCode igoto(String label)
 		{
-			int is_linenumber;
+			int line_number;
 
 			// Cant parse, it's the label
-			if (!int.TryParse(label, out is_linenumber))
+			if (!int.TryParse(label, out line_number))
 			{
-				int find_label = script.FindLabel(label);
+				int label_index = script.FindLabel(label);
 
 				// Didnt find label
-				if (find_label < 0)
+				if (label_index < 0)
 				{
 					return eScriptReturnCode.NextInstruction;
 				}
 
-				current_instruction = find_label;
+				current_instruction = label_index;
 			}
-			else current_instruction = is_linenumber;
+			else current_instruction = line_number;
 
 			LoadCurrentInstruction();
 
@@ -361,9 +361,9 @@ namespace aldeTor.Scripting
 			}
 
 			// Otherwise choose a random label to goto
-			int find_label = Engine.random.Rand(0, args.GetLength(0));
+			int arg_index = Engine.random.Rand(0, args.GetLength(0));
 
-			return igoto(args[find_label]);
+			return igoto(args[arg_index]);
 		}
 
 		public eScriptReturnCode mdo(ScriptInstructionState instruction_state, ref uint elapsed_time, String[] args)

@@ -3,22 +3,15 @@ using System;
 namespace aldeTor.Scripting
 {
 	/// <summary>
-	/// What a script instruction handler tells ScriptEngine.Loop to do next. The game's script
-	/// engines name the same codes their own way: a handler that has to run again each frame
-	/// (camera follow, HUD text) waits, one that is done goes on.
+	/// What a script instruction handler tells ScriptEngine.Loop to do next: a handler that has to
+	/// run again each frame (camera follow, HUD text) waits, one that is done goes on.
 	/// </summary>
 	public enum eScriptReturnCode
 	{
 		NextInstruction = 0,
 		Wait,
 		Exit,
-		Continue,
-
-		eCompleted = Exit,
-		SUCCESS = Wait,
-		FAILURE = NextInstruction,
-		scrSuccess = Wait,
-		scrContinue = Wait
+		Continue
 	}
 
 	/// <summary>

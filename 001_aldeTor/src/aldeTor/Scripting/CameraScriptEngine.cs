@@ -145,7 +145,7 @@ namespace aldeTor.Scripting
 			// debug, adjust the camera zoom level
 			if (aldeTor.Engine.debug == true)
 			{
-				if (aldeTor.Engine.input.hw_input.keyboard.keys[(uint)KeyCode.KSYMBOL_IDENTIFIER_3].held > 0)
+				if (aldeTor.Engine.input.hw_input.keyboard.keys[(uint)KeyCode.Alpha3].held > 0)
 				{
 					camera.left *= 1.01f;
 					camera.right *= 1.01f;
@@ -153,7 +153,7 @@ namespace aldeTor.Scripting
 					camera.bottom *= 1.01f;
 				}
 
-				if (aldeTor.Engine.input.hw_input.keyboard.keys[(uint)KeyCode.KSYMBOL_IDENTIFIER_1].held > 0)
+				if (aldeTor.Engine.input.hw_input.keyboard.keys[(uint)KeyCode.Alpha1].held > 0)
 				{
 					camera.left *= 0.99f;
 					camera.right *= 0.99f;
