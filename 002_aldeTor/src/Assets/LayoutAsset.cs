@@ -8,8 +8,8 @@ namespace aldeTor.Assets {
     }
 
 	/// <summary>
-	/// ObjectType defaults to "Layout". Template holds a key, presumably into
-	/// LayoutAsset.templates.
+	/// ObjectType defaults to "Layout". Neither template nor LayoutAsset.templates is read by
+	/// the engine.
 	/// </summary>
 	public class LayoutItem {
         public string name;

@@ -25,12 +25,12 @@ namespace aldeTor.Assets {
     /// </summary>
     public class SpriteAttachmentAsset : Asset {
         public Dictionary<int, SpriteAttachmentPointByRow> col;
-        SpriteAttachmentPoint safety;
+        SpriteAttachmentPoint fallback;
         SpriteAttachmentPoint output;
 
         public SpriteAttachmentAsset() {
             col = new Dictionary<int, SpriteAttachmentPointByRow>();
-            safety = new SpriteAttachmentPoint();
+            fallback = new SpriteAttachmentPoint();
             output = new SpriteAttachmentPoint();
         }
 
@@ -42,12 +42,12 @@ namespace aldeTor.Assets {
         public bool GetAttachmentPoint(SpriteObject sprite, out SpriteAttachmentPoint point) {
             SpriteAttachmentPointByRow col_item;
             if (col.TryGetValue(sprite.image.colomn, out col_item) == false) {
-                point = safety;
+                point = fallback;
                 return false;
             }
 
             if (col_item.row.TryGetValue(sprite.image.row, out point) == false) {
-                point = safety;
+                point = fallback;
                 return false;
             }
 

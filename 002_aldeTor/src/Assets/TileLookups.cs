@@ -97,7 +97,7 @@ namespace aldeTor.Assets {
                 border_lookup[border_mask] = mask_lookup;
             }
 
-            bool can_add = false;
+            bool refused = false;
             List<Tile> remove = new List<Tile>();
             foreach (Tile t in mask_lookup) {
                 test = (uint)t.border_mask & (uint)tile.border_mask;
@@ -108,13 +108,13 @@ namespace aldeTor.Assets {
                         remove.Add(t);
                     else {
                         // the new tile is refused, so the smaller ones stay
-                        can_add = true;
+                        refused = true;
                         remove.Clear();
                         break;
                     }
                 }
             }
-            if (can_add == false)
+            if (refused == false)
                 mask_lookup.Add(tile);
 
             // Removal is deferred because mask_lookup cannot change while the foreach above
@@ -153,8 +153,8 @@ namespace aldeTor.Assets {
         /// </summary>
         public void AddTile(Tile tile) {
             // do we already have this tile?
-            Tile t2;
-            if (tiles.TryGetValue(tile.number, out t2) == true)
+            Tile other;
+            if (tiles.TryGetValue(tile.number, out other) == true)
                 return;
 
             // lookup tiles by their border mask numbers..
@@ -172,15 +172,15 @@ namespace aldeTor.Assets {
             // go over all the material tiles..
             // if this is an alternate..
             foreach (KeyValuePair<int, Tile> kvp in tiles) {
-                t2 = kvp.Value;
-                if (t2.border_type == tile.border_type &&
-                    t2.border_mask == tile.border_mask) {
+                other = kvp.Value;
+                if (other.border_type == tile.border_type &&
+                    other.border_mask == tile.border_mask) {
 
                     // .. add it to the alternate list
-                    alternates[tile.number].Add(t2);
+                    alternates[tile.number].Add(other);
 
-                    if (t2.number != tile.number)
-                        alternates[t2.number].Add(tile);
+                    if (other.number != tile.number)
+                        alternates[other.number].Add(tile);
                 }
             }
 
@@ -287,12 +287,11 @@ namespace aldeTor.Assets {
         /// number, and external trim materials are sorted by layer after all materials exist.
         /// </summary>
         public override bool Initialize() {
-            TileLookupSheetAsset asset = this;
             Tile tile;
             TileMaterialSet material;
 
             // go over each tile..
-            foreach (KeyValuePair<int, Tile> kvp in asset.tiles) {
+            foreach (KeyValuePair<int, Tile> kvp in tiles) {
 
                 // if this tile has a material..
                 tile = kvp.Value;
@@ -301,10 +300,10 @@ namespace aldeTor.Assets {
                 if (String.IsNullOrEmpty(tile.material) == false) {
 
                     // look up material..
-                    if (asset.materials.TryGetValue(tile.material, out material) == false) {
+                    if (materials.TryGetValue(tile.material, out material) == false) {
                         material = new TileMaterialSet();
                         material.material = tile.material;
-                        asset.materials[tile.material] = material;
+                        materials[tile.material] = material;
                     }
 
                     material.AddTile(tile);
@@ -313,7 +312,7 @@ namespace aldeTor.Assets {
             }
 
             // trim correction
-            foreach (KeyValuePair<string, TileMaterialSet> kvp in asset.materials) {
+            foreach (KeyValuePair<string, TileMaterialSet> kvp in materials) {
                 kvp.Value.material = kvp.Key;
 
                 if (kvp.Value.use_external_trim == true)
@@ -332,7 +331,7 @@ namespace aldeTor.Assets {
         }
 
         public bool GetTile(TileMap map, int x, int y, out Tile tile) {
-            return GetTile((int)map.GetTile(x, y), out tile);
+            return GetTile(map.GetTile(x, y), out tile);
         }
 
 
@@ -423,42 +422,42 @@ namespace aldeTor.Assets {
 
 
         /// <summary>
-        /// Bits: 0x01 left, 0x02 right, 0x04 below, 0x08 above, 0x10-0x80 corners. A corner is
-        /// tested only when neither adjacent side is set, so left+above gives 0x09, never 0x19.
+        /// Bits: 0x01 left, 0x02 right, 0x04 above, 0x08 below, 0x10-0x80 corners. A corner is
+        /// tested only when neither adjacent side is set, so left+below gives 0x09, never 0x19.
         /// </summary>
         private void build_exterior_trim_mask(TileMap map, int x, int y, TileMaterialSet material, out UInt32 mask) {
             mask = 0;
 
             if (CompareTileMaterial(map, x - 1, y, material) == true)
-                mask = mask | 0x01;
+                mask = mask | (uint)TileBorderMask.Left;
 
             if (CompareTileMaterial(map, x + 1, y, material) == true)
-                mask = mask | 0x02;
+                mask = mask | (uint)TileBorderMask.Right;
 
             if (CompareTileMaterial(map, x, y - 1, material) == true)
-                mask = mask | 0x08;
+                mask = mask | (uint)TileBorderMask.Bottom;
 
             if (CompareTileMaterial(map, x, y + 1, material) == true)
-                mask = mask | 0x04;
+                mask = mask | (uint)TileBorderMask.Top;
 
-            if ((mask & (0x01 | 0x08)) == 0) {
+            if ((mask & (uint)TileBorderMask.Left_Bottom) == 0) {
                 if (CompareTileMaterial(map, x - 1, y - 1, material) == true)
-                    mask = mask | 0x10;
+                    mask = mask | (uint)TileBorderMask.BottomLeftCorner;
             }
 
-            if ((mask & (0x02 | 0x08)) == 0) {
+            if ((mask & (uint)TileBorderMask.Right_Bottom) == 0) {
                 if (CompareTileMaterial(map, x + 1, y - 1, material) == true)
-                    mask = mask | 0x20;
+                    mask = mask | (uint)TileBorderMask.BottomRightCorner;
             }
 
-            if ((mask & (0x01 | 0x04)) == 0) {
+            if ((mask & (uint)TileBorderMask.Left_Top) == 0) {
                 if (CompareTileMaterial(map, x - 1, y + 1, material) == true)
-                    mask = mask | 0x40;
+                    mask = mask | (uint)TileBorderMask.TopLeftCorner;
             }
 
-            if ((mask & (0x02 | 0x04)) == 0) {
+            if ((mask & (uint)TileBorderMask.Right_Top) == 0) {
                 if (CompareTileMaterial(map, x + 1, y + 1, material) == true)
-                    mask = mask | 0x80;
+                    mask = mask | (uint)TileBorderMask.TopRightCorner;
             }
         }
 
@@ -475,35 +474,35 @@ namespace aldeTor.Assets {
                 GetTile(map, x, y, out tile);
 
             if (CheckTileMaterialSameOrLayerGreater(map, x - 1, y, tile) == false)
-                mask = mask | 0x01;
+                mask = mask | (uint)TileBorderMask.Left;
 
             if (CheckTileMaterialSameOrLayerGreater(map, x + 1, y, tile) == false)
-                mask = mask | 0x02;
+                mask = mask | (uint)TileBorderMask.Right;
 
             if (CheckTileMaterialSameOrLayerGreater(map, x, y - 1, tile) == false)
-                mask = mask | 0x08;
+                mask = mask | (uint)TileBorderMask.Bottom;
 
             if (CheckTileMaterialSameOrLayerGreater(map, x, y + 1, tile) == false)
-                mask = mask | 0x04;
+                mask = mask | (uint)TileBorderMask.Top;
 
-            if ((mask & (0x01 | 0x08)) == 0) {
+            if ((mask & (uint)TileBorderMask.Left_Bottom) == 0) {
                 if (CheckTileMaterialSameOrLayerGreater(map, x - 1, y - 1, tile) == false)
-                    mask = mask | 0x10;
+                    mask = mask | (uint)TileBorderMask.BottomLeftCorner;
             }
 
-            if ((mask & (0x02 | 0x08)) == 0) {
+            if ((mask & (uint)TileBorderMask.Right_Bottom) == 0) {
                 if (CheckTileMaterialSameOrLayerGreater(map, x + 1, y - 1, tile) == false)
-                    mask = mask | 0x20;
+                    mask = mask | (uint)TileBorderMask.BottomRightCorner;
             }
 
-            if ((mask & (0x01 | 0x04)) == 0) {
+            if ((mask & (uint)TileBorderMask.Left_Top) == 0) {
                 if (CheckTileMaterialSameOrLayerGreater(map, x - 1, y + 1, tile) == false)
-                    mask = mask | 0x40;
+                    mask = mask | (uint)TileBorderMask.TopLeftCorner;
             }
 
-            if ((mask & (0x02 | 0x04)) == 0) {
+            if ((mask & (uint)TileBorderMask.Right_Top) == 0) {
                 if (CheckTileMaterialSameOrLayerGreater(map, x + 1, y + 1, tile) == false)
-                    mask = mask | 0x80;
+                    mask = mask | (uint)TileBorderMask.TopRightCorner;
             }
         }
 
@@ -514,35 +513,35 @@ namespace aldeTor.Assets {
                 GetTile(map, x, y, out tile);
 
             if (CheckTileMaterialSameOrLayerGreater(map, x - 1, y, tile) == false)
-                mask = mask | 0x01;
+                mask = mask | (uint)TileBorderMask.Left;
 
             if (CheckTileMaterialSameOrLayerGreater(map, x + 1, y, tile) == false)
-                mask = mask | 0x02;
+                mask = mask | (uint)TileBorderMask.Right;
 
             if (CheckTileMaterialSameOrLayerGreater(map, x, y - 1, tile) == false)
-                mask = mask | 0x08;
+                mask = mask | (uint)TileBorderMask.Bottom;
 
             if (CheckTileMaterialSameOrLayerGreater(map, x, y + 1, tile) == false)
-                mask = mask | 0x04;
+                mask = mask | (uint)TileBorderMask.Top;
 
-            if ((mask & (0x01 | 0x08)) == 0) {
+            if ((mask & (uint)TileBorderMask.Left_Bottom) == 0) {
                 if (CheckTileMaterialSameOrLayerGreater(map, x - 1, y - 1, tile) == false)
-                    mask = mask | 0x10;
+                    mask = mask | (uint)TileBorderMask.BottomLeftCorner;
             }
 
-            if ((mask & (0x02 | 0x08)) == 0) {
+            if ((mask & (uint)TileBorderMask.Right_Bottom) == 0) {
                 if (CheckTileMaterialSameOrLayerGreater(map, x + 1, y - 1, tile) == false)
-                    mask = mask | 0x20;
+                    mask = mask | (uint)TileBorderMask.BottomRightCorner;
             }
 
-            if ((mask & (0x01 | 0x04)) == 0) {
+            if ((mask & (uint)TileBorderMask.Left_Top) == 0) {
                 if (CheckTileMaterialSameOrLayerGreater(map, x - 1, y + 1, tile) == false)
-                    mask = mask | 0x40;
+                    mask = mask | (uint)TileBorderMask.TopLeftCorner;
             }
 
-            if ((mask & (0x02 | 0x04)) == 0) {
+            if ((mask & (uint)TileBorderMask.Right_Top) == 0) {
                 if (CheckTileMaterialSameOrLayerGreater(map, x + 1, y + 1, tile) == false)
-                    mask = mask | 0x80;
+                    mask = mask | (uint)TileBorderMask.TopRightCorner;
             }
         }
 
