@@ -133,20 +133,20 @@ namespace aldeTor.Input
 			int new_b, prev_b;
 
 			new_b = val & 1; prev_b = prev_HatValue & 1;
-			if (new_b > 0 && prev_b == 0) LogEvent(hw_input.joysticks[(int)args.Device].dpad[0], InputEventType.Press);
-			if (new_b == 0 && prev_b > 0) LogEvent(hw_input.joysticks[(int)args.Device].dpad[0], InputEventType.Release);
+			if (new_b > 0 && prev_b == 0) LogEvent(hw_input.joysticks[(int)args.Device].dpad[(int)SceptreeJoystickDir.Up], InputEventType.Press);
+			if (new_b == 0 && prev_b > 0) LogEvent(hw_input.joysticks[(int)args.Device].dpad[(int)SceptreeJoystickDir.Up], InputEventType.Release);
 
 			new_b = val & 4; prev_b = prev_HatValue & 4;
-			if (new_b > 0 && prev_b == 0) LogEvent(hw_input.joysticks[(int)args.Device].dpad[1], InputEventType.Press);
-			if (new_b == 0 && prev_b > 0) LogEvent(hw_input.joysticks[(int)args.Device].dpad[1], InputEventType.Release);
+			if (new_b > 0 && prev_b == 0) LogEvent(hw_input.joysticks[(int)args.Device].dpad[(int)SceptreeJoystickDir.Down], InputEventType.Press);
+			if (new_b == 0 && prev_b > 0) LogEvent(hw_input.joysticks[(int)args.Device].dpad[(int)SceptreeJoystickDir.Down], InputEventType.Release);
 
 			new_b = val & 8; prev_b = prev_HatValue & 8;
-			if (new_b > 0 && prev_b == 0) LogEvent(hw_input.joysticks[(int)args.Device].dpad[2], InputEventType.Press);
-			if (new_b == 0 && prev_b > 0) LogEvent(hw_input.joysticks[(int)args.Device].dpad[2], InputEventType.Release);
+			if (new_b > 0 && prev_b == 0) LogEvent(hw_input.joysticks[(int)args.Device].dpad[(int)SceptreeJoystickDir.Left], InputEventType.Press);
+			if (new_b == 0 && prev_b > 0) LogEvent(hw_input.joysticks[(int)args.Device].dpad[(int)SceptreeJoystickDir.Left], InputEventType.Release);
 
 			new_b = val & 2; prev_b = prev_HatValue & 2;
-			if (new_b > 0 && prev_b == 0) LogEvent(hw_input.joysticks[(int)args.Device].dpad[3], InputEventType.Press);
-			if (new_b == 0 && prev_b > 0) LogEvent(hw_input.joysticks[(int)args.Device].dpad[3], InputEventType.Release);
+			if (new_b > 0 && prev_b == 0) LogEvent(hw_input.joysticks[(int)args.Device].dpad[(int)SceptreeJoystickDir.Right], InputEventType.Press);
+			if (new_b == 0 && prev_b > 0) LogEvent(hw_input.joysticks[(int)args.Device].dpad[(int)SceptreeJoystickDir.Right], InputEventType.Release);
 
 			// prev_HatValue is shared across all devices, so edge detection assumes one active
 			// hat.

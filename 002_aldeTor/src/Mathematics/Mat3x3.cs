@@ -158,11 +158,11 @@ namespace aldeTor.Mathematics
 		/// </summary>
 		public void Rot(Vec3 radians, eRotOrder order)
 		{
-			Mat3x3 rot = new Mat3x3();
+			Mat3x3 rotx = new Mat3x3();
 			Mat3x3 roty = new Mat3x3();
 			Mat3x3 rotz = new Mat3x3();
 
-			rot.RotX(radians.x);
+			rotx.RotX(radians.x);
 			roty.RotY(radians.y);
 			rotz.RotZ(radians.z);
 
@@ -172,14 +172,14 @@ namespace aldeTor.Mathematics
 			{
 				// XYZ yields Z·Y·X. Applied to a column vector, X acts first. ZYX reverses this.
 				case eRotOrder.XYZ:
-					totalRot = rotz * roty * rot;
+					totalRot = rotz * roty * rotx;
 					break;
 				case eRotOrder.ZYX:
-					totalRot = rot * roty * rotz;
+					totalRot = rotx * roty * rotz;
 					break;
 				// Any order other than ZYX uses the XYZ product.
 				default:
-					totalRot = rotz * roty * rot;
+					totalRot = rotz * roty * rotx;
 					break;
 			}
 

@@ -11,14 +11,11 @@ using aldeTor.Render;
 namespace aldeTor.Shader
 {
   /// <summary>
-  /// ShaderProgram class
+  /// A GLSL program built from a directory holding info.txt and glsl/vert.glsl and
+  /// glsl/frag.glsl.
   /// </summary>
   public class ShaderProgram
   {
-    /// <summary>
-    /// A GLSL program built from a directory holding info.txt and glsl/vert.glsl and
-    /// glsl/frag.glsl.
-    /// </summary>
     public string name;
     public RenderProperties render_properties;
 
@@ -152,7 +149,7 @@ namespace aldeTor.Shader
       {
         if (this.output[x] != null)
         {
-          int location = GL.GetFragDataLocation(this.shader_program, this.output[x]);
+          GL.GetFragDataLocation(this.shader_program, this.output[x]);
         }
       }
 

@@ -24,12 +24,12 @@ namespace aldeTor.Sound {
 			
 			try {
 				string[] files = Directory.GetFiles( dirname );
-				SoundData data;
+				SoundData sound;
 				
 				foreach(string file in files) {
-					data = new SoundData();
-					if(data.Load( file ) >= 0) {
-						this.data[data.name] = data;				// add to the current list
+					sound = new SoundData();
+					if(sound.Load( file ) >= 0) {
+						this.data[sound.name] = sound;				// add to the current list
 					}
 					Engine.UpdateLoadProgress( 0.0f );				// update the loading screen..
 				}

@@ -88,7 +88,7 @@ namespace aldeTor.TileMaps
 
 		List<iVec2> unvisited;
 
-		iVec2[] path_break_points; //used to create loops (all path segments longer than maxi_closed_path_len) can reduce opportunities for disconnected segments.
+		iVec2[] path_break_points; //used to create loops (all path segments longer than max_closed_path_len) can reduce opportunities for disconnected segments.
 
 		public MazeMaker2()
 		{
@@ -254,7 +254,7 @@ namespace aldeTor.TileMaps
 		{
 			iVec2 coord;
 			List<iVec2> test = new List<iVec2>();
-			List<iVec2> test2 = new List<iVec2>();
+			List<iVec2> candidates = new List<iVec2>();
 
 			coord = start;
 
@@ -279,7 +279,7 @@ namespace aldeTor.TileMaps
 			{
 				test.Clear();
 				test = null;
-				test2 = null;
+				candidates = null;
 				return true;
 			}
 
@@ -290,16 +290,16 @@ namespace aldeTor.TileMaps
 				// reset to wall at the end anyway.
 				if (possible.x < stop_x - 1 && possible.x > start_x 
 					&&
-					possible.y < stop_y - 1 && possible.y > start_y) test2.Add(possible);
+					possible.y < stop_y - 1 && possible.y > start_y) candidates.Add(possible);
 			}
 
 			coord = start;
-			if (test2.Count > 1)
+			if (candidates.Count > 1)
 			{
 				//left or right edge
 				if (start.x <= 1 || start.x >= (stop_x - 2))
 				{
-					foreach (iVec2 v in test2)
+					foreach (iVec2 v in candidates)
 					{
 						if (v.x != start.x) //make sure to pick a zig zag pattern (not another straight line)
 						{
@@ -312,7 +312,7 @@ namespace aldeTor.TileMaps
 				//top or bottom edge
 				if (start.y <= 1 || start.y >= (stop_y - 2))
 				{
-					foreach (iVec2 v in test2)
+					foreach (iVec2 v in candidates)
 					{
 						if (v.y != start.y) //make sure to pick a zig zag pattern (not another straight line)
 						{
@@ -325,24 +325,24 @@ namespace aldeTor.TileMaps
 				//if no edge rule picked a coord, break one randomly
 				if (coord == start)
 				{
-					int c = (test2.Count);
-					int qq = (Engine.random.Rand(0, c * 100) / 100); //pick one at random
-					coord = test2[qq];
+					int c = (candidates.Count);
+					int n = (Engine.random.Rand(0, c * 100) / 100); //pick one at random
+					coord = candidates[n];
 				}
 
 			}
-			else if (test2.Count == 1)
+			else if (candidates.Count == 1)
 			{
-				coord = test2[0];
+				coord = candidates[0];
 			}
 
 			map.SetTile(coord.x, coord.y, floor);
 
 			test.Clear();
-			test2.Clear();
+			candidates.Clear();
 
 			test = null;
-			test2 = null;
+			candidates = null;
 
 			return true;
 		}
@@ -387,16 +387,16 @@ namespace aldeTor.TileMaps
 			return true;
 		}
 
-		public void MakeMaze2(TileMap map, byte floor, byte wall, bool remove_dead_ends, int random_wall_removal_chance, int max_wall_len)
+		public void MakeMaze2(TileMap map, byte floor, byte wall, bool remove_dead_ends, int random_wall_removal_chance, int max_closed_path_len)
 		{
 			SetFloorAndWall(floor, wall);
-			MakeMaze2(map, remove_dead_ends, random_wall_removal_chance, max_wall_len);
+			MakeMaze2(map, remove_dead_ends, random_wall_removal_chance, max_closed_path_len);
 		}
 
-		public void MakeMaze2(TileMap map, bool remove_dead_ends, int random_wall_removal_chance, int max_wall_len)
+		public void MakeMaze2(TileMap map, bool remove_dead_ends, int random_wall_removal_chance, int max_closed_path_len)
 		{
 			if (map == null) return;
-			MakeMaze2(map, 0, 0, map.width, map.height, remove_dead_ends, random_wall_removal_chance, max_wall_len);
+			MakeMaze2(map, 0, 0, map.width, map.height, remove_dead_ends, random_wall_removal_chance, max_closed_path_len);
 		}
 
 		public void MakeMaze2(TileMap map, int start_x, int start_y, int width, int height, bool remove_dead_ends, int random_wall_removal_chance, int max_closed_path_len)
