@@ -218,6 +218,15 @@ namespace InstantDungeon.Tests
                         Assert.IsType<SnakeObject>(boss);
                         game.Frames(2);
                         Assert.Equal(pr.snake_parts, ((SnakeObject)boss).body_parts.Count);
+                        // The snake roams the arena and may lie on the key; it is stilled and made
+                        // harmless so the player put onto the key and the door can't die on it.
+                        boss.is_dead = true;
+                        foreach (uint id in ((SnakeObject)boss).body_parts)
+                        {
+                            GameSpriteObject part = null;
+                            if (GameObject.FindObject(id, ref part))
+                                part.colbox.active = false;
+                        }
                         break;
                     case 2:
                         Assert.IsType<WizardObject>(boss);
