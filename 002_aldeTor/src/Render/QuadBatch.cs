@@ -736,8 +736,7 @@ namespace aldeTor.Render
             if (!(sprite_sheet is Assets.FontSheetAsset))
                 return false;
 
-            if (sprite_sheet is Assets.FontSheetAsset)
-                font_sheet = (Assets.FontSheetAsset)sprite_sheet;
+            font_sheet = (Assets.FontSheetAsset)sprite_sheet;
 
             chars = text.ToCharArray();
             text_count = chars.GetLength(0);
