@@ -273,8 +273,8 @@ namespace InstantDungeon.Tests
             map.edge_mode = eEdgeMode.Repeat;
             Assert.Equal(7, map.GetTile(-1, -1));
             map.edge_mode = eEdgeMode.input_tile;
-            Assert.Equal(5, map.GetTile(-4, -3));
-            Assert.Equal(7, map.GetTile(9, 9));
+            Assert.Equal(0, map.GetTile(-4, 0));
+            Assert.Equal(0, map.GetTile(2, 9));
             map.edge_mode = eEdgeMode.MirrorFromTopLeft;
             Assert.Equal(5, map.GetTile(-1, -1));
             Assert.Equal(7, map.GetTile(3, 2));

@@ -80,6 +80,20 @@ namespace InstantDungeon.Tests
         }
 
         [Fact]
+        public void TheEntranceBlocksTheWayOutOfTheMap()
+        {
+            PlayerRecord pr = game.NewGame(0);
+            Assert.Equal(MoveDir.Up, pr.entry_dir);
+            DungeonMapObject map = GameFixture.Actor<DungeonMapObject>("map");
+            PlayerObject player = GameFixture.Actor<PlayerObject>("player");
+            game.KeyEvent(SceptreeKeyCode.Down, true);
+            game.Frames(100);
+            game.KeyEvent(SceptreeKeyCode.Down, false);
+            Assert.Equal(pr.entry_map_pos.x, (int)Math.Floor(player.mat.x / map.spritesheet_asset.sprite_width));
+            Assert.Equal(pr.entry_map_pos.y, (int)Math.Floor(player.mat.y / map.spritesheet_asset.sprite_height));
+        }
+
+        [Fact]
         public void TheCameraWaitsForThePlayerAndTheMapThenKeepsItsTopOnTheMap()
         {
             OrthoCameraObject camera = new OrthoCameraObject();

@@ -48,8 +48,8 @@ namespace aldeTor.TileMaps
 		}
 
 		/// <summary>
-		/// Off-map reads follow edge_mode; each axis is resolved independently, so TileZero returns
-		/// 0 when either coordinate is outside.
+		/// Off-map reads follow edge_mode; each axis is resolved independently, so TileZero and
+		/// input_tile return 0 when either coordinate is outside.
 		/// </summary>
 		public byte GetTile(int x, int y)
 		{
@@ -66,9 +66,7 @@ namespace aldeTor.TileMaps
 						if (x < 0)
 							x = width + x;
 						break;
-					// input_tile reads the map tile nearest the input position, as Clamp does.
 					case eEdgeMode.Clamp:
-					case eEdgeMode.input_tile:
 						if (x > width_minus_one)
 							x = width_minus_one;
 						else if (x < 0)
@@ -95,7 +93,6 @@ namespace aldeTor.TileMaps
 							y = height + y;
 						break;
 					case eEdgeMode.Clamp:
-					case eEdgeMode.input_tile:
 						if (y > height_minus_one)
 							y = height_minus_one;
 						else if (y < 0)
